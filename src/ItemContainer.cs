@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using JobDataMarshaller;
+
+internal class ItemContainer
+{
+    public uint Revision;
+    public BlockBuffer Header;
+    public List<CountBuffer> Items;
+
+    public void AddItem(CountBuffer item)
+    {
+        // Stores a copy, so later edits to the caller's item don't change this list.
+        Items.Add(new CountBuffer(item));
+    }
+
+}

@@ -1,0 +1,252 @@
+using System;
+using System.Runtime.InteropServices;
+using Brimeto.TELMELIX.Framework.Data;
+internal static partial class JobDataMarshaller
+{
+    internal partial struct LocatorDataBuffer
+    {
+        public void CopyTo(ref JOB_UTILITY_LOCATOR_DATA data)
+        {
+            data.sRawRadioData = (RawRadioDataPointer == IntPtr.Zero) ? string.Empty : Marshal.PtrToStringUni(RawRadioDataPointer);
+            data.dDepth = Depth;
+            data.dFaultFindSignal = FaultFindSignal;
+            data.dLocateCurrent = LocateCurrent;
+            data.dPhase = Phase;
+            data.dSignalStrength = SignalStrength;
+            data.dGain = Gain;
+            data.dFrequencyInHz = FrequencyInHz;
+            data.iCurrentDirection = CurrentDirection;
+            data.iMode = Mode;
+            data.iFileIndex = FileIndex;
+            data.bAdjustedElevation = AdjustedElevation;
+        }
+    }
+    public struct DataSession
+    {
+        public int Value;
+    }
+    public struct DataSetObject
+    {
+        public int Value;
+    }
+    public struct FeatureSession
+    {
+        public int Value;
+    }
+    public struct IntRecordD
+    {
+        public int Value;
+    }
+    public struct IntRecordE
+    {
+        public int Value;
+    }
+    public struct IntRecordF
+    {
+        public int Value;
+    }
+    public struct IntRecordG
+    {
+        public int Value;
+    }
+    public struct IntRecordH
+    {
+        public int Value;
+    }
+    public struct IntRecordI
+    {
+        public int Value;
+    }
+    public struct InspectionCriteriaCollections
+    {
+        public int Value;
+    }
+    public struct BlockSession
+    {
+        public int Value;
+    }
+    public struct IntRecordL
+    {
+        public int Value;
+    }
+    internal enum ResultCode : short
+    {
+        Unspecified = -1,
+        First = 3,
+        Second = 4,
+        Third = 5,
+        Fourth = 6,
+    }
+    public enum LevelOption
+    {
+        Level0 = 0,
+        Level1 = 1,
+        Level2 = 2,
+        Level3 = 3,
+        Level4 = 4,
+        Level5 = 5,
+        Level6 = 6,
+        Level7 = 7,
+        Level8 = 8,
+        Level9 = 9,
+        Level10 = 10,
+    }
+    public enum ModeKind
+    {
+        Normal = 0,
+        Alternate = 1,
+        Tertiary = 2,
+    }
+    public enum ToggleState
+    {
+        Disabled = 0,
+        Enabled = 1,
+    }
+    public enum PriorityLevel
+    {
+        Low = 0,
+        Medium = 1,
+        High = 2,
+    }
+    public enum SourceKind
+    {
+        Primary = 1,
+        Secondary = 2,
+        Tertiary = 3,
+        Quaternary = 4,
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct LocatorFileEntry
+    {
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Name;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Path;
+        public bool IsValid;
+        public uint Size;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Description;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct ExtendedFileEntry
+    {
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Title;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Location;
+        public bool Enabled;
+        public uint Length;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Comment;
+        public bool Flagged;
+        public bool Hidden;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Label;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Tag;
+        public double Weight;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct JobFileInfo
+    {
+        public SYSTEMTIME Timestamp;
+        public int Index;
+        public int Sequence;
+        public int Phase;
+        public int Channel;
+        public double Strength;
+        public ModeKind Mode;
+        public ToggleState State;
+        public PriorityLevel Priority;
+        public SourceKind Source;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct HandleHolder
+    {
+        public IntPtr Handle;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct NameBuffer
+    {
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Path;
+    }
+    public struct LabeledOption
+    {
+        public string Label;
+        public string Description;
+        public LevelOption Option;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct OperatorHandle
+    {
+        public IntPtr Handle;
+        public jobOperatorLevels Level;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct RecordBuffer
+    {
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Name;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Version;
+        public uint Revision;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct TableBuffer
+    {
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Line1;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Line2;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Line3;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Line4;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Line5;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Line6;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Line7;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct ObjectReference
+    {
+        public JOB_VCL_OBJ_REF Object;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Name;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Description;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct BlockEntryBuffer
+    {
+        public uint Flags;
+        public Guid Identifier;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Title;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string Path;
+    }
+    public delegate void PrimaryCallback(uint code, nint arg1, nint arg2);
+    public delegate void RecordDataCallback(uint code, nint arg1, nint arg2);
+    public delegate void RecordEndCallback(uint code, nint arg1, nint arg2);
+    public delegate void QuaternaryCallback(uint code, nint arg1, nint arg2);
+    public delegate void QuinaryCallback(uint code, nint arg1, nint arg2);
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct CallbackTable
+    {
+        [MarshalAs(UnmanagedType.FunctionPtr)]
+        public PrimaryCallback OnProgress;
+        [MarshalAs(UnmanagedType.FunctionPtr)]
+        public RecordDataCallback OnStart;
+        [MarshalAs(UnmanagedType.FunctionPtr)]
+        public RecordEndCallback OnStop;
+        [MarshalAs(UnmanagedType.FunctionPtr)]
+        public QuaternaryCallback OnError;
+        [MarshalAs(UnmanagedType.FunctionPtr)]
+        public QuinaryCallback OnComplete;
+        public IntPtr Context;
+    }
+}
