@@ -49,7 +49,7 @@ internal class CallbackHost {
 			hh = (CallbackHost)((GCHandle)AdditionalMetaData).Target;
 			axmd = (JobDataMarshaller.PartWrapper)Marshal.PtrToStructure(VarPersonnelStruct, typeof(JobDataMarshaller.PartWrapper));
 			ethmd = new JobDataMarshaller.ProjectHandle();
-			axmd.adp(ref ethmd);
+			axmd.CopyTo(ref ethmd);
 			hh.AddRecord(VarIDPersonnel, ref ethmd);
 		}
 	}
@@ -62,7 +62,7 @@ internal class CallbackHost {
 			hh = (CallbackHost)((GCHandle)AdditionalMetaData).Target;
 			axmd = (JobDataMarshaller.BlockAccessor)Marshal.PtrToStructure(VarPersonnelStruct, typeof(JobDataMarshaller.BlockAccessor));
 			axsi = default(JobDataMarshaller.BlockBuffer);
-			axmd.adx(ref axsi);
+			axmd.CopyTo(ref axsi);
 			hh.AddObject(VarIDPersonnel, ref axsi);
 		}
 	}
@@ -75,7 +75,7 @@ internal class CallbackHost {
 			hh = (CallbackHost)((GCHandle)AdditionalMetaData).Target;
 			axmd = (JobDataMarshaller.CountAccessor)Marshal.PtrToStructure(VarPersonnelStruct, typeof(JobDataMarshaller.CountAccessor));
 			axsi = default(JobDataMarshaller.CountBuffer);
-			axmd.aew(ref axsi);
+			axmd.CopyTo(ref axsi);
 			hh.AddItemToObject(VarIDPersonnel, ref axsi);
 		}
 	}

@@ -1,11 +1,18 @@
 using System.Collections.Generic;
-using JobDataMarshaller;
+using static JobDataMarshaller;
 
 internal class ItemContainer
 {
     public uint Revision;
     public BlockBuffer Header;
     public List<CountBuffer> Items;
+
+    public ItemContainer(uint revision, BlockBuffer header)
+    {
+        Revision = revision;
+        Header = header;
+        Items = new List<CountBuffer>();
+    }
 
     public void AddItem(CountBuffer item)
     {

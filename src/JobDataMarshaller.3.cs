@@ -90,23 +90,36 @@ internal static partial class JobDataMarshaller
         Level8 = 8,
         Level9 = 9,
         Level10 = 10,
+        Double = Level1,
+        Integer = Level2,
+        String = Level3,
+        File = Level4,
+        Photo = Level5,
+        List = Level6,
+        Date = Level7,
+        Time = Level8,
     }
     public enum ModeKind
     {
         Normal = 0,
         Alternate = 1,
         Tertiary = 2,
+        INTL_FOOT = Alternate,
+        METER = Tertiary,
     }
     public enum ToggleState
     {
         Disabled = 0,
         Enabled = 1,
+        GONS = Enabled,
     }
     public enum PriorityLevel
     {
         Low = 0,
         Medium = 1,
         High = 2,
+        STATION_DECIMAL = Medium,
+        STATION_FEET_1000 = High,
     }
     public enum SourceKind
     {
@@ -114,6 +127,10 @@ internal static partial class JobDataMarshaller
         Secondary = 2,
         Tertiary = 3,
         Quaternary = 4,
+        US_OH_NORTH = Primary,
+        US_OH_SOUTH = Secondary,
+        US_LL = Tertiary,
+        INTL = Quaternary,
     }
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct LocatorFileEntry

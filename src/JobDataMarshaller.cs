@@ -54,14 +54,14 @@ internal static partial class JobDataMarshaller
 			// Even when the call fails, validity and size are still taken from whatever the native
 			// call left in the struct, while the three text fields become empty rather than being
 			// read from pointers that were never filled.
-			entry.IsValid = CoordinateConverter.ToBoolean(properties.ValidFlag);
+			entry.IsValid = Convert.ToBoolean(properties.ValidFlag);
 			entry.Size = properties.Size;
 			entry.Path = string.Empty;
 			entry.Description = string.Empty;
 			entry.Name = string.Empty;
 			return false;
 		}
-		entry.IsValid = CoordinateConverter.ToBoolean(properties.ValidFlag);
+		entry.IsValid = Convert.ToBoolean(properties.ValidFlag);
 		entry.Size = properties.Size;
 		entry.Path = Marshal.PtrToStringUni(properties.PathPtr);
 		entry.Description = Marshal.PtrToStringUni(properties.DescriptionPtr);

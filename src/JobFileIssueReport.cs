@@ -1250,7 +1250,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
         item.StatusVal = "OPEN";
         item.SubjectVal = SCS900Strings.ValueLabelWithValueFormat(
             SCS900Strings.Lbl_GeneralIssueName,
-            NLSmartString.FromFixedText(projectInfo.ada)).ToString();
+            NLSmartString.FromFixedText(projectInfo.Name)).ToString();
 
         return item;
     }

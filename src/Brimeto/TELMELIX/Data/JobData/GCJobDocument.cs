@@ -232,9 +232,9 @@ namespace Brimeto.TELMELIX.Data.JobData
                     else if (uSurveySettings.Mode == JobDataMarshaller.ModeKind.METER)
                         m_eSurveyUnits = Notelib.Units.SurveyUnits.Meter;
 
-                    if ((int)uSurveySettings.act == 0.0)
+                    if ((int)uSurveySettings.State == 0.0)
                         m_eAngleUnits = Notelib.Units.AngleUnits.AngleDms;
-                    else if (uSurveySettings.act == JobDataMarshaller.ToggleState.GONS)
+                    else if (uSurveySettings.State == JobDataMarshaller.ToggleState.GONS)
                         m_eAngleUnits = Notelib.Units.AngleUnits.Gons;
 
                     if (uSurveySettings.Priority == JobDataMarshaller.PriorityLevel.STATION_DECIMAL)
@@ -332,9 +332,9 @@ namespace Brimeto.TELMELIX.Data.JobData
                 fileInfo.Mode = JobDataMarshaller.ModeKind.METER;
 
             if (m_eAngleUnits == Notelib.Units.AngleUnits.AngleDms)
-                fileInfo.act = 0;
+                fileInfo.State = 0;
             else if (m_eAngleUnits == Notelib.Units.AngleUnits.Gons)
-                fileInfo.act = JobDataMarshaller.ToggleState.GONS;
+                fileInfo.State = JobDataMarshaller.ToggleState.GONS;
 
             if (m_eStationFormats == Notelib.Units.StationFormats.StationPlus2d)
                 fileInfo.Priority = JobDataMarshaller.PriorityLevel.STATION_DECIMAL;
@@ -406,13 +406,13 @@ namespace Brimeto.TELMELIX.Data.JobData
                 uint id = recEntry.Key;
                 JobDataMarshaller.ProjectHandle ptRecord = recEntry.Value;
 
-                if (ptRecord.adg == jobDataGroup.devSpecific) 
+                if (ptRecord.DataGroup == jobDataGroup.devSpecific) 
                     continue;
-                else if (ptRecord.adg == jobDataGroup.annotation)
+                else if (ptRecord.DataGroup == jobDataGroup.annotation)
                     continue;
 
                 // Points without a name are skipped.
-                if (ptRecord.ada.Length == 0)
+                if (ptRecord.Name.Length == 0)
                     continue;
 
                 GCJobPoint ptObject = new GCJobPoint(this, id, ptRecord);
@@ -420,7 +420,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 if (store != null)
                     store.AddPoint(ptObject);
 
-                attrRecords[ptRecord.ada] = ptObject;
+                attrRecords[ptRecord.Name] = ptObject;
             }
 
             // Next load in all the lines and arcs.
@@ -488,9 +488,9 @@ namespace Brimeto.TELMELIX.Data.JobData
         public IGCPoint CreatePoint(Brimeto.Notelib.NLLocation location)
         {
             JobDataMarshaller.ProjectHandle pointrec = new JobDataMarshaller.ProjectHandle();
-            pointrec.ade = location.x;
-            pointrec.adc = location.y;
-            pointrec.adf = location.z;
+            pointrec.Easting = location.x;
+            pointrec.Northing = location.y;
+            pointrec.Elevation = location.z;
             var newPointId = JobDataMarshaller.ReadLength(m_pJobObject, ref pointrec);
             GCJobPoint newPoint = new GCJobPoint(this, newPointId, pointrec);
             m_pJobObjectWrapper.AddPendingPoint(newPoint);
