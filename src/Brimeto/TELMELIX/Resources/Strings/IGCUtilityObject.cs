@@ -1,0 +1,9 @@
+using System;
+
+namespace Brimeto.TELMELIX.Resources.Strings
+{
+    public interface IGCUtilityObject
+    {
+        Guid ObjectGuid { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Brimeto.TELMELIX.UI
+{
+    public interface IGCUIFactory
+    {
+    }
+}

@@ -1,0 +1,1091 @@
+using System;
+using System.Runtime.InteropServices;
+using Brimeto.TELMELIX.Framework.Data;
+
+// The managed records and their unmanaged forms. Each marshalling struct is built from its record,
+// copied back with CopyTo, and its UTF-16 strings are released with Free.
+internal static partial class JobDataMarshaller
+{
+    private static IntPtr ToNative(string s)
+    {
+        return Marshal.StringToHGlobalUni(s);
+    }
+
+    private static string FromNative(IntPtr p)
+    {
+        return (p == IntPtr.Zero) ? string.Empty : Marshal.PtrToStringUni(p);
+    }
+
+    private static void FreeNative(ref IntPtr p)
+    {
+        Marshal.FreeHGlobal(p);
+        p = IntPtr.Zero;
+    }
+
+    // A point's record.
+    public struct ProjectHandle
+    {
+        public string Name;
+        public string Description;
+        public jobDataGroup DataGroup;
+        public DateTime Timestamp;
+        public double Easting;
+        public double Northing;
+        public double Elevation;
+
+        public ProjectHandle(ProjectHandle other)
+        {
+            this = other;
+        }
+    }
+
+    // A polyline header.
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct BlockBuffer
+    {
+        public uint ady;
+        public double adz;
+        public string aea;
+        public string aeb;
+        public jobDataGroup aec;
+        public SYSTEMTIME aed;
+    }
+
+    // A polyline segment: aey is 1 line, 2 arc, |16 arc turns left.
+    public struct CountBuffer
+    {
+        public uint aex;
+        public int aey;
+        public string aez;
+        public double afa;
+        public double afb;
+
+        public CountBuffer(CountBuffer other)
+        {
+            this = other;
+        }
+    }
+
+    public struct TimeValue
+    {
+        public uint Hour;
+        public uint Minute;
+        public uint Second;
+    }
+
+    // PartWrapper, BlockAccessor and CountAccessor are read whole from the callbacks' pointers,
+    // so they hold blittable fields only.
+    [StructLayout(LayoutKind.Sequential)]
+    public struct PartWrapper
+    {
+        public IntPtr Name;
+        public IntPtr Description;
+        public int DataGroup;
+        public long TimestampTicks;
+        public double Easting;
+        public double Northing;
+        public double Elevation;
+
+        public PartWrapper(ProjectHandle source)
+        {
+            Name = ToNative(source.Name);
+            Description = ToNative(source.Description);
+            DataGroup = (int)source.DataGroup;
+            TimestampTicks = source.Timestamp.Ticks;
+            Easting = source.Easting;
+            Northing = source.Northing;
+            Elevation = source.Elevation;
+        }
+
+        public void CopyTo(ref ProjectHandle target)
+        {
+            target.Name = FromNative(Name);
+            target.Description = FromNative(Description);
+            target.DataGroup = (jobDataGroup)DataGroup;
+            target.Timestamp = new DateTime(TimestampTicks);
+            target.Easting = Easting;
+            target.Northing = Northing;
+            target.Elevation = Elevation;
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct BlockAccessor
+    {
+        public uint ady;
+        public double adz;
+        public IntPtr aea;
+        public IntPtr aeb;
+        public int aec;
+        public SYSTEMTIME aed;
+
+        public BlockAccessor(BlockBuffer source)
+        {
+            ady = source.ady;
+            adz = source.adz;
+            aea = ToNative(source.aea);
+            aeb = ToNative(source.aeb);
+            aec = (int)source.aec;
+            aed = source.aed;
+        }
+
+        public void CopyTo(ref BlockBuffer target)
+        {
+            target.ady = ady;
+            target.adz = adz;
+            target.aea = FromNative(aea);
+            target.aeb = FromNative(aeb);
+            target.aec = (jobDataGroup)aec;
+            target.aed = aed;
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct CountAccessor
+    {
+        public uint aex;
+        public int aey;
+        public IntPtr aez;
+        public double afa;
+        public double afb;
+
+        public CountAccessor(CountBuffer source)
+        {
+            aex = source.aex;
+            aey = source.aey;
+            aez = ToNative(source.aez);
+            afa = source.afa;
+            afb = source.afb;
+        }
+
+        public void CopyTo(ref CountBuffer target)
+        {
+            target.aex = aex;
+            target.aey = aey;
+            target.aez = FromNative(aez);
+            target.afa = afa;
+            target.afb = afb;
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct DataSetParam
+    {
+        public IntPtr Label;
+        public IntPtr Description;
+        public LevelOption Option;
+
+        public DataSetParam(LabeledOption source)
+        {
+            Label = ToNative(source.Label);
+            Description = ToNative(source.Description);
+            Option = source.Option;
+        }
+
+        public void CopyTo(ref LabeledOption target)
+        {
+            target.Label = FromNative(Label);
+            target.Description = FromNative(Description);
+            target.Option = Option;
+        }
+
+        public void Free()
+        {
+            FreeNative(ref Label);
+            FreeNative(ref Description);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct DataSetPointProperties
+    {
+        public int ValidFlag;
+        public uint Size;
+        public IntPtr PathPtr;
+        public IntPtr DescriptionPtr;
+        public IntPtr NamePtr;
+
+        public DataSetPointProperties(LocatorFileEntry source)
+        {
+            ValidFlag = source.IsValid ? 1 : 0;
+            Size = source.Size;
+            PathPtr = ToNative(source.Path);
+            DescriptionPtr = ToNative(source.Description);
+            NamePtr = ToNative(source.Name);
+        }
+
+        public void CopyTo(ref LocatorFileEntry target)
+        {
+            target.IsValid = ValidFlag != 0;
+            target.Size = Size;
+            target.Path = FromNative(PathPtr);
+            target.Description = FromNative(DescriptionPtr);
+            target.Name = FromNative(NamePtr);
+        }
+
+        public void Free()
+        {
+            FreeNative(ref PathPtr);
+            FreeNative(ref DescriptionPtr);
+            FreeNative(ref NamePtr);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct DataSetLineProperties
+    {
+        public IntPtr Title;
+        public IntPtr Location;
+        public bool Enabled;
+        public uint Length;
+        public IntPtr Comment;
+        public bool Flagged;
+        public bool Hidden;
+        public IntPtr Label;
+        public IntPtr Tag;
+        public double Weight;
+
+        public DataSetLineProperties(ExtendedFileEntry source)
+        {
+            Title = ToNative(source.Title);
+            Location = ToNative(source.Location);
+            Enabled = source.Enabled;
+            Length = source.Length;
+            Comment = ToNative(source.Comment);
+            Flagged = source.Flagged;
+            Hidden = source.Hidden;
+            Label = ToNative(source.Label);
+            Tag = ToNative(source.Tag);
+            Weight = source.Weight;
+        }
+
+        public void CopyTo(ref ExtendedFileEntry target)
+        {
+            target.Title = FromNative(Title);
+            target.Location = FromNative(Location);
+            target.Enabled = Enabled;
+            target.Length = Length;
+            target.Comment = FromNative(Comment);
+            target.Flagged = Flagged;
+            target.Hidden = Hidden;
+            target.Label = FromNative(Label);
+            target.Tag = FromNative(Tag);
+            target.Weight = Weight;
+        }
+
+        public void Free()
+        {
+            FreeNative(ref Title);
+            FreeNative(ref Location);
+            FreeNative(ref Comment);
+            FreeNative(ref Label);
+            FreeNative(ref Tag);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct DataSetSymbol
+    {
+        public IntPtr wzName;
+        public IntPtr wzDescription;
+        public IntPtr wzSymbolName;
+        public IntPtr wzDimensioning;
+        public uint dwColor;
+        public bool bRotationValueFixed;
+        public double dRotationValue;
+        public IntPtr wzRotationValueParamName;
+        public bool bScaleValueFixed;
+        public double dScaleValue;
+        public IntPtr wzScaleValueParamName;
+        public bool bDimensionOneValueFixed;
+        public double dDimensionOneValue;
+        public IntPtr wzDimensionOneValueParamName;
+        public bool bDimensionTwoValueFixed;
+        public double dDimensionTwoValue;
+        public IntPtr wzDimensionTwoValueParamName;
+        public bool bDimensionThreeValueFixed;
+        public double dDimensionThreeValue;
+        public IntPtr wzDimensionThreeValueParamName;
+
+        public DataSetSymbol(JOB_DATA_SYMBOL source)
+        {
+            wzName = ToNative(source.wzName);
+            wzDescription = ToNative(source.wzDescription);
+            wzSymbolName = ToNative(source.wzSymbolName);
+            wzDimensioning = ToNative(source.wzDimensioning);
+            dwColor = source.dwColor;
+            bRotationValueFixed = source.bRotationValueFixed;
+            dRotationValue = source.dRotationValue;
+            wzRotationValueParamName = ToNative(source.wzRotationValueParamName);
+            bScaleValueFixed = source.bScaleValueFixed;
+            dScaleValue = source.dScaleValue;
+            wzScaleValueParamName = ToNative(source.wzScaleValueParamName);
+            bDimensionOneValueFixed = source.bDimensionOneValueFixed;
+            dDimensionOneValue = source.dDimensionOneValue;
+            wzDimensionOneValueParamName = ToNative(source.wzDimensionOneValueParamName);
+            bDimensionTwoValueFixed = source.bDimensionTwoValueFixed;
+            dDimensionTwoValue = source.dDimensionTwoValue;
+            wzDimensionTwoValueParamName = ToNative(source.wzDimensionTwoValueParamName);
+            bDimensionThreeValueFixed = source.bDimensionThreeValueFixed;
+            dDimensionThreeValue = source.dDimensionThreeValue;
+            wzDimensionThreeValueParamName = ToNative(source.wzDimensionThreeValueParamName);
+        }
+
+        public void CopyTo(ref JOB_DATA_SYMBOL target)
+        {
+            target.wzName = FromNative(wzName);
+            target.wzDescription = FromNative(wzDescription);
+            target.wzSymbolName = FromNative(wzSymbolName);
+            target.wzDimensioning = FromNative(wzDimensioning);
+            target.dwColor = dwColor;
+            target.bRotationValueFixed = bRotationValueFixed;
+            target.dRotationValue = dRotationValue;
+            target.wzRotationValueParamName = FromNative(wzRotationValueParamName);
+            target.bScaleValueFixed = bScaleValueFixed;
+            target.dScaleValue = dScaleValue;
+            target.wzScaleValueParamName = FromNative(wzScaleValueParamName);
+            target.bDimensionOneValueFixed = bDimensionOneValueFixed;
+            target.dDimensionOneValue = dDimensionOneValue;
+            target.wzDimensionOneValueParamName = FromNative(wzDimensionOneValueParamName);
+            target.bDimensionTwoValueFixed = bDimensionTwoValueFixed;
+            target.dDimensionTwoValue = dDimensionTwoValue;
+            target.wzDimensionTwoValueParamName = FromNative(wzDimensionTwoValueParamName);
+            target.bDimensionThreeValueFixed = bDimensionThreeValueFixed;
+            target.dDimensionThreeValue = dDimensionThreeValue;
+            target.wzDimensionThreeValueParamName = FromNative(wzDimensionThreeValueParamName);
+        }
+
+        public void Free()
+        {
+            FreeNative(ref wzName);
+            FreeNative(ref wzDescription);
+            FreeNative(ref wzSymbolName);
+            FreeNative(ref wzDimensioning);
+            FreeNative(ref wzRotationValueParamName);
+            FreeNative(ref wzScaleValueParamName);
+            FreeNative(ref wzDimensionOneValueParamName);
+            FreeNative(ref wzDimensionTwoValueParamName);
+            FreeNative(ref wzDimensionThreeValueParamName);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct LayerDefinition
+    {
+        public IntPtr Name;
+        public IntPtr Version;
+        public uint Revision;
+
+        public LayerDefinition(RecordBuffer source)
+        {
+            Name = ToNative(source.Name);
+            Version = ToNative(source.Version);
+            Revision = source.Revision;
+        }
+
+        public void CopyTo(ref RecordBuffer target)
+        {
+            target.Name = FromNative(Name);
+            target.Version = FromNative(Version);
+            target.Revision = Revision;
+        }
+
+        public void Free()
+        {
+            FreeNative(ref Name);
+            FreeNative(ref Version);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct LineStyleDefinition
+    {
+        public IntPtr Line1;
+        public IntPtr Line2;
+        public IntPtr Line3;
+        public IntPtr Line4;
+        public IntPtr Line5;
+        public IntPtr Line6;
+        public IntPtr Line7;
+
+        public LineStyleDefinition(TableBuffer source)
+        {
+            Line1 = ToNative(source.Line1);
+            Line2 = ToNative(source.Line2);
+            Line3 = ToNative(source.Line3);
+            Line4 = ToNative(source.Line4);
+            Line5 = ToNative(source.Line5);
+            Line6 = ToNative(source.Line6);
+            Line7 = ToNative(source.Line7);
+        }
+
+        public void CopyTo(ref TableBuffer target)
+        {
+            target.Line1 = FromNative(Line1);
+            target.Line2 = FromNative(Line2);
+            target.Line3 = FromNative(Line3);
+            target.Line4 = FromNative(Line4);
+            target.Line5 = FromNative(Line5);
+            target.Line6 = FromNative(Line6);
+            target.Line7 = FromNative(Line7);
+        }
+
+        public void Free()
+        {
+            FreeNative(ref Line1);
+            FreeNative(ref Line2);
+            FreeNative(ref Line3);
+            FreeNative(ref Line4);
+            FreeNative(ref Line5);
+            FreeNative(ref Line6);
+            FreeNative(ref Line7);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct PointRecType
+    {
+        public jobPointRecType ePointRecType;
+        public jobPointSubType ePointRecSubType;
+        public jobPrecisionType ePointPrecisionType;
+
+        public PointRecType(JOB_POINT_RECORD_TYPE source)
+        {
+            ePointRecType = source.ePointRecType;
+            ePointRecSubType = source.ePointRecSubType;
+            ePointPrecisionType = source.ePointPrecisionType;
+        }
+
+        public void CopyTo(ref JOB_POINT_RECORD_TYPE target)
+        {
+            target.ePointRecType = ePointRecType;
+            target.ePointRecSubType = ePointRecSubType;
+            target.ePointPrecisionType = ePointPrecisionType;
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct DesignPoint2
+    {
+        public IntPtr wzPointName;
+        public double dDesignN;
+        public double dDesignE;
+        public double dDesignElv;
+
+        public DesignPoint2(JOB_DESIGN_POINT source)
+        {
+            wzPointName = ToNative(source.wzPointName);
+            dDesignN = source.dDesignN;
+            dDesignE = source.dDesignE;
+            dDesignElv = source.dDesignElv;
+        }
+
+        public void CopyTo(ref JOB_DESIGN_POINT target)
+        {
+            target.wzPointName = FromNative(wzPointName);
+            target.dDesignN = dDesignN;
+            target.dDesignE = dDesignE;
+            target.dDesignElv = dDesignElv;
+        }
+
+        public void Free()
+        {
+            FreeNative(ref wzPointName);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct ReferenceLineInfo2
+    {
+        public IntPtr wzStartPointName;
+        public IntPtr wzEndPointName;
+        public double dStartStation;
+
+        public ReferenceLineInfo2(JOB_REFERENCE_LINE_INFO source)
+        {
+            wzStartPointName = ToNative(source.wzStartPointName);
+            wzEndPointName = ToNative(source.wzEndPointName);
+            dStartStation = source.dStartStation;
+        }
+
+        public void CopyTo(ref JOB_REFERENCE_LINE_INFO target)
+        {
+            target.wzStartPointName = FromNative(wzStartPointName);
+            target.wzEndPointName = FromNative(wzEndPointName);
+            target.dStartStation = dStartStation;
+        }
+
+        public void Free()
+        {
+            FreeNative(ref wzStartPointName);
+            FreeNative(ref wzEndPointName);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct GpsReceiverInfo
+    {
+        public IntPtr wzModel;
+        public IntPtr wzSerialNumber;
+        public IntPtr wzFirmwareVersion;
+        public double dAntennaHeight;
+
+        public GpsReceiverInfo(JOB_RECEIVER_INFO source)
+        {
+            wzModel = ToNative(source.wzModel);
+            wzSerialNumber = ToNative(source.wzSerialNumber);
+            wzFirmwareVersion = ToNative(source.wzFirmwareVersion);
+            dAntennaHeight = source.dAntennaHeight;
+        }
+
+        public void CopyTo(ref JOB_RECEIVER_INFO target)
+        {
+            target.wzModel = FromNative(wzModel);
+            target.wzSerialNumber = FromNative(wzSerialNumber);
+            target.wzFirmwareVersion = FromNative(wzFirmwareVersion);
+            target.dAntennaHeight = dAntennaHeight;
+        }
+
+        public void Free()
+        {
+            FreeNative(ref wzModel);
+            FreeNative(ref wzSerialNumber);
+            FreeNative(ref wzFirmwareVersion);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct StationInfoBuffer
+    {
+        public IntPtr wzHorzAngleAccuracy;
+        public IntPtr wzVertAngleAccuracy;
+        public IntPtr wzModel;
+        public IntPtr wzSerialNumber;
+        public IntPtr wzFirmwareVersion;
+
+        public StationInfoBuffer(JOB_TOTAL_STATION_INFO source)
+        {
+            wzHorzAngleAccuracy = ToNative(source.wzHorzAngleAccuracy);
+            wzVertAngleAccuracy = ToNative(source.wzVertAngleAccuracy);
+            wzModel = ToNative(source.wzModel);
+            wzSerialNumber = ToNative(source.wzSerialNumber);
+            wzFirmwareVersion = ToNative(source.wzFirmwareVersion);
+        }
+
+        public void CopyTo(ref JOB_TOTAL_STATION_INFO target)
+        {
+            target.wzHorzAngleAccuracy = FromNative(wzHorzAngleAccuracy);
+            target.wzVertAngleAccuracy = FromNative(wzVertAngleAccuracy);
+            target.wzModel = FromNative(wzModel);
+            target.wzSerialNumber = FromNative(wzSerialNumber);
+            target.wzFirmwareVersion = FromNative(wzFirmwareVersion);
+        }
+
+        public void Free()
+        {
+            FreeNative(ref wzHorzAngleAccuracy);
+            FreeNative(ref wzVertAngleAccuracy);
+            FreeNative(ref wzModel);
+            FreeNative(ref wzSerialNumber);
+            FreeNative(ref wzFirmwareVersion);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct ControllerWrapper
+    {
+        public IntPtr wzControllerDeviceId;
+
+        public ControllerWrapper(JOB_CONTROLLER_INFO source)
+        {
+            wzControllerDeviceId = ToNative(source.wzControllerDeviceId);
+        }
+
+        public void CopyTo(ref JOB_CONTROLLER_INFO target)
+        {
+            target.wzControllerDeviceId = FromNative(wzControllerDeviceId);
+        }
+
+        public void Free()
+        {
+            FreeNative(ref wzControllerDeviceId);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct DesignSurfaceInfo2
+    {
+        public IntPtr wzSurfaceName;
+        public double dVerticalOffset;
+
+        public DesignSurfaceInfo2(JOB_DESIGN_SURFACE_INFO source)
+        {
+            wzSurfaceName = ToNative(source.wzSurfaceName);
+            dVerticalOffset = source.dVerticalOffset;
+        }
+
+        public void CopyTo(ref JOB_DESIGN_SURFACE_INFO target)
+        {
+            target.wzSurfaceName = FromNative(wzSurfaceName);
+            target.dVerticalOffset = dVerticalOffset;
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    internal partial struct LocatorDataBuffer
+    {
+        public IntPtr RawRadioDataPointer;
+        public double Depth;
+        public double FaultFindSignal;
+        public double LocateCurrent;
+        public double Phase;
+        public double SignalStrength;
+        public double Gain;
+        public double FrequencyInHz;
+        public int CurrentDirection;
+        public int Mode;
+        public int FileIndex;
+        public bool AdjustedElevation;
+
+        public LocatorDataBuffer(JOB_UTILITY_LOCATOR_DATA source)
+        {
+            RawRadioDataPointer = ToNative(source.sRawRadioData);
+            Depth = source.dDepth;
+            FaultFindSignal = source.dFaultFindSignal;
+            LocateCurrent = source.dLocateCurrent;
+            Phase = source.dPhase;
+            SignalStrength = source.dSignalStrength;
+            Gain = source.dGain;
+            FrequencyInHz = source.dFrequencyInHz;
+            CurrentDirection = source.iCurrentDirection;
+            Mode = source.iMode;
+            FileIndex = source.iFileIndex;
+            AdjustedElevation = source.bAdjustedElevation;
+        }
+
+        public void Free()
+        {
+            FreeNative(ref RawRadioDataPointer);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct StakeoutRefPoint
+    {
+        public IntPtr wzPointName;
+        public double dN;
+        public double dE;
+        public double dElv;
+
+        public StakeoutRefPoint(JOB_STAKEOUT_REFPT source)
+        {
+            wzPointName = ToNative(source.wzPointName);
+            dN = source.dN;
+            dE = source.dE;
+            dElv = source.dElv;
+        }
+
+        public void CopyTo(ref JOB_STAKEOUT_REFPT target)
+        {
+            target.wzPointName = FromNative(wzPointName);
+            target.dN = dN;
+            target.dE = dE;
+            target.dElv = dElv;
+        }
+
+        public void Free()
+        {
+            FreeNative(ref wzPointName);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct RoadwayFeature
+    {
+        public IntPtr wzRoadName;
+        public IntPtr wzFeatureName;
+
+        public RoadwayFeature(JOB_ROADWAY_FEATURE source)
+        {
+            wzRoadName = ToNative(source.wzRoadName);
+            wzFeatureName = ToNative(source.wzFeatureName);
+        }
+
+        public void CopyTo(ref JOB_ROADWAY_FEATURE target)
+        {
+            target.wzRoadName = FromNative(wzRoadName);
+            target.wzFeatureName = FromNative(wzFeatureName);
+        }
+
+        public void Free()
+        {
+            FreeNative(ref wzRoadName);
+            FreeNative(ref wzFeatureName);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct DesignVclReference
+    {
+        public Guid gObject;
+        public Guid gProject;
+
+        public DesignVclReference(JOB_VCL_OBJ_REF source)
+        {
+            gObject = source.gObject;
+            gProject = source.gProject;
+        }
+
+        public void CopyTo(ref JOB_VCL_OBJ_REF target)
+        {
+            target.gObject = gObject;
+            target.gProject = gProject;
+        }
+
+        public void Free()
+        {
+            // No strings: nothing unmanaged to release.
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct DesignVclProperties
+    {
+        public IntPtr wzNetworkName;
+        public IntPtr wzRunName;
+        public IntPtr wzStructureName;
+        public IntPtr wzStructureType;
+        public IntPtr wzAdditionalData;
+
+        public DesignVclProperties(JOB_VCL_OBJ_PROPS source)
+        {
+            wzNetworkName = ToNative(source.wzNetworkName);
+            wzRunName = ToNative(source.wzRunName);
+            wzStructureName = ToNative(source.wzStructureName);
+            wzStructureType = ToNative(source.wzStructureType);
+            wzAdditionalData = ToNative(source.wzAdditionalData);
+        }
+
+        public void CopyTo(ref JOB_VCL_OBJ_PROPS target)
+        {
+            target.wzNetworkName = FromNative(wzNetworkName);
+            target.wzRunName = FromNative(wzRunName);
+            target.wzStructureName = FromNative(wzStructureName);
+            target.wzStructureType = FromNative(wzStructureType);
+            target.wzAdditionalData = FromNative(wzAdditionalData);
+        }
+
+        public void Free()
+        {
+            FreeNative(ref wzNetworkName);
+            FreeNative(ref wzRunName);
+            FreeNative(ref wzStructureName);
+            FreeNative(ref wzStructureType);
+            FreeNative(ref wzAdditionalData);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct InspectionCriteriaCollection
+    {
+        public JOB_VCL_OBJ_REF Object;
+        public IntPtr Name;
+        public IntPtr Description;
+
+        public InspectionCriteriaCollection(ObjectReference source)
+        {
+            Object = source.Object;
+            Name = ToNative(source.Name);
+            Description = ToNative(source.Description);
+        }
+
+        public void CopyTo(ref ObjectReference target)
+        {
+            target.Object = Object;
+            target.Name = FromNative(Name);
+            target.Description = FromNative(Description);
+        }
+
+        public void Free()
+        {
+            FreeNative(ref Name);
+            FreeNative(ref Description);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct BlockEntryAccessor
+    {
+        public uint Flags;
+        public Guid Identifier;
+        public IntPtr Title;
+        public IntPtr Path;
+
+        public BlockEntryAccessor(BlockEntryBuffer source)
+        {
+            Flags = source.Flags;
+            Identifier = source.Identifier;
+            Title = ToNative(source.Title);
+            Path = ToNative(source.Path);
+        }
+
+        public void CopyTo(ref BlockEntryBuffer target)
+        {
+            target.Flags = Flags;
+            target.Identifier = Identifier;
+            target.Title = FromNative(Title);
+            target.Path = FromNative(Path);
+        }
+
+        public void Free()
+        {
+            FreeNative(ref Title);
+            FreeNative(ref Path);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct InspectionGroupBuffer
+    {
+        public jobInspectionResultType eInspectionResult;
+        public Guid gSyncId;
+        public IntPtr wzPhotos;
+        public IntPtr wzNote;
+
+        public InspectionGroupBuffer(JOB_INSPECTION_RESULT_GROUP source)
+        {
+            eInspectionResult = source.eInspectionResult;
+            gSyncId = source.gSyncId;
+            wzPhotos = ToNative(source.wzPhotos);
+            wzNote = ToNative(source.wzNote);
+        }
+
+        public void CopyTo(ref JOB_INSPECTION_RESULT_GROUP target)
+        {
+            target.eInspectionResult = eInspectionResult;
+            target.gSyncId = gSyncId;
+            target.wzPhotos = FromNative(wzPhotos);
+            target.wzNote = FromNative(wzNote);
+        }
+
+        public void Free()
+        {
+            FreeNative(ref wzPhotos);
+            FreeNative(ref wzNote);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct InspectionIssueBuffer
+    {
+        public Guid gIssueId;
+        public bool bSentToServer;
+        public SYSTEMTIME issueDateTime;
+
+        public InspectionIssueBuffer(JOB_INSPECTION_RESULT_ISSUE source)
+        {
+            gIssueId = source.gIssueId;
+            bSentToServer = source.bSentToServer;
+            issueDateTime = source.issueDateTime;
+        }
+
+        public void CopyTo(ref JOB_INSPECTION_RESULT_ISSUE target)
+        {
+            target.gIssueId = gIssueId;
+            target.bSentToServer = bSentToServer;
+            target.issueDateTime = issueDateTime;
+        }
+
+        public void Free()
+        {
+            // No strings: nothing unmanaged to release.
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct InspectionResult
+    {
+        public uint iCollectionId;
+        public uint iCriterionId;
+        public IntPtr wzValue;
+
+        public InspectionResult(JOB_INSPECTION_RESULT source)
+        {
+            iCollectionId = source.iCollectionId;
+            iCriterionId = source.iCriterionId;
+            wzValue = ToNative(source.wzValue);
+        }
+
+        public void CopyTo(ref JOB_INSPECTION_RESULT target)
+        {
+            target.iCollectionId = iCollectionId;
+            target.iCriterionId = iCriterionId;
+            target.wzValue = FromNative(wzValue);
+        }
+
+        public void Free()
+        {
+            FreeNative(ref wzValue);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct InspectionResultPhoto
+    {
+        public IntPtr wzPhoto;
+        public Guid gPhotoIssueId;
+        public SYSTEMTIME issueDateTime;
+
+        public InspectionResultPhoto(JOB_INSPECTION_RESULT_ISSUE_PHOTO source)
+        {
+            wzPhoto = ToNative(source.wzPhoto);
+            gPhotoIssueId = source.gPhotoIssueId;
+            issueDateTime = source.issueDateTime;
+        }
+
+        public void CopyTo(ref JOB_INSPECTION_RESULT_ISSUE_PHOTO target)
+        {
+            target.wzPhoto = FromNative(wzPhoto);
+            target.gPhotoIssueId = gPhotoIssueId;
+            target.issueDateTime = issueDateTime;
+        }
+
+        public void Free()
+        {
+            FreeNative(ref wzPhoto);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct LinkedResultId
+    {
+        public Guid gInspectionID;
+
+        public LinkedResultId(JOB_LINKED_RESULT_ID source)
+        {
+            gInspectionID = source.gInspectionID;
+        }
+
+        public void CopyTo(ref JOB_LINKED_RESULT_ID target)
+        {
+            target.gInspectionID = gInspectionID;
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct SetupPointAccessor
+    {
+        public jobPointRecType ePointRecType;
+        public jobPointSubType ePointRecSubType;
+        public jobPrecisionType ePointPrecisionType;
+        public IntPtr wzPointName;
+        public IntPtr wzPointDescription;
+        public double dDesignN;
+        public double dDesignE;
+        public double dDesignElv;
+        public double dMeasuredN;
+        public double dMeasuredE;
+        public double dMeasuredElv;
+        public double dHA;
+        public double dVA;
+        public double dSD;
+        public double dTargetHeight;
+        public double dInstrumentHeight;
+        public SYSTEMTIME gpsTime;
+
+        public SetupPointAccessor(JOB_TS_SETUP_POINT source)
+        {
+            ePointRecType = source.ePointRecType;
+            ePointRecSubType = source.ePointRecSubType;
+            ePointPrecisionType = source.ePointPrecisionType;
+            wzPointName = ToNative(source.wzPointName);
+            wzPointDescription = ToNative(source.wzPointDescription);
+            dDesignN = source.dDesignN;
+            dDesignE = source.dDesignE;
+            dDesignElv = source.dDesignElv;
+            dMeasuredN = source.dMeasuredN;
+            dMeasuredE = source.dMeasuredE;
+            dMeasuredElv = source.dMeasuredElv;
+            dHA = source.dHA;
+            dVA = source.dVA;
+            dSD = source.dSD;
+            dTargetHeight = source.dTargetHeight;
+            dInstrumentHeight = source.dInstrumentHeight;
+            gpsTime = source.gpsTime;
+        }
+
+        public void CopyTo(ref JOB_TS_SETUP_POINT target)
+        {
+            target.ePointRecType = ePointRecType;
+            target.ePointRecSubType = ePointRecSubType;
+            target.ePointPrecisionType = ePointPrecisionType;
+            target.wzPointName = FromNative(wzPointName);
+            target.wzPointDescription = FromNative(wzPointDescription);
+            target.dDesignN = dDesignN;
+            target.dDesignE = dDesignE;
+            target.dDesignElv = dDesignElv;
+            target.dMeasuredN = dMeasuredN;
+            target.dMeasuredE = dMeasuredE;
+            target.dMeasuredElv = dMeasuredElv;
+            target.dHA = dHA;
+            target.dVA = dVA;
+            target.dSD = dSD;
+            target.dTargetHeight = dTargetHeight;
+            target.dInstrumentHeight = dInstrumentHeight;
+            target.gpsTime = gpsTime;
+        }
+
+        public void Free()
+        {
+            FreeNative(ref wzPointName);
+            FreeNative(ref wzPointDescription);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct SetupTargetBuffer
+    {
+        public jobPrismType ePrismType;
+        public double dPrismConstant;
+        public double dPrismOffset;
+        public double dTargetHeight;
+        public IntPtr wzCustomPrismName;
+
+        public SetupTargetBuffer(JOB_TS_SETUP_POINT_TARGET_INFO source)
+        {
+            ePrismType = source.ePrismType;
+            dPrismConstant = source.dPrismConstant;
+            dPrismOffset = source.dPrismOffset;
+            dTargetHeight = source.dTargetHeight;
+            wzCustomPrismName = ToNative(source.wzCustomPrismName);
+        }
+
+        public void CopyTo(ref JOB_TS_SETUP_POINT_TARGET_INFO target)
+        {
+            target.ePrismType = ePrismType;
+            target.dPrismConstant = dPrismConstant;
+            target.dPrismOffset = dPrismOffset;
+            target.dTargetHeight = dTargetHeight;
+            target.wzCustomPrismName = FromNative(wzCustomPrismName);
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct TsWorkOrderInfo
+    {
+        public IntPtr wzName;
+        public IntPtr wzDescription;
+
+        public TsWorkOrderInfo(JOB_WORKORDER_INFO source)
+        {
+            wzName = ToNative(source.wzName);
+            wzDescription = ToNative(source.wzDescription);
+        }
+
+        public void CopyTo(ref JOB_WORKORDER_INFO target)
+        {
+            target.wzName = FromNative(wzName);
+            target.wzDescription = FromNative(wzDescription);
+        }
+    }
+}

@@ -1,0 +1,240 @@
+// Stand-in for the native job library (job.dll), which cannot be had here: layer and line-style
+// definitions and inspection criteria collections and criteria of the job.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Brimeto.TELMELIX.Framework.Data;
+
+internal static partial class JobDataMarshaller
+{
+    // A loaded list of the job: calls change Items, Save puts them into Target (the job's list).
+    internal sealed class StubListCopy<T>
+    {
+        public List<T> Target;
+        public List<T> Items;
+    }
+
+    private static int LoadList<T>(DataSession session, Func<StubJobExtras, List<T>> pick)
+    {
+        StubJob job = JobOf(session);
+        if (job == null)
+        {
+            return 0;
+        }
+        List<T> target = pick(job.Extras);
+        return NewHandle(new StubListCopy<T> { Target = target, Items = new List<T>(target) });
+    }
+
+    private static bool SaveList<T>(DataSession session, int handle)
+    {
+        StubListCopy<T> copy = HandleTarget<StubListCopy<T>>(handle);
+        if (copy == null || JobOf(session) == null)
+        {
+            return false;
+        }
+        copy.Target.Clear();
+        copy.Target.AddRange(copy.Items);
+        return true;
+    }
+
+    private static List<T> ItemsOf<T>(int handle)
+    {
+        StubListCopy<T> copy = HandleTarget<StubListCopy<T>>(handle);
+        return (copy == null) ? null : copy.Items;
+    }
+
+    private static bool CountItems<T>(int handle, ref int count)
+    {
+        List<T> items = ItemsOf<T>(handle);
+        if (items == null)
+        {
+            return false;
+        }
+        count = items.Count;
+        return true;
+    }
+
+    private static bool GetItem<T>(int handle, int index, ref T item)
+    {
+        List<T> items = ItemsOf<T>(handle);
+        if (items == null || index < 0 || index >= items.Count)
+        {
+            return false;
+        }
+        item = items[index];
+        return true;
+    }
+
+    private static bool SetItem<T>(int handle, int index, T item)
+    {
+        List<T> items = ItemsOf<T>(handle);
+        if (items == null || index < 0 || index >= items.Count)
+        {
+            return false;
+        }
+        items[index] = item;
+        return true;
+    }
+
+    // Returns the new item's id (its index), -1 when the handle is unknown.
+    private static int AddItem<T>(int handle, T item)
+    {
+        List<T> items = ItemsOf<T>(handle);
+        if (items == null)
+        {
+            return -1;
+        }
+        items.Add(item);
+        return items.Count - 1;
+    }
+
+    // Non-zero when loaded.
+    public static int JobLoadLayerDefinition(DataSession session, ref IntRecordI layers)
+    {
+        layers.Value = LoadList(session, e => e.Layers);
+        return (layers.Value != 0) ? 1 : 0;
+    }
+
+    public static bool JobGetLayerDefinitionTotalCount(IntRecordI layers, ref int count) { return CountItems<RecordBuffer>(layers.Value, ref count); }
+    public static bool JobSaveLayerDefinition(DataSession session, IntRecordI layers) { return SaveList<RecordBuffer>(session, layers.Value); }
+    public static bool JobUnloadLayerDefinition(DataSession session, ref IntRecordI layers) { return Discard<StubListCopy<RecordBuffer>>(session, ref layers.Value); }
+
+    // The id of a definition is its index.
+    public static bool JobGetLayerDefinitionByIndex(IntRecordI layers, int index, ref int id, ref LayerDefinition definition)
+    {
+        RecordBuffer record = default(RecordBuffer);
+        if (!GetItem(layers.Value, index, ref record))
+        {
+            return false;
+        }
+        id = index;
+        definition = new LayerDefinition(record);
+        return true;
+    }
+
+    public static bool JobSetLayerDefinition(IntRecordI layers, int id, ref LayerDefinition definition)
+    {
+        RecordBuffer record = default(RecordBuffer);
+        definition.CopyTo(ref record);
+        return SetItem(layers.Value, id, record);
+    }
+
+    public static int JobAddLayerDefinition(IntRecordI layers, ref LayerDefinition definition)
+    {
+        RecordBuffer record = default(RecordBuffer);
+        definition.CopyTo(ref record);
+        return AddItem(layers.Value, record);
+    }
+
+    public static int JobLoadLineStyleDefinition(DataSession session, ref IntRecordL lineStyles)
+    {
+        lineStyles.Value = LoadList(session, e => e.LineStyles);
+        return (lineStyles.Value != 0) ? 1 : 0;
+    }
+
+    public static bool JobGetLineStyleDefinitionTotalCount(IntRecordL lineStyles, ref int count) { return CountItems<TableBuffer>(lineStyles.Value, ref count); }
+    public static bool JobSaveLineStyleDefinition(DataSession session, IntRecordL lineStyles) { return SaveList<TableBuffer>(session, lineStyles.Value); }
+    public static bool JobUnloadLineStyleDefinition(DataSession session, ref IntRecordL lineStyles) { return Discard<StubListCopy<TableBuffer>>(session, ref lineStyles.Value); }
+
+    public static bool JobGetLineStyleDefinitionByIndex(IntRecordL lineStyles, int index, ref int id, ref LineStyleDefinition definition)
+    {
+        TableBuffer record = default(TableBuffer);
+        if (!GetItem(lineStyles.Value, index, ref record))
+        {
+            return false;
+        }
+        id = index;
+        definition = new LineStyleDefinition(record);
+        return true;
+    }
+
+    public static bool JobSetLineStyleDefinition(IntRecordL lineStyles, int id, ref LineStyleDefinition definition)
+    {
+        TableBuffer record = default(TableBuffer);
+        definition.CopyTo(ref record);
+        return SetItem(lineStyles.Value, id, record);
+    }
+
+    public static int JobAddLineStyleDefinition(IntRecordL lineStyles, ref LineStyleDefinition definition)
+    {
+        TableBuffer record = default(TableBuffer);
+        definition.CopyTo(ref record);
+        return AddItem(lineStyles.Value, record);
+    }
+
+    // Collection ids are their indexes.
+    public static bool JobLoadInspectionCriteriaCollections(DataSession session, ref InspectionCriteriaCollections collections)
+    {
+        collections.Value = LoadList(session, e => e.CriteriaCollections);
+        return collections.Value != 0;
+    }
+
+    public static bool JobSaveInspectionCriteriaCollections(DataSession session, InspectionCriteriaCollections collections) { return SaveList<ObjectReference>(session, collections.Value); }
+    public static bool JobUnloadInspectionCriteriaCollections(DataSession session, ref InspectionCriteriaCollections collections) { return Discard<StubListCopy<ObjectReference>>(session, ref collections.Value); }
+
+    public static bool JobGetInspectionCriteriaCollectionTotalCount(InspectionCriteriaCollections collections, out int count)
+    {
+        count = 0;
+        return CountItems<ObjectReference>(collections.Value, ref count);
+    }
+
+    public static bool JobGetInspectionCriteriaCollectionByIndex(InspectionCriteriaCollections collections, int index, ref InspectionCriteriaCollection collection)
+    {
+        ObjectReference record = default(ObjectReference);
+        if (!GetItem(collections.Value, index, ref record))
+        {
+            return false;
+        }
+        collection = new InspectionCriteriaCollection(record);
+        return true;
+    }
+
+    public static int JobAddInspectionCriteriaCollection(InspectionCriteriaCollections collections, ref InspectionCriteriaCollection collection)
+    {
+        ObjectReference record = default(ObjectReference);
+        collection.CopyTo(ref record);
+        return AddItem(collections.Value, record);
+    }
+
+    // All criteria of the job, each with its collection id; a criterion's id is its index within its collection.
+    public static bool JobLoadInspectionCriterions(DataSession session, ref BlockSession criteria)
+    {
+        criteria.Value = LoadList(session, e => e.Criteria);
+        return criteria.Value != 0;
+    }
+
+    public static bool JobSaveInspectionCriterions(DataSession session, BlockSession criteria) { return SaveList<KeyValuePair<uint, BlockEntryBuffer>>(session, criteria.Value); }
+    public static bool JobUnloadInspectionCriterions(DataSession session, ref BlockSession criteria) { return Discard<StubListCopy<KeyValuePair<uint, BlockEntryBuffer>>>(session, ref criteria.Value); }
+
+    private static List<BlockEntryBuffer> CriteriaOf(BlockSession criteria, uint collectionId)
+    {
+        List<KeyValuePair<uint, BlockEntryBuffer>> items = ItemsOf<KeyValuePair<uint, BlockEntryBuffer>>(criteria.Value);
+        return (items == null) ? null : items.Where(e => e.Key == collectionId).Select(e => e.Value).ToList();
+    }
+
+    public static bool JobGetInspectionCriterionCount(BlockSession criteria, uint collectionId, out int count)
+    {
+        List<BlockEntryBuffer> found = CriteriaOf(criteria, collectionId);
+        count = (found == null) ? 0 : found.Count;
+        return found != null;
+    }
+
+    public static bool JobGetInspectionCriterion(BlockSession criteria, uint collectionId, int index, ref BlockEntryAccessor criterion)
+    {
+        List<BlockEntryBuffer> found = CriteriaOf(criteria, collectionId);
+        if (found == null || index < 0 || index >= found.Count)
+        {
+            return false;
+        }
+        criterion = new BlockEntryAccessor(found[index]);
+        return true;
+    }
+
+    public static int JobAddInspectionCriterion(BlockSession criteria, uint collectionId, ref BlockEntryAccessor criterion)
+    {
+        List<BlockEntryBuffer> found = CriteriaOf(criteria, collectionId);
+        BlockEntryBuffer record = default(BlockEntryBuffer);
+        criterion.CopyTo(ref record);
+        return (AddItem(criteria.Value, new KeyValuePair<uint, BlockEntryBuffer>(collectionId, record)) < 0) ? -1 : found.Count;
+    }
+}
