@@ -2,6 +2,7 @@
 // and the data-set objects (attribute values) of its points.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -52,19 +53,8 @@ internal static partial class JobDataMarshaller
     private static List<int> DataSetIds(DataSession session, string nameSpace, string name)
     {
         StubJob job = JobOf(session);
-        if (job == null)
-        {
-            return null;
-        }
-        List<int> ids = new List<int>();
-        for (int i = 0; i < job.Extras.DataSets.Count; i++)
-        {
-            if (job.Extras.DataSets[i].Namespace == nameSpace && job.Extras.DataSets[i].Name == name)
-            {
-                ids.Add(i);
-            }
-        }
-        return ids;
+        return (job == null) ? null : Enumerable.Range(0, job.Extras.DataSets.Count)
+            .Where(i => job.Extras.DataSets[i].Namespace == nameSpace && job.Extras.DataSets[i].Name == name).ToList();
     }
 
     public static int JobAddDataSet(DataSession session, string nameSpace, string name, ref SYSTEMTIME created, jobDataSetType type)
@@ -78,16 +68,7 @@ internal static partial class JobDataMarshaller
         return job.Extras.DataSets.Count - 1;
     }
 
-    public static bool JobGetDataSetCount(DataSession session, string nameSpace, string name, ref int count)
-    {
-        List<int> ids = DataSetIds(session, nameSpace, name);
-        if (ids == null)
-        {
-            return false;
-        }
-        count = ids.Count;
-        return true;
-    }
+    public static bool JobGetDataSetCount(DataSession session, string nameSpace, string name, ref int count) { return CountOf(DataSetIds(session, nameSpace, name), ref count); }
 
     public static bool JobGetDataSet(DataSession session, string nameSpace, string name, int index, ref int id, ref SYSTEMTIME created, ref jobDataSetType type)
     {
@@ -122,9 +103,7 @@ internal static partial class JobDataMarshaller
         {
             return false;
         }
-        LabeledOption record = default(LabeledOption);
-        param.CopyTo(ref record);
-        dataSet.Params.Add(record);
+        dataSet.Params.Add(Unwrap<LabeledOption>(param.CopyTo));
         return true;
     }
 
@@ -140,16 +119,7 @@ internal static partial class JobDataMarshaller
         return true;
     }
 
-    public static bool JobGetDataSetParamCount(DataSession session, int id, ref int count)
-    {
-        StubDataSet dataSet = DataSetOf(session, id);
-        if (dataSet == null)
-        {
-            return false;
-        }
-        count = dataSet.Params.Count;
-        return true;
-    }
+    public static bool JobGetDataSetParamCount(DataSession session, int id, ref int count) { return CountOf(DataSetOf(session, id)?.Params, ref count); }
 
     public static bool JobSetDataSetPointProperties(DataSession session, int id, ref DataSetPointProperties properties)
     {
@@ -158,9 +128,7 @@ internal static partial class JobDataMarshaller
         {
             return false;
         }
-        LocatorFileEntry record = default(LocatorFileEntry);
-        properties.CopyTo(ref record);
-        dataSet.PointProperties = record;
+        dataSet.PointProperties = Unwrap<LocatorFileEntry>(properties.CopyTo);
         return true;
     }
 
@@ -182,9 +150,7 @@ internal static partial class JobDataMarshaller
         {
             return false;
         }
-        ExtendedFileEntry record = default(ExtendedFileEntry);
-        properties.CopyTo(ref record);
-        dataSet.LineProperties = record;
+        dataSet.LineProperties = Unwrap<ExtendedFileEntry>(properties.CopyTo);
         return true;
     }
 
@@ -206,9 +172,7 @@ internal static partial class JobDataMarshaller
         {
             return false;
         }
-        JOB_DATA_SYMBOL record = default(JOB_DATA_SYMBOL);
-        symbol.CopyTo(ref record);
-        dataSet.Symbols.Add(record);
+        dataSet.Symbols.Add(Unwrap<JOB_DATA_SYMBOL>(symbol.CopyTo));
         return true;
     }
 
@@ -223,16 +187,7 @@ internal static partial class JobDataMarshaller
         return true;
     }
 
-    public static bool JobGetDataSetSymbolCount(DataSession session, int id, ref int count)
-    {
-        StubDataSet dataSet = DataSetOf(session, id);
-        if (dataSet == null)
-        {
-            return false;
-        }
-        count = dataSet.Symbols.Count;
-        return true;
-    }
+    public static bool JobGetDataSetSymbolCount(DataSession session, int id, ref int count) { return CountOf(DataSetOf(session, id)?.Symbols, ref count); }
 
     // A handle to a copy of the point's object for the data set (an empty one when it has none);
     // JobSetPointDataSetObject puts it on the point.
@@ -318,10 +273,7 @@ internal static partial class JobDataMarshaller
         return WritePart(target == null ? null : target.Values, name, value);
     }
 
-    public static bool JobSetDataDoubleValueByName(DataSetObject dataSetObject, string name, double value, int precision)
-    {
-        return WriteValue(dataSetObject, name, new KeyValuePair<double, int>(value, precision));
-    }
+    public static bool JobSetDataDoubleValueByName(DataSetObject dataSetObject, string name, double value, int precision) { return WriteValue(dataSetObject, name, new KeyValuePair<double, int>(value, precision)); }
 
     public static bool JobGetDataDoubleValueByID(DataSetObject dataSetObject, int id, ref double value, ref int precision)
     {

@@ -43,25 +43,15 @@ internal static partial class JobDataMarshaller
         return (copy == null) ? null : copy.Items;
     }
 
-    private static bool CountItems<T>(int handle, ref int count)
-    {
-        List<T> items = ItemsOf<T>(handle);
-        if (items == null)
-        {
-            return false;
-        }
-        count = items.Count;
-        return true;
-    }
-
-    private static bool GetItem<T>(int handle, int index, ref T item)
+    // The item at index, in its marshalling struct.
+    private static bool GetItem<T, TOut>(int handle, int index, Func<T, TOut> wrap, ref TOut item)
     {
         List<T> items = ItemsOf<T>(handle);
         if (items == null || index < 0 || index >= items.Count)
         {
             return false;
         }
-        item = items[index];
+        item = wrap(items[index]);
         return true;
     }
 
@@ -95,36 +85,23 @@ internal static partial class JobDataMarshaller
         return (layers.Value != 0) ? 1 : 0;
     }
 
-    public static bool JobGetLayerDefinitionTotalCount(IntRecordI layers, ref int count) { return CountItems<RecordBuffer>(layers.Value, ref count); }
+    public static bool JobGetLayerDefinitionTotalCount(IntRecordI layers, ref int count) { return CountOf(ItemsOf<RecordBuffer>(layers.Value), ref count); }
     public static bool JobSaveLayerDefinition(DataSession session, IntRecordI layers) { return SaveList<RecordBuffer>(session, layers.Value); }
     public static bool JobUnloadLayerDefinition(DataSession session, ref IntRecordI layers) { return Discard<StubListCopy<RecordBuffer>>(session, ref layers.Value); }
 
     // The id of a definition is its index.
     public static bool JobGetLayerDefinitionByIndex(IntRecordI layers, int index, ref int id, ref LayerDefinition definition)
     {
-        RecordBuffer record = default(RecordBuffer);
-        if (!GetItem(layers.Value, index, ref record))
+        if (!GetItem<RecordBuffer, LayerDefinition>(layers.Value, index, r => new LayerDefinition(r), ref definition))
         {
             return false;
         }
         id = index;
-        definition = new LayerDefinition(record);
         return true;
     }
 
-    public static bool JobSetLayerDefinition(IntRecordI layers, int id, ref LayerDefinition definition)
-    {
-        RecordBuffer record = default(RecordBuffer);
-        definition.CopyTo(ref record);
-        return SetItem(layers.Value, id, record);
-    }
-
-    public static int JobAddLayerDefinition(IntRecordI layers, ref LayerDefinition definition)
-    {
-        RecordBuffer record = default(RecordBuffer);
-        definition.CopyTo(ref record);
-        return AddItem(layers.Value, record);
-    }
+    public static bool JobSetLayerDefinition(IntRecordI layers, int id, ref LayerDefinition definition) { return SetItem(layers.Value, id, Unwrap<RecordBuffer>(definition.CopyTo)); }
+    public static int JobAddLayerDefinition(IntRecordI layers, ref LayerDefinition definition) { return AddItem(layers.Value, Unwrap<RecordBuffer>(definition.CopyTo)); }
 
     public static int JobLoadLineStyleDefinition(DataSession session, ref IntRecordL lineStyles)
     {
@@ -132,35 +109,22 @@ internal static partial class JobDataMarshaller
         return (lineStyles.Value != 0) ? 1 : 0;
     }
 
-    public static bool JobGetLineStyleDefinitionTotalCount(IntRecordL lineStyles, ref int count) { return CountItems<TableBuffer>(lineStyles.Value, ref count); }
+    public static bool JobGetLineStyleDefinitionTotalCount(IntRecordL lineStyles, ref int count) { return CountOf(ItemsOf<TableBuffer>(lineStyles.Value), ref count); }
     public static bool JobSaveLineStyleDefinition(DataSession session, IntRecordL lineStyles) { return SaveList<TableBuffer>(session, lineStyles.Value); }
     public static bool JobUnloadLineStyleDefinition(DataSession session, ref IntRecordL lineStyles) { return Discard<StubListCopy<TableBuffer>>(session, ref lineStyles.Value); }
 
     public static bool JobGetLineStyleDefinitionByIndex(IntRecordL lineStyles, int index, ref int id, ref LineStyleDefinition definition)
     {
-        TableBuffer record = default(TableBuffer);
-        if (!GetItem(lineStyles.Value, index, ref record))
+        if (!GetItem<TableBuffer, LineStyleDefinition>(lineStyles.Value, index, r => new LineStyleDefinition(r), ref definition))
         {
             return false;
         }
         id = index;
-        definition = new LineStyleDefinition(record);
         return true;
     }
 
-    public static bool JobSetLineStyleDefinition(IntRecordL lineStyles, int id, ref LineStyleDefinition definition)
-    {
-        TableBuffer record = default(TableBuffer);
-        definition.CopyTo(ref record);
-        return SetItem(lineStyles.Value, id, record);
-    }
-
-    public static int JobAddLineStyleDefinition(IntRecordL lineStyles, ref LineStyleDefinition definition)
-    {
-        TableBuffer record = default(TableBuffer);
-        definition.CopyTo(ref record);
-        return AddItem(lineStyles.Value, record);
-    }
+    public static bool JobSetLineStyleDefinition(IntRecordL lineStyles, int id, ref LineStyleDefinition definition) { return SetItem(lineStyles.Value, id, Unwrap<TableBuffer>(definition.CopyTo)); }
+    public static int JobAddLineStyleDefinition(IntRecordL lineStyles, ref LineStyleDefinition definition) { return AddItem(lineStyles.Value, Unwrap<TableBuffer>(definition.CopyTo)); }
 
     // Collection ids are their indexes.
     public static bool JobLoadInspectionCriteriaCollections(DataSession session, ref InspectionCriteriaCollections collections)
@@ -175,26 +139,11 @@ internal static partial class JobDataMarshaller
     public static bool JobGetInspectionCriteriaCollectionTotalCount(InspectionCriteriaCollections collections, out int count)
     {
         count = 0;
-        return CountItems<ObjectReference>(collections.Value, ref count);
+        return CountOf(ItemsOf<ObjectReference>(collections.Value), ref count);
     }
 
-    public static bool JobGetInspectionCriteriaCollectionByIndex(InspectionCriteriaCollections collections, int index, ref InspectionCriteriaCollection collection)
-    {
-        ObjectReference record = default(ObjectReference);
-        if (!GetItem(collections.Value, index, ref record))
-        {
-            return false;
-        }
-        collection = new InspectionCriteriaCollection(record);
-        return true;
-    }
-
-    public static int JobAddInspectionCriteriaCollection(InspectionCriteriaCollections collections, ref InspectionCriteriaCollection collection)
-    {
-        ObjectReference record = default(ObjectReference);
-        collection.CopyTo(ref record);
-        return AddItem(collections.Value, record);
-    }
+    public static bool JobGetInspectionCriteriaCollectionByIndex(InspectionCriteriaCollections collections, int index, ref InspectionCriteriaCollection collection) { return GetItem<ObjectReference, InspectionCriteriaCollection>(collections.Value, index, r => new InspectionCriteriaCollection(r), ref collection); }
+    public static int JobAddInspectionCriteriaCollection(InspectionCriteriaCollections collections, ref InspectionCriteriaCollection collection) { return AddItem(collections.Value, Unwrap<ObjectReference>(collection.CopyTo)); }
 
     // All criteria of the job, each with its collection id; a criterion's id is its index within its collection.
     public static bool JobLoadInspectionCriterions(DataSession session, ref BlockSession criteria)
@@ -233,8 +182,11 @@ internal static partial class JobDataMarshaller
     public static int JobAddInspectionCriterion(BlockSession criteria, uint collectionId, ref BlockEntryAccessor criterion)
     {
         List<BlockEntryBuffer> found = CriteriaOf(criteria, collectionId);
-        BlockEntryBuffer record = default(BlockEntryBuffer);
-        criterion.CopyTo(ref record);
-        return (AddItem(criteria.Value, new KeyValuePair<uint, BlockEntryBuffer>(collectionId, record)) < 0) ? -1 : found.Count;
+        if (found == null)
+        {
+            return -1;
+        }
+        AddItem(criteria.Value, new KeyValuePair<uint, BlockEntryBuffer>(collectionId, Unwrap<BlockEntryBuffer>(criterion.CopyTo)));
+        return found.Count;
     }
 }

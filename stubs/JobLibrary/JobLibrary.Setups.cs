@@ -54,7 +54,7 @@ internal static partial class JobDataMarshaller
         {
             return (job == null) ? null : job.Extras.StationSetups;
         }
-        return (group.Value >= 0 && group.Value < job.Extras.TraverseGroups.Count) ? job.Extras.TraverseGroups[group.Value] : null;
+        return (group >= 0 && group < job.Extras.TraverseGroups.Count) ? job.Extras.TraverseGroups[group.Value] : null;
     }
 
     private static bool LoadSetup(List<Dictionary<string, JToken>> records, int index, ref IntRecordH setup)
@@ -77,13 +77,13 @@ internal static partial class JobDataMarshaller
         return LoadSetup(records, records.Count - 1, ref setup);
     }
 
-    private static bool CountSetups(List<Dictionary<string, JToken>> records, ref int count)
+    private static bool CountOf<T>(List<T> items, ref int count)
     {
-        if (records == null)
+        if (items == null)
         {
             return false;
         }
-        count = records.Count;
+        count = items.Count;
         return true;
     }
 
@@ -111,7 +111,7 @@ internal static partial class JobDataMarshaller
     }
 
     public static bool JobAddNewTsStationSetup(DataSession session, ref IntRecordH setup) { return AddSetup(Setups(session, null), ref setup); }
-    public static bool JobGetTsStationSetupTotalCount(DataSession session, ref int count) { return CountSetups(Setups(session, null), ref count); }
+    public static bool JobGetTsStationSetupTotalCount(DataSession session, ref int count) { return CountOf(Setups(session, null), ref count); }
     public static bool JobLoadTsStationSetupByIndex(DataSession session, int index, ref IntRecordH setup) { return LoadSetup(Setups(session, null), index, ref setup); }
     public static bool JobSaveTsStationSetup(DataSession session, IntRecordH setup) { return SaveSetup(session, setup); }
     public static bool JobUnloadTsStationSetup(DataSession session, ref IntRecordH setup) { return Discard<StubSetupCopy>(session, ref setup.Value); }
@@ -135,7 +135,7 @@ internal static partial class JobDataMarshaller
     }
 
     public static bool JobAddNewTsTraverseSetup(DataSession session, ref IntRecordH setup, int group) { return AddSetup(Setups(session, group), ref setup); }
-    public static bool JobGetTsTraverseSetupTotalCount(DataSession session, int group, ref int count) { return CountSetups(Setups(session, group), ref count); }
+    public static bool JobGetTsTraverseSetupTotalCount(DataSession session, int group, ref int count) { return CountOf(Setups(session, group), ref count); }
     public static bool JobLoadTsTraverseSetupByIndex(DataSession session, int group, int index, ref IntRecordH setup) { return LoadSetup(Setups(session, group), index, ref setup); }
     public static bool JobSaveTsTraverseSetup(DataSession session, IntRecordH setup) { return SaveSetup(session, setup); }
     public static bool JobUnloadTsTraverseSetup(DataSession session, ref IntRecordH setup) { return Discard<StubSetupCopy>(session, ref setup.Value); }
@@ -149,12 +149,7 @@ internal static partial class JobDataMarshaller
     public static bool JobGetTsStationSetupPointCount(IntRecordH setup, ref int count) { return Take(setup, "PointCount", ref count); }
 
     // The last argument is the number of repetition shots of the point.
-    public static bool JobSetTsStationSetupPoint(IntRecordH setup, int index, ref SetupPointAccessor point, int shotCount)
-    {
-        JOB_TS_SETUP_POINT record = default(JOB_TS_SETUP_POINT);
-        point.CopyTo(ref record);
-        return Put(setup, "Point" + index, record) && Put(setup, "ShotCount" + index, shotCount);
-    }
+    public static bool JobSetTsStationSetupPoint(IntRecordH setup, int index, ref SetupPointAccessor point, int shotCount) { return Put(setup, "Point" + index, Unwrap<JOB_TS_SETUP_POINT>(point.CopyTo)) && Put(setup, "ShotCount" + index, shotCount); }
 
     public static bool JobGetTsStationSetupPoint(IntRecordH setup, int index, ref SetupPointAccessor point, ref int shotCount)
     {

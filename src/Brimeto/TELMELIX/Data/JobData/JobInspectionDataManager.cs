@@ -214,6 +214,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 _pipeInspectionInfo[pline] = info;
             }
 
+            m_issueReport.BuildSyncPointTable(points);
             IGCUtilityRunPolyline activeRun;
             IGCUtilityObject activeObj;
             // If the last measured point cannot be traced to an object in a run, the active run
@@ -223,7 +224,6 @@ namespace Brimeto.TELMELIX.Data.JobData
                 ActiveRunPolyline = activeRun;
                 ActiveObject = activeObj;
             }
-            m_issueReport.BuildSyncPointTable(points);
         }
 
         /// <summary>

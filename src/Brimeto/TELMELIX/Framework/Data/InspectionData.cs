@@ -22,11 +22,12 @@ namespace Brimeto.TELMELIX.Framework.Data
         }
 
         /// <summary>
-        /// Copies other with a different inspection point.
+        /// Copies other, linked to the design point it was measured for (the point whose
+        /// inspection id is other's JobDesignPointId).
         /// </summary>
-        public SyncDataPoint(SyncDataPoint other, IGCInspectionPoint point)
+        public SyncDataPoint(SyncDataPoint other, IGCInspectionPoint designPoint)
             : this(other.DesignObjId, other.JobDesignPointId, other.SyncId, other.ResultId, other.IssueId,
-                   point, other.DesignPoint, other.InspectionResultType)
+                   other.Point, designPoint, other.InspectionResultType)
         {
         }
 

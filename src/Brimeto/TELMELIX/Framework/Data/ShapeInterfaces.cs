@@ -26,7 +26,7 @@ namespace Brimeto.TELMELIX.Framework.Data
         Guid CriteriaCollectionGuid { get; }
     }
 
-    public interface IGCPolyline
+    public interface IGCPolyline : IGCShapeObject
     {
     }
 
@@ -41,7 +41,7 @@ namespace Brimeto.TELMELIX.Framework.Data
         IGCPoint Point2 { get; }
     }
 
-    public interface IGCLineSegment
+    public interface IGCLineSegment : IGCSegment
     {
     }
 
