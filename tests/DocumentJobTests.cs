@@ -274,6 +274,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
 
                 loaded = (GCJobPolyline)Assert.Single(Load(t.Doc).Polylines);
                 Assert.Equal("edge", loaded.ToString());
+                Assert.Equal(100.0, loaded[PolylineAttributes.StartStation]);
                 Assert.Equal(2, loaded.SegmentCount);
                 Assert.True(t.Doc.DeletePolyline(loaded));
                 t.Reopen();

@@ -164,7 +164,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
                 Assert.True(doc.SetAttributeValue((IGCShapeObject)points[i], PointAttributes.Name, "V" + i));
                 if (i > 0)
                 {
-                    line.AddSegment((IGCSegment)doc.CreateLineSegment(line, points[i - 1], points[i], false));
+                    line.AddSegment(doc.CreateLineSegment(line, points[i - 1], points[i], false));
                 }
             }
             return line;
@@ -200,7 +200,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         }
 
         // Opens the job again, loads its points and hands them with the design to the inspection
-        // data manager; the named points are handed in as being reinspected. The pipe is made active.
+        // data manager; the named points are handed in as being reinspected.
         public static List<IGCPoint> Init(TestJob job, TestDesign design, params string[] reinspected)
         {
             job.Reopen();
@@ -216,12 +216,6 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
                 manager.AddUtilityNode(design.Node);
             }
             manager.InitRunObjects(points);
-            if (design != null)
-            {
-                // The user picks the pipe to work on.
-                manager.ActiveRunPolyline = design.Run;
-                manager.ActiveObject = design.Pipe;
-            }
             return points;
         }
 

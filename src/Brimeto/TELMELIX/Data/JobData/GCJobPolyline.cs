@@ -56,7 +56,7 @@ namespace Brimeto.TELMELIX.Data.JobData
 		{
 			get
 			{
-				double result = 0.0;
+				double result = this.record.adz;
 				return result;
 			}
 		}
