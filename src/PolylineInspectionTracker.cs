@@ -259,7 +259,7 @@ internal class PolylineInspectionTracker
         // origin 0 and length 50 a point at station 50 lands in the first section rather than the
         // second.
         int index = (int)((station - m_VisiblePipeline.StationOrigin) / m_utilityLength);
-        if (station == m_utilityLength)
+        if (station - m_VisiblePipeline.StationOrigin == m_utilityLength)
         {
             index = 0;
         }

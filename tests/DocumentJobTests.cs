@@ -450,6 +450,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
                 string data = Path.Combine(t.Folder, "traverse.json"), newJob = Path.Combine(t.Folder, "new.spj");
                 Assert.True(t.Doc.ExtractTraverseDataToJsonFiles(data, Path.Combine(t.Folder, "schema.json")));
                 Assert.True(new GCJobDocument().GenerateTraverseSpjFileFromJsonFile(data, t.FileName, newJob));
+                Assert.True(new GCJobDocument().GenerateTraverseSpjFileFromJsonFile(data, null, Path.Combine(t.Folder, "noref.spj")));
 
                 GCJobDocument doc = new GCJobDocument();
                 Assert.True(doc.OpenDocument(newJob, false));
@@ -512,13 +513,16 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
                 t.Doc.CreatePoint(new NLLocation(2, 0, 0));
                 Assert.True(t.Doc.SetAttributeValue(t.AddPoint("DEV", 3, 0, 0), PointAttributes.DataGroup, jobDataGroup.devSpecific));
                 Assert.True(t.Doc.SetAttributeValue(t.AddPoint("NOTE", 4, 0, 0), PointAttributes.DataGroup, jobDataGroup.annotation));
-                Assert.True(t.Doc.SavePolyline(MakePolyline(t.Doc, "", 0, a, b), false));
+                GCJobPolyline undescribed = MakePolyline(t.Doc, "", 0, a, b);
+                Assert.True(t.Doc.SavePolyline(undescribed, false));
                 Assert.True(t.Doc.SavePolyline(MakePolyline(t.Doc, "fence", 0, a, b), false));
                 t.Reopen();
 
                 ListStore store = Load(t.Doc);
                 Assert.Equal(new[] { "A", "B" }, store.Points.Select(p => p.Name).OrderBy(n => n));
                 Assert.Equal("fence", Assert.Single(store.Polylines).ToString());
+                // A skipped polyline's id is still taken, so a new polyline does not overwrite it.
+                Assert.True(((GCJobPolyline)t.Doc.CreatePolyline()).LineId > undescribed.LineId);
             }
         }
 

@@ -293,6 +293,15 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
                 PolylineInspectionTracker reversedTracker = new PolylineInspectionTracker(reversed.Pipe, reversed.Pipe.ConvertToPolySeg());
                 Assert.True(reversedTracker.IsAtPolylineEnd(new NLLocation(10, 0)));
                 Assert.False(reversedTracker.IsAtPolylineEnd(new NLLocation(110, 0)));
+
+                // A point one section length from a start station of 100 falls in that only section.
+                GCJobPolyline shortLine = Caller.Line(job.Doc, new NLLocation(0, 0, 0), new NLLocation(50, 0, 0));
+                Assert.True(job.Doc.SetAttributeValue(shortLine, PolylineAttributes.StartStation, 100.0));
+                TestPipe shortPipe = new TestPipe("Pipe-2", shortLine, 50, 0.5, false);
+                PolylineInspectionTracker shortTracker = new PolylineInspectionTracker(shortPipe, shortPipe.ConvertToPolySeg());
+                shortTracker.AddSyncPoint(new SyncDataPoint(shortPipe.ObjectGuid, shortPipe.ObjectGuid, Guid.NewGuid(), Guid.NewGuid(),
+                    Guid.Empty, job.AddPoint("G", 50, 0, 0), null, Pass));
+                Assert.Equal(new[] { InProgress }, Colors(shortTracker.ResultPolyline));
             }
         }
     }

@@ -428,15 +428,15 @@ namespace Brimeto.TELMELIX.Data.JobData
             {
                 ItemContainer polyEntry = pointRecords.Objects[i];
 
-                // Polylines without a description are skipped.
-                if (polyEntry.Header.aeb.Length == 0)
-                    continue;
-
                 GCJobPolyline pLine = new GCJobPolyline(this, polyEntry.Header.ady, polyEntry.Revision);
                 pLine.SetRecord(polyEntry.Header);
 
                 if (pLine.LineId > m_uObjIDCount)
                     m_uObjIDCount = pLine.LineId;
+
+                // Polylines without a description are skipped.
+                if (polyEntry.Header.aeb.Length == 0)
+                    continue;
 
                 GCJobPoint pGCFirstPoint = (GCJobPoint)attrRecords[polyEntry.Header.aea];
                 foreach (JobDataMarshaller.CountBuffer lineAttr in polyEntry.Items)
@@ -1405,7 +1405,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 {
                     loadedTSSetups = refSpjDocument.LoadActiveTraverseSetupRecords(0);
                 }
-                ITsSetupRecord refTSSetup = loadedTSSetups.First();
+                ITsSetupRecord refTSSetup = loadedTSSetups?.FirstOrDefault();
 
                 Dictionary<string, Brimeto.Notelib.NLLocation> designPoints = new Dictionary<string, Brimeto.Notelib.NLLocation>();
                 foreach (var cPoint in traverseSetupGroup.ControlPoints)
