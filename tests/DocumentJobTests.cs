@@ -513,9 +513,9 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
                 t.Doc.CreatePoint(new NLLocation(2, 0, 0));
                 Assert.True(t.Doc.SetAttributeValue(t.AddPoint("DEV", 3, 0, 0), PointAttributes.DataGroup, jobDataGroup.devSpecific));
                 Assert.True(t.Doc.SetAttributeValue(t.AddPoint("NOTE", 4, 0, 0), PointAttributes.DataGroup, jobDataGroup.annotation));
+                Assert.True(t.Doc.SavePolyline(MakePolyline(t.Doc, "fence", 0, a, b), false));
                 GCJobPolyline undescribed = MakePolyline(t.Doc, "", 0, a, b);
                 Assert.True(t.Doc.SavePolyline(undescribed, false));
-                Assert.True(t.Doc.SavePolyline(MakePolyline(t.Doc, "fence", 0, a, b), false));
                 t.Reopen();
 
                 ListStore store = Load(t.Doc);
