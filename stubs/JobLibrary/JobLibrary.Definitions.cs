@@ -186,7 +186,10 @@ internal static partial class JobDataMarshaller
         {
             return -1;
         }
-        AddItem(criteria.Value, new KeyValuePair<uint, BlockEntryBuffer>(collectionId, Unwrap<BlockEntryBuffer>(criterion.CopyTo)));
+        // A criterion's text keeps at most 128 characters.
+        BlockEntryBuffer entry = Unwrap<BlockEntryBuffer>(criterion.CopyTo);
+        entry.Title = (entry.Title.Length > 128) ? entry.Title.Substring(0, 128) : entry.Title;
+        AddItem(criteria.Value, new KeyValuePair<uint, BlockEntryBuffer>(collectionId, entry));
         return found.Count;
     }
 }
