@@ -8,7 +8,7 @@ using Brimeto.TELMELIX.Framework.Data;
 internal static partial class JobDataMarshaller
 {
     // A loaded list of the job: calls change Items, Save puts them into Target (the job's list).
-    internal sealed class StubListCopy<T>
+    internal sealed class StubListCopy<T> : StubCopy
     {
         public List<T> Target;
         public List<T> Items;
@@ -22,7 +22,7 @@ internal static partial class JobDataMarshaller
             return 0;
         }
         List<T> target = pick(job.Extras);
-        return NewHandle(new StubListCopy<T> { Target = target, Items = new List<T>(target) });
+        return NewHandle(new StubListCopy<T> { Job = job, Target = target, Items = new List<T>(target) });
     }
 
     private static bool SaveList<T>(DataSession session, int handle)
@@ -87,7 +87,7 @@ internal static partial class JobDataMarshaller
 
     public static bool JobGetLayerDefinitionTotalCount(IntRecordI layers, ref int count) { return CountOf(ItemsOf<RecordBuffer>(layers.Value), ref count); }
     public static bool JobSaveLayerDefinition(DataSession session, IntRecordI layers) { return SaveList<RecordBuffer>(session, layers.Value); }
-    public static bool JobUnloadLayerDefinition(DataSession session, ref IntRecordI layers) { return Discard<StubListCopy<RecordBuffer>>(session, ref layers.Value); }
+    public static bool JobUnloadLayerDefinition(DataSession session, ref IntRecordI layers) { return Unload<StubListCopy<RecordBuffer>>(session, ref layers.Value); }
 
     // The id of a definition is its index.
     public static bool JobGetLayerDefinitionByIndex(IntRecordI layers, int index, ref int id, ref LayerDefinition definition)
@@ -111,7 +111,7 @@ internal static partial class JobDataMarshaller
 
     public static bool JobGetLineStyleDefinitionTotalCount(IntRecordL lineStyles, ref int count) { return CountOf(ItemsOf<TableBuffer>(lineStyles.Value), ref count); }
     public static bool JobSaveLineStyleDefinition(DataSession session, IntRecordL lineStyles) { return SaveList<TableBuffer>(session, lineStyles.Value); }
-    public static bool JobUnloadLineStyleDefinition(DataSession session, ref IntRecordL lineStyles) { return Discard<StubListCopy<TableBuffer>>(session, ref lineStyles.Value); }
+    public static bool JobUnloadLineStyleDefinition(DataSession session, ref IntRecordL lineStyles) { return Unload<StubListCopy<TableBuffer>>(session, ref lineStyles.Value); }
 
     public static bool JobGetLineStyleDefinitionByIndex(IntRecordL lineStyles, int index, ref int id, ref LineStyleDefinition definition)
     {
@@ -134,7 +134,7 @@ internal static partial class JobDataMarshaller
     }
 
     public static bool JobSaveInspectionCriteriaCollections(DataSession session, InspectionCriteriaCollections collections) { return SaveList<ObjectReference>(session, collections.Value); }
-    public static bool JobUnloadInspectionCriteriaCollections(DataSession session, ref InspectionCriteriaCollections collections) { return Discard<StubListCopy<ObjectReference>>(session, ref collections.Value); }
+    public static bool JobUnloadInspectionCriteriaCollections(DataSession session, ref InspectionCriteriaCollections collections) { return Unload<StubListCopy<ObjectReference>>(session, ref collections.Value); }
 
     public static bool JobGetInspectionCriteriaCollectionTotalCount(InspectionCriteriaCollections collections, out int count)
     {
@@ -153,7 +153,7 @@ internal static partial class JobDataMarshaller
     }
 
     public static bool JobSaveInspectionCriterions(DataSession session, BlockSession criteria) { return SaveList<KeyValuePair<uint, BlockEntryBuffer>>(session, criteria.Value); }
-    public static bool JobUnloadInspectionCriterions(DataSession session, ref BlockSession criteria) { return Discard<StubListCopy<KeyValuePair<uint, BlockEntryBuffer>>>(session, ref criteria.Value); }
+    public static bool JobUnloadInspectionCriterions(DataSession session, ref BlockSession criteria) { return Unload<StubListCopy<KeyValuePair<uint, BlockEntryBuffer>>>(session, ref criteria.Value); }
 
     private static List<BlockEntryBuffer> CriteriaOf(BlockSession criteria, uint collectionId)
     {

@@ -9,7 +9,7 @@ using Brimeto.TELMELIX.Framework.Data;
 internal static partial class JobDataMarshaller
 {
     // A loaded setup: Set calls change Parts, Save puts them into Records[Index].
-    internal sealed class StubSetupCopy
+    internal sealed class StubSetupCopy : StubCopy
     {
         public List<Dictionary<string, JToken>> Records;
         public int Index;
@@ -57,24 +57,26 @@ internal static partial class JobDataMarshaller
         return (group >= 0 && group < job.Extras.TraverseGroups.Count) ? job.Extras.TraverseGroups[group.Value] : null;
     }
 
-    private static bool LoadSetup(List<Dictionary<string, JToken>> records, int index, ref IntRecordH setup)
+    private static bool LoadSetup(DataSession session, int? group, int index, ref IntRecordH setup)
     {
+        List<Dictionary<string, JToken>> records = Setups(session, group);
         if (records == null || index < 0 || index >= records.Count)
         {
             return false;
         }
-        setup.Value = NewHandle(new StubSetupCopy { Records = records, Index = index, Parts = new Dictionary<string, JToken>(records[index]) });
+        setup.Value = NewHandle(new StubSetupCopy { Job = JobOf(session), Records = records, Index = index, Parts = new Dictionary<string, JToken>(records[index]) });
         return true;
     }
 
-    private static bool AddSetup(List<Dictionary<string, JToken>> records, ref IntRecordH setup)
+    private static bool AddSetup(DataSession session, int? group, ref IntRecordH setup)
     {
+        List<Dictionary<string, JToken>> records = Setups(session, group);
         if (records == null)
         {
             return false;
         }
         records.Add(new Dictionary<string, JToken>());
-        return LoadSetup(records, records.Count - 1, ref setup);
+        return LoadSetup(session, group, records.Count - 1, ref setup);
     }
 
     private static bool CountOf<T>(List<T> items, ref int count)
@@ -98,23 +100,11 @@ internal static partial class JobDataMarshaller
         return true;
     }
 
-    // Releases a loaded record, list or session of the given kind.
-    private static bool Discard<T>(DataSession session, ref int handle) where T : class
-    {
-        if (JobOf(session) == null || HandleTarget<T>(handle) == null)
-        {
-            return false;
-        }
-        ReleaseHandle(handle);
-        handle = 0;
-        return true;
-    }
-
-    public static bool JobAddNewTsStationSetup(DataSession session, ref IntRecordH setup) { return AddSetup(Setups(session, null), ref setup); }
+    public static bool JobAddNewTsStationSetup(DataSession session, ref IntRecordH setup) { return AddSetup(session, null, ref setup); }
     public static bool JobGetTsStationSetupTotalCount(DataSession session, ref int count) { return CountOf(Setups(session, null), ref count); }
-    public static bool JobLoadTsStationSetupByIndex(DataSession session, int index, ref IntRecordH setup) { return LoadSetup(Setups(session, null), index, ref setup); }
+    public static bool JobLoadTsStationSetupByIndex(DataSession session, int index, ref IntRecordH setup) { return LoadSetup(session, null, index, ref setup); }
     public static bool JobSaveTsStationSetup(DataSession session, IntRecordH setup) { return SaveSetup(session, setup); }
-    public static bool JobUnloadTsStationSetup(DataSession session, ref IntRecordH setup) { return Discard<StubSetupCopy>(session, ref setup.Value); }
+    public static bool JobUnloadTsStationSetup(DataSession session, ref IntRecordH setup) { return Unload<StubSetupCopy>(session, ref setup.Value); }
 
     // Returns the index of the new group.
     public static int JobAddNumberOfTsTraverseSetupGroups(DataSession session)
@@ -134,11 +124,11 @@ internal static partial class JobDataMarshaller
         return (job == null) ? 0 : job.Extras.TraverseGroups.Count;
     }
 
-    public static bool JobAddNewTsTraverseSetup(DataSession session, ref IntRecordH setup, int group) { return AddSetup(Setups(session, group), ref setup); }
+    public static bool JobAddNewTsTraverseSetup(DataSession session, ref IntRecordH setup, int group) { return AddSetup(session, group, ref setup); }
     public static bool JobGetTsTraverseSetupTotalCount(DataSession session, int group, ref int count) { return CountOf(Setups(session, group), ref count); }
-    public static bool JobLoadTsTraverseSetupByIndex(DataSession session, int group, int index, ref IntRecordH setup) { return LoadSetup(Setups(session, group), index, ref setup); }
+    public static bool JobLoadTsTraverseSetupByIndex(DataSession session, int group, int index, ref IntRecordH setup) { return LoadSetup(session, group, index, ref setup); }
     public static bool JobSaveTsTraverseSetup(DataSession session, IntRecordH setup) { return SaveSetup(session, setup); }
-    public static bool JobUnloadTsTraverseSetup(DataSession session, ref IntRecordH setup) { return Discard<StubSetupCopy>(session, ref setup.Value); }
+    public static bool JobUnloadTsTraverseSetup(DataSession session, ref IntRecordH setup) { return Unload<StubSetupCopy>(session, ref setup.Value); }
 
     public static bool JobDeactivateTsTraverseSetup(IntRecordH setup) { return Put(setup, "Inactive", true); }
     public static bool JobIsTsTraverseSetupActive(IntRecordH setup) { return SetupParts(setup) != null && !SetupParts(setup).ContainsKey("Inactive"); }
