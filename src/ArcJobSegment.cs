@@ -25,7 +25,7 @@ internal class ArcJobSegment : JobPointSegment, IGCArcSegment
 	{
 		get
 		{
-		    return false;
+		    return (this.geometry.aey & 16) != 0;
 		}
 	}
 
@@ -46,7 +46,7 @@ internal class ArcJobSegment : JobPointSegment, IGCArcSegment
 
 	public override double DistanceFrom(NLLocation loc)
 	{
-		// Arc direction comes from Left, which always returns false here.
+		// Arc direction comes from Left, bit 16 of the stored segment type.
 		NLArcSegment nlarcSegment = new NLArcSegment(base.Point1.Location, this.radiusPoint, base.Point2.Location, this.Left, false, 0.0, 0.0);
 		return nlarcSegment.DistanceFrom(loc);
 	}

@@ -33,10 +33,10 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             return line;
         }
 
-        static IGCSegment Arc(GCJobPoint from, GCJobPoint to, double radiusX, double radiusY)
+        static IGCSegment Arc(GCJobPoint from, GCJobPoint to, double radiusX, double radiusY, bool left = false)
         {
             JobDataMarshaller.CountBuffer rec = new JobDataMarshaller.CountBuffer();
-            rec.aey = 2;
+            rec.aey = left ? 2 | 16 : 2;
             rec.aez = to.Name;
             rec.afb = radiusX;
             rec.afa = radiusY;
@@ -328,6 +328,27 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
 
                 ArcJobSegment arc = (ArcJobSegment)Arc(b, c, 30, 20);
                 Assert.Equal(20.0, arc.Radius, 9);
+            }
+        }
+
+        [Fact]
+        public void Job10_LeftTurningArcKeepsItsDirectionThroughLoadAndResave()
+        {
+            using (TestJob t = new TestJob())
+            {
+                GCJobPoint a = t.AddPoint("A", 0, 0, 0), b = t.AddPoint("B", 10, 0, 0), c = t.AddPoint("C", 20, 10, 0);
+                GCJobPolyline line = MakePolyline(t.Doc, "kerb", 50.0, a, b);
+                line.AddSegment(Arc(b, c, 10, 10, true));
+                Assert.True(t.Doc.SavePolyline(line, false));
+                for (int save = 0; save < 2; save++)
+                {
+                    t.Reopen();
+                    line = (GCJobPolyline)Assert.Single(Load(t.Doc).Polylines);
+                    Assert.True(((ArcJobSegment)line.GetSegment(1)).Left);
+                    Assert.Equal(60 + 5 * Math.PI, line.ConvertToPolySeg().EndStation, 9);
+                    Assert.Equal(1.0, line.DistanceFrom(new NLLocation(10 + 11 * Math.Sqrt(0.5), 10 - 11 * Math.Sqrt(0.5))), 9);
+                    Assert.True(t.Doc.SavePolyline(line, false));
+                }
             }
         }
 
