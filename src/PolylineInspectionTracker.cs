@@ -257,8 +257,8 @@ internal class PolylineInspectionTracker
 
         // A point exactly one section length from the origin is forced into bucket 0, so with
         // origin 0 and length 50 a point at station 50 lands in the first section rather than the
-        // second.
-        int index = (int)((station - m_VisiblePipeline.StationOrigin) / m_utilityLength);
+        // second. A point at the end station lands in the last section.
+        int index = Math.Min((int)((station - m_VisiblePipeline.StationOrigin) / m_utilityLength), m_SegmentReinspectionMappings.Count - 1);
         if (station - m_VisiblePipeline.StationOrigin == m_utilityLength)
         {
             index = 0;
@@ -330,8 +330,8 @@ internal class PolylineInspectionTracker
         double station = GetJobStationForLocation(location, out proj);
 
         // Same section arithmetic as AddSyncPoint but without the boundary adjustment, so a point
-        // exactly on a boundary maps to the later section.
-        int index = (int)((station - m_VisiblePipeline.StationOrigin) / m_utilityLength);
+        // exactly on a boundary maps to the later section; the end station stays in the last one.
+        int index = Math.Min((int)((station - m_VisiblePipeline.StationOrigin) / m_utilityLength), m_SegmentReinspectionMappings.Count - 1);
 
         // For a reversed line the route end is the first section, otherwise the last.
         if (m_utilityLine.IsReversed == false && index == m_SegmentReinspectionMappings.Count - 1)

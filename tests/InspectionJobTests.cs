@@ -76,7 +76,30 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
 
                 manager.Reset();
                 Assert.Empty(manager.GetRunInspectionSegmentPolylines(design.Run));
+                Assert.Empty(manager.GetRunInspectionNodePoints(design.Run));
                 Assert.Null(manager.ActivePolyline);
+            }
+        }
+
+        // Job 23: a pipe of two whole sections, measured at its end station.
+        [Fact]
+        public void PointAtTheEndOfAPipeOfWholeSectionsLandsInTheLastSection()
+        {
+            using (TestJob job = new TestJob())
+            {
+                TestDesign design = new TestDesign(job.Doc, 100, 50);
+                Guid pipe = design.Pipe.ObjectGuid;
+                Caller.Measure(job, "M1", 70, 0, pipe, Guid.NewGuid(), Pass, 1);
+                Caller.Init(job, design);
+                JobInspectionDataManager manager = Caller.Manager(job);
+
+                GCJobPoint end = Caller.Measure(job, "M2", 100, 0, pipe, Guid.NewGuid(), Pass, 2);
+                manager.AddInspectionPoint(pipe, new SyncDataPoint(pipe, pipe, Guid.NewGuid(), Guid.NewGuid(), Guid.Empty, end, null, Pass));
+                Assert.Equal(new[] { None, AllPassed }, Colors(manager.ActivePolyline));
+                Assert.True(manager.DoesMeasurementCompleteLastSegmentOfPipe(design.Pipe, new NLLocation(100, 0)));
+
+                Caller.Init(job, design);
+                Assert.Equal(new[] { None, AllPassed }, Colors(Caller.Manager(job).ActivePolyline));
             }
         }
 

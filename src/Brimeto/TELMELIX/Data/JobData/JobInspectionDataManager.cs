@@ -184,13 +184,10 @@ namespace Brimeto.TELMELIX.Data.JobData
             _UtilityNodes[node.ObjectGuid] = node;
         }
 
-        /// <summary>
-        /// _nodePointListDictionary is not cleared here, so node inspection points stay after a
-        /// Reset.
-        /// </summary>
         public void Reset()
         {
             _runPolylines.Clear();
+            _nodePointListDictionary.Clear();
             _UtilityPolylines.Clear();
             _guidProcessed.Clear();
             _UtilityNodes.Clear();
