@@ -213,7 +213,7 @@ internal static partial class JobDataMarshaller
             File.WriteAllText(fileName, JsonConvert.SerializeObject(job, Formatting.Indented, JsonSettings));
             return true;
         }
-        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException)
         {
             return false;
         }
