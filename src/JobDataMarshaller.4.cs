@@ -464,93 +464,54 @@ internal static partial class JobDataMarshaller
         }
     }
 
+    // JOB_DESIGN_POINT has no fields, so nothing is copied or released.
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct DesignPoint2
     {
-        public IntPtr wzPointName;
-        public double dDesignN;
-        public double dDesignE;
-        public double dDesignElv;
-
         public DesignPoint2(JOB_DESIGN_POINT source)
         {
-            wzPointName = ToNative(source.wzPointName);
-            dDesignN = source.dDesignN;
-            dDesignE = source.dDesignE;
-            dDesignElv = source.dDesignElv;
         }
 
         public void CopyTo(ref JOB_DESIGN_POINT target)
         {
-            target.wzPointName = FromNative(wzPointName);
-            target.dDesignN = dDesignN;
-            target.dDesignE = dDesignE;
-            target.dDesignElv = dDesignElv;
         }
 
         public void Free()
         {
-            FreeNative(ref wzPointName);
         }
     }
 
+    // JOB_REFERENCE_LINE_INFO has no fields, so nothing is copied or released.
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct ReferenceLineInfo2
     {
-        public IntPtr wzStartPointName;
-        public IntPtr wzEndPointName;
-        public double dStartStation;
-
         public ReferenceLineInfo2(JOB_REFERENCE_LINE_INFO source)
         {
-            wzStartPointName = ToNative(source.wzStartPointName);
-            wzEndPointName = ToNative(source.wzEndPointName);
-            dStartStation = source.dStartStation;
         }
 
         public void CopyTo(ref JOB_REFERENCE_LINE_INFO target)
         {
-            target.wzStartPointName = FromNative(wzStartPointName);
-            target.wzEndPointName = FromNative(wzEndPointName);
-            target.dStartStation = dStartStation;
         }
 
         public void Free()
         {
-            FreeNative(ref wzStartPointName);
-            FreeNative(ref wzEndPointName);
         }
     }
 
+    // JOB_RECEIVER_INFO has no fields, so nothing is copied or released.
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct GpsReceiverInfo
     {
-        public IntPtr wzModel;
-        public IntPtr wzSerialNumber;
-        public IntPtr wzFirmwareVersion;
-        public double dAntennaHeight;
-
         public GpsReceiverInfo(JOB_RECEIVER_INFO source)
         {
-            wzModel = ToNative(source.wzModel);
-            wzSerialNumber = ToNative(source.wzSerialNumber);
-            wzFirmwareVersion = ToNative(source.wzFirmwareVersion);
-            dAntennaHeight = source.dAntennaHeight;
         }
 
         public void CopyTo(ref JOB_RECEIVER_INFO target)
         {
-            target.wzModel = FromNative(wzModel);
-            target.wzSerialNumber = FromNative(wzSerialNumber);
-            target.wzFirmwareVersion = FromNative(wzFirmwareVersion);
-            target.dAntennaHeight = dAntennaHeight;
         }
 
         public void Free()
         {
-            FreeNative(ref wzModel);
-            FreeNative(ref wzSerialNumber);
-            FreeNative(ref wzFirmwareVersion);
         }
     }
 
@@ -612,22 +573,16 @@ internal static partial class JobDataMarshaller
         }
     }
 
+    // JOB_DESIGN_SURFACE_INFO has no fields, so nothing is copied or released.
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct DesignSurfaceInfo2
     {
-        public IntPtr wzSurfaceName;
-        public double dVerticalOffset;
-
         public DesignSurfaceInfo2(JOB_DESIGN_SURFACE_INFO source)
         {
-            wzSurfaceName = ToNative(source.wzSurfaceName);
-            dVerticalOffset = source.dVerticalOffset;
         }
 
         public void CopyTo(ref JOB_DESIGN_SURFACE_INFO target)
         {
-            target.wzSurfaceName = FromNative(wzSurfaceName);
-            target.dVerticalOffset = dVerticalOffset;
         }
     }
 
@@ -669,58 +624,37 @@ internal static partial class JobDataMarshaller
         }
     }
 
+    // JOB_STAKEOUT_REFPT has no fields, so nothing is copied or released.
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct StakeoutRefPoint
     {
-        public IntPtr wzPointName;
-        public double dN;
-        public double dE;
-        public double dElv;
-
         public StakeoutRefPoint(JOB_STAKEOUT_REFPT source)
         {
-            wzPointName = ToNative(source.wzPointName);
-            dN = source.dN;
-            dE = source.dE;
-            dElv = source.dElv;
         }
 
         public void CopyTo(ref JOB_STAKEOUT_REFPT target)
         {
-            target.wzPointName = FromNative(wzPointName);
-            target.dN = dN;
-            target.dE = dE;
-            target.dElv = dElv;
         }
 
         public void Free()
         {
-            FreeNative(ref wzPointName);
         }
     }
 
+    // JOB_ROADWAY_FEATURE has no fields, so nothing is copied or released.
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct RoadwayFeature
     {
-        public IntPtr wzRoadName;
-        public IntPtr wzFeatureName;
-
         public RoadwayFeature(JOB_ROADWAY_FEATURE source)
         {
-            wzRoadName = ToNative(source.wzRoadName);
-            wzFeatureName = ToNative(source.wzFeatureName);
         }
 
         public void CopyTo(ref JOB_ROADWAY_FEATURE target)
         {
-            target.wzRoadName = FromNative(wzRoadName);
-            target.wzFeatureName = FromNative(wzFeatureName);
         }
 
         public void Free()
         {
-            FreeNative(ref wzRoadName);
-            FreeNative(ref wzFeatureName);
         }
     }
 
@@ -907,25 +841,22 @@ internal static partial class JobDataMarshaller
     {
         public uint iCollectionId;
         public uint iCriterionId;
-        public IntPtr wzValue;
 
         public InspectionResult(JOB_INSPECTION_RESULT source)
         {
             iCollectionId = source.iCollectionId;
             iCriterionId = source.iCriterionId;
-            wzValue = ToNative(source.wzValue);
         }
 
         public void CopyTo(ref JOB_INSPECTION_RESULT target)
         {
             target.iCollectionId = iCollectionId;
             target.iCriterionId = iCriterionId;
-            target.wzValue = FromNative(wzValue);
         }
 
         public void Free()
         {
-            FreeNative(ref wzValue);
+            // No strings: nothing unmanaged to release.
         }
     }
 
@@ -1070,22 +1001,12 @@ internal static partial class JobDataMarshaller
         }
     }
 
+    // JOB_WORKORDER_INFO has no fields, so nothing is copied or released.
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct TsWorkOrderInfo
     {
-        public IntPtr wzName;
-        public IntPtr wzDescription;
-
-        public TsWorkOrderInfo(JOB_WORKORDER_INFO source)
-        {
-            wzName = ToNative(source.wzName);
-            wzDescription = ToNative(source.wzDescription);
-        }
-
         public void CopyTo(ref JOB_WORKORDER_INFO target)
         {
-            target.wzName = FromNative(wzName);
-            target.wzDescription = FromNative(wzDescription);
         }
     }
 }

@@ -287,7 +287,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         {
             using (TestJob t = new TestJob())
             {
-                GCJobPoint[] points = { t.AddPoint("A", 0, 0, 0), t.AddPoint("B", 5, 0, 0), t.AddPoint("C", 9, 0, 0) };
+                GCJobPoint[] points = { t.AddPoint("A", 0, 0, 0), t.AddPoint("B", 5, 0, 0), t.AddPoint("C", 9, 0, 0), t.AddPoint("D", 12, 0, 0) };
                 jobInspectionResultType[] results = { jobInspectionResultType.Pass, jobInspectionResultType.Pass, jobInspectionResultType.Failed };
                 for (int i = 0; i < 3; i++)
                 {
@@ -299,10 +299,12 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
                 t.Reopen();
 
                 ListStore store = Load(t.Doc);
-                Assert.Equal(new[] { "A", "B", "C" }, store.Points.Select(p => p.Name).OrderBy(n => n));
+                Assert.Equal(new[] { "A", "B", "C", "D" }, store.Points.Select(p => p.Name).OrderBy(n => n));
                 GCJobPolyline line = (GCJobPolyline)Assert.Single(store.Polylines);
                 Assert.Equal(System.Drawing.Color.Green, ((JobPointSegment)line.GetSegment(0)).SegmentColor);
                 Assert.Equal(System.Drawing.Color.Red, ((JobPointSegment)line.GetSegment(1)).SegmentColor);
+                // An end point without a result leaves the segment uncoloured.
+                Assert.Equal(System.Drawing.Color.Empty, ((JobPointSegment)line.GetSegment(2)).SegmentColor);
             }
         }
 

@@ -242,40 +242,6 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         }
 
         [Fact]
-        public void LineSegmentsAreColouredByTheResultsOfBothEndPoints()
-        {
-            using (TestJob job = new TestJob())
-            {
-                jobInspectionResultType?[] results = { Pass, Pass, Fail, null };
-                GCJobPolyline line = (GCJobPolyline)job.Doc.CreatePolyline();
-                job.Doc.SetAttributeValue(line, PolylineAttributes.Description, "Fence");
-                job.Doc.SetAttributeValue(line, PolylineAttributes.FirstPointName, "P0");
-                GCJobPoint previous = null;
-                for (int i = 0; i < results.Length; i++)
-                {
-                    GCJobPoint point = job.AddPoint("P" + i, 10 * i, 0, 0);
-                    if (results[i] != null)
-                    {
-                        job.Doc.SetAttributeValue(point, PointAttributes.InspectionResultGroup,
-                            new JOB_INSPECTION_RESULT_GROUP { eInspectionResult = results[i].Value, gSyncId = Guid.NewGuid() });
-                    }
-                    if (previous != null)
-                    {
-                        line.AddSegment(job.Doc.CreateLineSegment(line, previous, point, false));
-                    }
-                    previous = point;
-                }
-                Assert.True(job.Doc.SavePolyline(line, false));
-                job.Reopen();
-                ListStore store = new ListStore();
-                Assert.True(job.Doc.LoadShapeObjects(store, null));
-
-                Assert.Equal(new[] { Color.Green, Color.Red, Color.Empty },
-                             Colors(((GCJobPolyline)store.Polylines.Single()).ConvertToPolySeg()));
-            }
-        }
-
-        [Fact]
         public void TrackerSectionsBoundariesAndColours()
         {
             using (TestJob job = new TestJob())

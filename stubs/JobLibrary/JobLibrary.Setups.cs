@@ -191,15 +191,11 @@ internal static partial class JobDataMarshaller
 
     public static bool JobSetTsWorkOrderInfo(IntRecordH setup, ref JOB_WORKORDER_INFO info) { return Put(setup, "WorkOrder", info); }
 
+    // The work order record has no fields, so only its presence is told.
     public static bool JobGetTsWorkOrderInfo(IntRecordH setup, ref TsWorkOrderInfo info)
     {
         JOB_WORKORDER_INFO record = default(JOB_WORKORDER_INFO);
-        if (!Take(setup, "WorkOrder", ref record))
-        {
-            return false;
-        }
-        info = new TsWorkOrderInfo(record);
-        return true;
+        return Take(setup, "WorkOrder", ref record);
     }
 
     public static bool JobSetTsStationOperatorInfo(IntRecordH setup, ref JOB_OPERATOR_INFO info) { return Put(setup, "Operator", info); }

@@ -7,8 +7,7 @@ namespace Brimeto.TELMELIX.Framework.Data
     public enum FXLFILE_FEATURE
     {
         Point,
-        Line,
-        Polygon
+        Line
     }
 
     public class FxlCodeProperty

@@ -91,16 +91,10 @@ namespace Brimeto.TELMELIX.Framework.Data
 
     public struct JOB_DESIGN_POINT
     {
-        public string wzPointName;
-        public double dDesignN;
-        public double dDesignE;
-        public double dDesignElv;
     }
 
     public struct JOB_DESIGN_SURFACE_INFO
     {
-        public string wzSurfaceName;
-        public double dVerticalOffset;
     }
 
     public struct JOB_DRTARGET_OFFSET
@@ -140,7 +134,6 @@ namespace Brimeto.TELMELIX.Framework.Data
     {
         public uint iCollectionId;
         public uint iCriterionId;
-        public string wzValue;
     }
 
     public struct JOB_INSPECTION_RESULT_GROUP
@@ -207,17 +200,10 @@ namespace Brimeto.TELMELIX.Framework.Data
 
     public struct JOB_RECEIVER_INFO
     {
-        public string wzModel;
-        public string wzSerialNumber;
-        public string wzFirmwareVersion;
-        public double dAntennaHeight;
     }
 
     public struct JOB_REFERENCE_LINE_INFO
     {
-        public string wzStartPointName;
-        public string wzEndPointName;
-        public double dStartStation;
     }
 
     public struct JOB_REPETITION_SHOT
@@ -234,8 +220,6 @@ namespace Brimeto.TELMELIX.Framework.Data
 
     public struct JOB_ROADWAY_FEATURE
     {
-        public string wzRoadName;
-        public string wzFeatureName;
     }
 
     public struct JOB_STAKEOUT_HINGEPT
@@ -244,10 +228,6 @@ namespace Brimeto.TELMELIX.Framework.Data
 
     public struct JOB_STAKEOUT_REFPT
     {
-        public string wzPointName;
-        public double dN;
-        public double dE;
-        public double dElv;
     }
 
     public struct JOB_STATIONOFFSET
@@ -351,10 +331,7 @@ namespace Brimeto.TELMELIX.Framework.Data
         public Guid gProject;
     }
 
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct JOB_WORKORDER_INFO
     {
-        public string wzName;
-        public string wzDescription;
     }
 }
