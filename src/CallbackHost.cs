@@ -32,8 +32,8 @@ internal class CallbackHost {
 			varSurveyConfigWdg = new JobDataMarshaller.RecordEndCallback(HandleRecordEnd);
 			JobDataMarshaller.JobAddReadRecordCallbackFunctions(VarInterface, varHandlePersonnel, varSmartStatus, varSurveyConfigWdg, null, null, callbacks.Context);
 			result = JobDataMarshaller.JobReadFile(VarInterface);
-			JobDataMarshaller.JobRemoveReadRecordCallbackFunctions(VarInterface, varHandlePersonnel, varSmartStatus, varSurveyConfigWdg, null, null, callbacks.Context);
 		} finally {
+			JobDataMarshaller.JobRemoveReadRecordCallbackFunctions(VarInterface, varHandlePersonnel, varSmartStatus, varSurveyConfigWdg, null, null, callbacks.Context);
 			if (handle.IsAllocated) {
 				handle.Free();
 			}

@@ -267,7 +267,8 @@ internal class JobFileIssueReport : IJobFileIssueReport
             {
                 resultId = (JOB_LINKED_RESULT_ID)resultObj;
                 inspectionID = resultId.gInspectionID;
-                if (!GetDesignPointForLinkedPointAnyResult(mapCurrSyncIdToInspecPoints[inspectionID][0].Point, out resultGroup))
+                if (!mapCurrSyncIdToInspecPoints.ContainsKey(inspectionID) ||
+                    !GetDesignPointForLinkedPointAnyResult(mapCurrSyncIdToInspecPoints[inspectionID][0].Point, out resultGroup))
                 {
                     return;
                 }
@@ -598,6 +599,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
         {
             if (issue.bSentToServer)
             {
+                JobDataMarshaller.JobUnloadPointRecord(dataSession, ref session);
                 return false;
             }
         }
@@ -622,6 +624,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
         JOB_INSPECTION_RESULT_ISSUE issue = default(JOB_INSPECTION_RESULT_ISSUE);
         if (!JobDataMarshaller.TryReadInspectionIssue(session, ref issue))
         {
+            JobDataMarshaller.JobUnloadPointRecord(dataSession, ref session);
             return false;
         }
 
@@ -650,6 +653,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
         photoCount++;
         if (!JobDataMarshaller.JobSetPointInspectionResultIssuePhotoCount(session, photoCount))
         {
+            JobDataMarshaller.JobUnloadPointRecord(dataSession, ref session);
             return false;
         }
 
@@ -1043,8 +1047,6 @@ internal class JobFileIssueReport : IJobFileIssueReport
             }
             item.IssueID = inspectionResultIssue.gIssueId;
         }
-
-        AppendNewLine(content, SCS900Strings.Lbl_Results.ToString() + ":");
 
         resultObj = attributes[PointAttributes.InspectionCritieraResults];
         if (resultObj != null)

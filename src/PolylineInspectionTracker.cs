@@ -593,8 +593,8 @@ internal class PolylineInspectionTracker
 
         /// <summary>
         /// Priority is reinspection, then failed, then the count of passed points: none leaves not
-        /// inspected, one means in progress, two or more means all passed. The breaks only leave
-        /// the inner loop, so a later station can still override the colour.
+        /// inspected, one means in progress, two or more means all passed. A reinspection point at
+        /// any station wins over a failed one, in whichever order they come.
         /// </summary>
         private void UpdateInspectionSegmentColors()
         {
@@ -611,10 +611,10 @@ internal class PolylineInspectionTracker
                         segmentColor = PipeInspectionColors.RE_INSPECTION_COLOR;
                         break;
                     }
-                    if (inspectionResultType == jobInspectionResultType.Failed)
+                    if (inspectionResultType == jobInspectionResultType.Failed &&
+                        segmentColor != PipeInspectionColors.RE_INSPECTION_COLOR)
                     {
                         segmentColor = PipeInspectionColors.FAILED_COLOR;
-                        break;
                     }
                     if (inspectionResultType == jobInspectionResultType.Passed)
                     {

@@ -214,6 +214,8 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
                 GCJobPoint f = t.AddPoint("F", 0, 0, 0);
                 Assert.True(t.Doc.SetAttributeValue(f, PointAttributes.DataGroup, jobDataGroup.gFeature));
                 GCJobPoint m = t.AddPoint("M", 1, 1, 1);
+                Assert.True(t.Doc.SetAttributeValue(m, PointAttributes.DataGroup, jobDataGroup.gInspectionMeasured));
+                Assert.Equal(Guid.Empty, m.DesignGuid);
                 JOB_INSPECTION_ID id = new JOB_INSPECTION_ID();
                 id.gInspectionID = inspection;
                 JOB_VCL_OBJ_REF vcl = new JOB_VCL_OBJ_REF();
@@ -474,6 +476,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
                 Assert.True(t.Doc.ExtractTraverseDataToJsonFiles(data, Path.Combine(t.Folder, "schema.json")));
                 Assert.True(new GCJobDocument().GenerateTraverseSpjFileFromJsonFile(data, t.FileName, newJob));
                 Assert.True(new GCJobDocument().GenerateTraverseSpjFileFromJsonFile(data, null, Path.Combine(t.Folder, "noref.spj")));
+                Assert.False(new GCJobDocument().GenerateTraverseSpjFileFromJsonFile(data, null, Path.Combine(t.Folder, "no-folder", "new.spj")));
 
                 GCJobDocument doc = new GCJobDocument();
                 Assert.True(doc.OpenDocument(newJob, false));

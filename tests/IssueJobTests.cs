@@ -137,6 +137,11 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
                 Caller.Measure(job, "P", 20, 0, Guid.NewGuid(), Guid.NewGuid(), Pass, 2);
                 MarkSent(job, Caller.Measure(job, "R1", 30, 0, reinspected, sync, Fail, 3), Guid.NewGuid());
                 Caller.Measure(job, "R2", 30, 0, reinspected, sync, Pass, 4);
+                // A linked point of an inspection that was never measured is left out of the sync table.
+                ShapeAttributeMap linked = new ShapeAttributeMap();
+                linked[PointAttributes.DataGroup] = jobDataGroup.gInspectionMeasured;
+                linked[PointAttributes.LinkedResultID] = new JOB_LINKED_RESULT_ID { gInspectionID = Guid.NewGuid() };
+                Assert.True(job.Doc.SetAttributeValues(job.AddPoint("L", 50, 0, 0), linked));
                 List<IGCPoint> points = Caller.Init(job, null);
                 JobInspectionDataManager manager = Caller.Manager(job);
 

@@ -272,6 +272,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                                     Notelib.Units.GridCoordinate.USLL83Ft) == false)
                 {
                     // To save the default settings.
+                    JobDataMarshaller.JobClose(ref m_pJobObject);
                     return false;
                 }
             }
@@ -864,7 +865,11 @@ namespace Brimeto.TELMELIX.Data.JobData
                 JobDataMarshaller.IntRecordH record = new JobDataMarshaller.IntRecordH();
 
                 if (JobDataMarshaller.JobLoadTsTraverseSetupByIndex(m_pJobObject, iSetupGroup, loopndx, ref record) == false)
+                {
+                    foreach (ITsSetupRecord loaded in tsSetupRecords.Values)
+                        loaded.UnloadTsSetup();
                     return null;
+                }
 
                 if (JobDataMarshaller.JobIsTsTraverseSetupActive(record)) // Active ts setup record
                 {
@@ -874,6 +879,8 @@ namespace Brimeto.TELMELIX.Data.JobData
                     else
                         tsSetupRecords[loopndx] = new IndexedTsSetupRecord(this.m_pJobObject, loopndx, record);
                 }
+                else
+                    JobDataMarshaller.JobUnloadTsTraverseSetup(m_pJobObject, ref record);
             }
 
             List<ITsSetupRecord> newSetRecords = new List<ITsSetupRecord>();
@@ -1071,7 +1078,8 @@ namespace Brimeto.TELMELIX.Data.JobData
         {
             collecitonGuid = Guid.Empty;
             JobDataMarshaller.ObjectReference js = new JobDataMarshaller.ObjectReference();
-            m_pJobObjectWrapper.TryGetRecord(iCollectionId, out js);
+            if (!m_pJobObjectWrapper.TryGetRecord(iCollectionId, out js))
+                return false;
 
             collecitonGuid = js.Object.gObject;
             return true;
@@ -1371,14 +1379,7 @@ namespace Brimeto.TELMELIX.Data.JobData
         {
             GCJobDocument refSpjDocument = null;
 
-            // get a reference to the control points
-            if (refSpjFile != null)
-            {
-                refSpjDocument = new GCJobDocument();  // create a job document object
-                bool fileOpened = refSpjDocument.OpenDocument(refSpjFile, false);
-                refSpjDocument.LoadShapeObjects(null, null);
-            }
-
+            // The data is read before any job is opened, so a file that does not read leaves none open.
             Json_TraverseSetupGroup traverseSetupGroup = null;
             using (System.IO.StreamReader dataStreamReader = new System.IO.StreamReader(jsonDataFile))
             {
@@ -1386,9 +1387,23 @@ namespace Brimeto.TELMELIX.Data.JobData
                 traverseSetupGroup = Newtonsoft.Json.JsonConvert.DeserializeObject<Json_TraverseSetupGroup>(jsondata);
             }
 
-            OpenDocument(newSpjFile, false);
+            // get a reference to the control points; OpenDocument would create a missing reference job
+            if (refSpjFile != null)
+            {
+                if (!System.IO.File.Exists(refSpjFile))
+                    return false;
+                refSpjDocument = new GCJobDocument();  // create a job document object
+                bool fileOpened = refSpjDocument.OpenDocument(refSpjFile, false);
+                if (!fileOpened)
+                    return false;
+                refSpjDocument.LoadShapeObjects(null, null);
+            }
+
             try
             {
+                if (!OpenDocument(newSpjFile, false))
+                    return false;
+
                 Notelib.Units.SurveyUnits eSurveyUnits = Notelib.Units.SurveyUnits.USSurveyFeet;
                 Notelib.Units.AngleUnits eAngleUnits = Notelib.Units.AngleUnits.AngleDms;
                 Notelib.Units.StationFormats eStationFormats = Notelib.Units.StationFormats.StationPlus2d;

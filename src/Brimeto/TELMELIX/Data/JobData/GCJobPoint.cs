@@ -254,7 +254,11 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     return Guid.Empty;
                 }
                 JOB_VCL_OBJ_REF dRef = new JOB_VCL_OBJ_REF();
-                dRef = ((JOB_VCL_OBJ_REF)(this[PointAttributes.VclDesignRef]));
+                // As for InspectionGuid, a record without a design reference gives Guid.Empty.
+                object refValue = this[PointAttributes.VclDesignRef];
+                if (refValue != null) {
+                    dRef = ((JOB_VCL_OBJ_REF)(refValue));
+                }
                 return dRef.gObject;
             }
         }

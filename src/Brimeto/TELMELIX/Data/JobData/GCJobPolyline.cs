@@ -79,6 +79,11 @@ namespace Brimeto.TELMELIX.Data.JobData
 		public void RemoveSegmentAt(int at)
 		{
 			this.segments.RemoveAt(at);
+			// The boundary is built again from the segments that are left, as AddSegment builds it.
+			List<JobPointSegment> remaining = new List<JobPointSegment>(this.segments);
+			this.RemoveAllSegments();
+			foreach (JobPointSegment segment in remaining)
+				this.AddSegment(segment);
 		}
 
 		public NLLocation PointOfBeginning
