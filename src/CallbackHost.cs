@@ -5,35 +5,35 @@ using System.Runtime.InteropServices;
 internal class CallbackHost {
 	private JobDataMarshaller.CallbackTable callbacks;
 
-	public int ChangeCount;
+	public int SegmentCount;
 
 	public List<JobDataMarshaller.ProjectHandle> Records = new List<JobDataMarshaller.ProjectHandle>();
 	public Dictionary<uint, JobDataMarshaller.ProjectHandle> RecordsById = new Dictionary<uint, JobDataMarshaller.ProjectHandle>();
 	public Dictionary<uint, ItemContainer> ObjectsByKey = new Dictionary<uint, ItemContainer>();
 	public List<ItemContainer> Objects = new List<ItemContainer>();
 	public CallbackHost() {
-		callbacks.OnProgress = new JobDataMarshaller.PrimaryCallback(HandlePrimaryRecord);
-		callbacks.OnStart = new JobDataMarshaller.RecordDataCallback(HandleRecordData);
-		callbacks.OnStop = new JobDataMarshaller.RecordEndCallback(HandleRecordEnd);
+		callbacks.OnPointRecord = new JobDataMarshaller.PrimaryCallback(HandlePointRecord);
+		callbacks.OnPolylineHeader = new JobDataMarshaller.RecordDataCallback(HandlePolylineHeader);
+		callbacks.OnPolylineSegment = new JobDataMarshaller.RecordEndCallback(HandlePolylineSegment);
 		callbacks.OnError = null;
 		callbacks.OnComplete = null;
 	}
 
-	public bool Install(JobDataMarshaller.DataSession VarInterface) {
-		JobDataMarshaller.PrimaryCallback varHandlePersonnel = default(JobDataMarshaller.PrimaryCallback);
-		JobDataMarshaller.RecordDataCallback varSmartStatus = default(JobDataMarshaller.RecordDataCallback);
-		JobDataMarshaller.RecordEndCallback varSurveyConfigWdg = default(JobDataMarshaller.RecordEndCallback);
+	public bool Install(JobDataMarshaller.DataSession session) {
+		JobDataMarshaller.PrimaryCallback pointCallback = default(JobDataMarshaller.PrimaryCallback);
+		JobDataMarshaller.RecordDataCallback headerCallback = default(JobDataMarshaller.RecordDataCallback);
+		JobDataMarshaller.RecordEndCallback segmentCallback = default(JobDataMarshaller.RecordEndCallback);
 		bool result = false;
 		GCHandle handle = GCHandle.Alloc(this);
 		try {
 			callbacks.Context = (IntPtr)handle;
-			varHandlePersonnel = new JobDataMarshaller.PrimaryCallback(HandlePrimaryRecord);
-			varSmartStatus = new JobDataMarshaller.RecordDataCallback(HandleRecordData);
-			varSurveyConfigWdg = new JobDataMarshaller.RecordEndCallback(HandleRecordEnd);
-			JobDataMarshaller.JobAddReadRecordCallbackFunctions(VarInterface, varHandlePersonnel, varSmartStatus, varSurveyConfigWdg, null, null, callbacks.Context);
-			result = JobDataMarshaller.JobReadFile(VarInterface);
+			pointCallback = new JobDataMarshaller.PrimaryCallback(HandlePointRecord);
+			headerCallback = new JobDataMarshaller.RecordDataCallback(HandlePolylineHeader);
+			segmentCallback = new JobDataMarshaller.RecordEndCallback(HandlePolylineSegment);
+			JobDataMarshaller.JobAddReadRecordCallbackFunctions(session, pointCallback, headerCallback, segmentCallback, null, null, callbacks.Context);
+			result = JobDataMarshaller.JobReadFile(session);
 		} finally {
-			JobDataMarshaller.JobRemoveReadRecordCallbackFunctions(VarInterface, varHandlePersonnel, varSmartStatus, varSurveyConfigWdg, null, null, callbacks.Context);
+			JobDataMarshaller.JobRemoveReadRecordCallbackFunctions(session, pointCallback, headerCallback, segmentCallback, null, null, callbacks.Context);
 			if (handle.IsAllocated) {
 				handle.Free();
 			}
@@ -41,65 +41,56 @@ internal class CallbackHost {
 		return result;
 	}
 
-	private static void HandlePrimaryRecord(uint VarIDPersonnel, IntPtr VarPersonnelStruct, IntPtr AdditionalMetaData) {
-		CallbackHost hh = default(CallbackHost);
-		JobDataMarshaller.PartWrapper axmd = default(JobDataMarshaller.PartWrapper);
-		JobDataMarshaller.ProjectHandle ethmd = default(JobDataMarshaller.ProjectHandle);
-		if (AdditionalMetaData != IntPtr.Zero) {
-			hh = (CallbackHost)((GCHandle)AdditionalMetaData).Target;
-			axmd = (JobDataMarshaller.PartWrapper)Marshal.PtrToStructure(VarPersonnelStruct, typeof(JobDataMarshaller.PartWrapper));
-			ethmd = new JobDataMarshaller.ProjectHandle();
-			axmd.CopyTo(ref ethmd);
-			hh.AddRecord(VarIDPersonnel, ref ethmd);
+	private static void HandlePointRecord(uint recordId, IntPtr record, IntPtr context) {
+		if (context != IntPtr.Zero) {
+			CallbackHost host = (CallbackHost)((GCHandle)context).Target;
+			JobDataMarshaller.PartWrapper wrapper = (JobDataMarshaller.PartWrapper)Marshal.PtrToStructure(record, typeof(JobDataMarshaller.PartWrapper));
+			JobDataMarshaller.ProjectHandle point = new JobDataMarshaller.ProjectHandle();
+			wrapper.CopyTo(ref point);
+			host.AddPoint(recordId, ref point);
 		}
 	}
 
-	private static void HandleRecordData(uint VarIDPersonnel, IntPtr VarPersonnelStruct, IntPtr AdditionalMetaData) {
-		CallbackHost hh = default(CallbackHost);
-		JobDataMarshaller.BlockAccessor axmd = default(JobDataMarshaller.BlockAccessor);
-		JobDataMarshaller.BlockBuffer axsi = default(JobDataMarshaller.BlockBuffer);
-		if (AdditionalMetaData != IntPtr.Zero) {
-			hh = (CallbackHost)((GCHandle)AdditionalMetaData).Target;
-			axmd = (JobDataMarshaller.BlockAccessor)Marshal.PtrToStructure(VarPersonnelStruct, typeof(JobDataMarshaller.BlockAccessor));
-			axsi = default(JobDataMarshaller.BlockBuffer);
-			axmd.CopyTo(ref axsi);
-			hh.AddObject(VarIDPersonnel, ref axsi);
+	private static void HandlePolylineHeader(uint recordId, IntPtr record, IntPtr context) {
+		if (context != IntPtr.Zero) {
+			CallbackHost host = (CallbackHost)((GCHandle)context).Target;
+			JobDataMarshaller.BlockAccessor accessor = (JobDataMarshaller.BlockAccessor)Marshal.PtrToStructure(record, typeof(JobDataMarshaller.BlockAccessor));
+			JobDataMarshaller.BlockBuffer header = default(JobDataMarshaller.BlockBuffer);
+			accessor.CopyTo(ref header);
+			host.AddPolyline(recordId, ref header);
 		}
 	}
 
-	private static void HandleRecordEnd(uint VarIDPersonnel, IntPtr VarPersonnelStruct, IntPtr AdditionalMetaData) {
-		CallbackHost hh = default(CallbackHost);
-		JobDataMarshaller.CountAccessor axmd = default(JobDataMarshaller.CountAccessor);
-		JobDataMarshaller.CountBuffer axsi = default(JobDataMarshaller.CountBuffer);
-		if (AdditionalMetaData != IntPtr.Zero) {
-			hh = (CallbackHost)((GCHandle)AdditionalMetaData).Target;
-			axmd = (JobDataMarshaller.CountAccessor)Marshal.PtrToStructure(VarPersonnelStruct, typeof(JobDataMarshaller.CountAccessor));
-			axsi = default(JobDataMarshaller.CountBuffer);
-			axmd.CopyTo(ref axsi);
-			hh.AddItemToObject(VarIDPersonnel, ref axsi);
+	private static void HandlePolylineSegment(uint recordId, IntPtr record, IntPtr context) {
+		if (context != IntPtr.Zero) {
+			CallbackHost host = (CallbackHost)((GCHandle)context).Target;
+			JobDataMarshaller.CountAccessor accessor = (JobDataMarshaller.CountAccessor)Marshal.PtrToStructure(record, typeof(JobDataMarshaller.CountAccessor));
+			JobDataMarshaller.CountBuffer segment = default(JobDataMarshaller.CountBuffer);
+			accessor.CopyTo(ref segment);
+			host.AddSegment(recordId, ref segment);
 		}
 	}
 
-	private void AddRecord(uint VarIDPersonnel, ref JobDataMarshaller.ProjectHandle ethmd) {
-		JobDataMarshaller.ProjectHandle ethmd2 = new JobDataMarshaller.ProjectHandle(ethmd);
-		Records.Add(ethmd2);
-		RecordsById.Add(VarIDPersonnel, ethmd2);
+	private void AddPoint(uint recordId, ref JobDataMarshaller.ProjectHandle point) {
+		JobDataMarshaller.ProjectHandle copy = new JobDataMarshaller.ProjectHandle(point);
+		Records.Add(copy);
+		RecordsById.Add(recordId, copy);
 	}
 
-	private void AddObject(uint VarIDPersonnel, ref JobDataMarshaller.BlockBuffer axsi) {
-		ItemContainer ethmd = new ItemContainer(VarIDPersonnel, axsi);
-		Objects.Add(ethmd);
-		ObjectsByKey.Add(axsi.ady, ethmd);
+	private void AddPolyline(uint recordId, ref JobDataMarshaller.BlockBuffer header) {
+		ItemContainer polyline = new ItemContainer(recordId, header);
+		Objects.Add(polyline);
+		ObjectsByKey.Add(header.ady, polyline);
 	}
 
-	private void AddItemToObject(uint VarIDPersonnel, ref JobDataMarshaller.CountBuffer axsi) {
+	private void AddSegment(uint recordId, ref JobDataMarshaller.CountBuffer segment) {
 		ItemContainer item = null;
-		if (ObjectsByKey.ContainsKey(axsi.aex)) {
-			item = ObjectsByKey[axsi.aex];
+		if (ObjectsByKey.ContainsKey(segment.aex)) {
+			item = ObjectsByKey[segment.aex];
 		}
 		if (item != null) {
-			item.AddItem(axsi);
+			item.AddItem(segment);
 		}
-		ChangeCount++;
+		SegmentCount++;
 	}
 }

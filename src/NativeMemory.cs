@@ -12,16 +12,14 @@ internal class NativeMemory
 
 	public const uint LocalMoveableFlag = 2U;
 
-	public const uint LocalFlag128 = 128U;
+	public const uint LocalModifyFlag = 128U;
 
-	// AllocateMemory
-	[DllImport("kernel32.dll", EntryPoint = "LocalAlloc")]
-	public static extern IntPtr LocalAlloc(uint p0, uint p1);
+	[DllImport(KernelLibraryName, EntryPoint = "LocalAlloc")]
+	public static extern IntPtr LocalAlloc(uint flags, uint bytes);
 
-	// FreeMemory
-	[DllImport("kernel32.dll", EntryPoint = "LocalFree")]
-	public static extern IntPtr LocalFree(IntPtr p0);
+	[DllImport(KernelLibraryName, EntryPoint = "LocalFree")]
+	public static extern IntPtr LocalFree(IntPtr memory);
 
-	[DllImport("kernel32.dll", EntryPoint = "LocalReAlloc")]
-	public static extern IntPtr LocalReAlloc(IntPtr p0, uint p1, uint p2);
+	[DllImport(KernelLibraryName, EntryPoint = "LocalReAlloc")]
+	public static extern IntPtr LocalReAlloc(IntPtr memory, uint bytes, uint flags);
 }

@@ -284,7 +284,7 @@ internal static partial class JobDataMarshaller
         {
             return false;
         }
-        open.Callbacks = new CallbackTable { OnProgress = point, OnStart = header, OnStop = segment, OnError = fourth, OnComplete = fifth, Context = context };
+        open.Callbacks = new CallbackTable { OnPointRecord = point, OnPolylineHeader = header, OnPolylineSegment = segment, OnError = fourth, OnComplete = fifth, Context = context };
         return true;
     }
 
@@ -310,7 +310,7 @@ internal static partial class JobDataMarshaller
         CallbackTable calls = open.Callbacks;
         foreach (KeyValuePair<uint, StubPoint> point in open.Job.Points)
         {
-            Emit(new PartWrapper(point.Value.Record), record => calls.OnProgress?.Invoke(point.Key, record, calls.Context));
+            Emit(new PartWrapper(point.Value.Record), record => calls.OnPointRecord?.Invoke(point.Key, record, calls.Context));
         }
         foreach (KeyValuePair<uint, StubPolyline> line in open.Job.Polylines)
         {
@@ -318,11 +318,11 @@ internal static partial class JobDataMarshaller
             {
                 continue;
             }
-            Emit(new BlockAccessor(line.Value.Header.Value), record => calls.OnStart?.Invoke(line.Key, record, calls.Context));
+            Emit(new BlockAccessor(line.Value.Header.Value), record => calls.OnPolylineHeader?.Invoke(line.Key, record, calls.Context));
             for (int i = 0; i < line.Value.Segments.Count; i++)
             {
                 uint id = (uint)i + 1;
-                Emit(new CountAccessor(line.Value.Segments[i]), record => calls.OnStop?.Invoke(id, record, calls.Context));
+                Emit(new CountAccessor(line.Value.Segments[i]), record => calls.OnPolylineSegment?.Invoke(id, record, calls.Context));
             }
         }
         return true;

@@ -255,11 +255,11 @@ internal static partial class JobDataMarshaller
     public struct CallbackTable
     {
         [MarshalAs(UnmanagedType.FunctionPtr)]
-        public PrimaryCallback OnProgress;
+        public PrimaryCallback OnPointRecord;
         [MarshalAs(UnmanagedType.FunctionPtr)]
-        public RecordDataCallback OnStart;
+        public RecordDataCallback OnPolylineHeader;
         [MarshalAs(UnmanagedType.FunctionPtr)]
-        public RecordEndCallback OnStop;
+        public RecordEndCallback OnPolylineSegment;
         [MarshalAs(UnmanagedType.FunctionPtr)]
         public QuaternaryCallback OnError;
         [MarshalAs(UnmanagedType.FunctionPtr)]
