@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Brimeto.TELMELIX.Data.JobData.Tests
 {
-    // Jobs 1-14 of the job list, and the rules of the document's file and shape calls.
+    // Opening, saving and exporting jobs, their points, polylines and setups, and the rules of the document's file and shape calls.
     public class DocumentJobTests
     {
         const double Missing = -9.99E+27;
@@ -80,7 +80,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         }
 
         [Fact]
-        public void Job01_LibraryStartsStopsAndTranslatesItsStrings()
+        public void LibraryStartsStopsAndTranslatesItsStrings()
         {
             List<string> asked = new List<string>();
             Assert.True(GCJobDocument.IntializeLibrary());
@@ -92,7 +92,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         }
 
         [Fact]
-        public void Job02_NewJobIsCreatedWithDefaultSettingsAndClosingSavesIt()
+        public void NewJobIsCreatedWithDefaultSettingsAndClosingSavesIt()
         {
             using (TestJob t = new TestJob())
             {
@@ -114,7 +114,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
 
         // Also the rule: a job file's header is read back after SaveFileHeader and reopening.
         [Fact]
-        public void Job03_SavedHeaderIsReadBackOnReopen()
+        public void SavedHeaderIsReadBackOnReopen()
         {
             using (TestJob t = new TestJob())
             {
@@ -130,7 +130,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         }
 
         [Fact]
-        public void Job04_ExportedFileHoldsTheJobsRecords()
+        public void ExportedFileHoldsTheJobsRecords()
         {
             using (TestJob t = new TestJob())
             {
@@ -148,7 +148,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         }
 
         [Fact]
-        public void Job05_PointsAreCreatedSavedAndDeleted()
+        public void PointsAreCreatedSavedAndDeleted()
         {
             using (TestJob t = new TestJob())
             {
@@ -167,7 +167,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         }
 
         [Fact]
-        public void Job06_PointAttributesAreWrittenAndReadBack()
+        public void PointAttributesAreWrittenAndReadBack()
         {
             using (TestJob t = new TestJob())
             {
@@ -206,7 +206,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         }
 
         [Fact]
-        public void Job07_PointGroupsDecideInspectionStateAndVisibility()
+        public void PointGroupsDecideInspectionStateAndVisibility()
         {
             using (TestJob t = new TestJob())
             {
@@ -255,7 +255,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         }
 
         [Fact]
-        public void Job08_PolylinesAreSavedChangedAndDeleted()
+        public void PolylinesAreSavedChangedAndDeleted()
         {
             using (TestJob t = new TestJob())
             {
@@ -285,7 +285,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         }
 
         [Fact]
-        public void Job09_LoadedLineSegmentsAreColouredByInspectionResults()
+        public void LoadedLineSegmentsAreColouredByInspectionResults()
         {
             using (TestJob t = new TestJob())
             {
@@ -311,7 +311,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         }
 
         [Fact]
-        public void Job10_PolylineGeometry()
+        public void PolylineGeometry()
         {
             using (TestJob t = new TestJob())
             {
@@ -336,7 +336,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         }
 
         [Fact]
-        public void Job10_LeftTurningArcKeepsItsDirectionThroughLoadAndResave()
+        public void LeftTurningArcKeepsItsDirectionThroughLoadAndResave()
         {
             using (TestJob t = new TestJob())
             {
@@ -357,7 +357,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         }
 
         [Fact]
-        public void Job11_StationSetupIsSavedAndReadBack()
+        public void StationSetupIsSavedAndReadBack()
         {
             using (TestJob t = new TestJob())
             {
@@ -404,7 +404,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         }
 
         [Fact]
-        public void Job12_TraverseGroupsKeepActiveSetupsInTheirIndexOrder()
+        public void TraverseGroupsKeepActiveSetupsInTheirIndexOrder()
         {
             using (TestJob t = new TestJob())
             {
@@ -442,7 +442,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         }
 
         [Fact]
-        public void Job13_LastTraverseGroupIsExportedToJsonAndSchema()
+        public void LastTraverseGroupIsExportedToJsonAndSchema()
         {
             using (TestJob t = new TestJob())
             {
@@ -466,7 +466,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         // Also the rule: the JSON that ExtractTraverseDataToJsonFiles writes gives, through
         // GenerateTraverseSpjFileFromJsonFile, a job with the same setup points and shots.
         [Fact]
-        public void Job14_TraverseJobIsBuiltFromExportedJson()
+        public void TraverseJobIsBuiltFromExportedJson()
         {
             using (TestJob t = new TestJob())
             {

@@ -73,7 +73,6 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
                 : (object)((FXLIntegerAttribute)attribute).GetUserValue();
         }
 
-        // Job 19
         [Fact]
         public void LayerAndLineStyleDefinitionsAreCopiedIntoTheJob()
         {
@@ -99,7 +98,6 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             }
         }
 
-        // Job 20
         [Fact]
         public void AnFxlCodeIsPutOnAPointChangedAndRemoved()
         {
@@ -124,7 +122,6 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             }
         }
 
-        // Job 21
         [Fact]
         public void APointsCodeAttributesAreReadBack()
         {
@@ -147,7 +144,6 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             }
         }
 
-        // Job 22
         [Fact]
         public void ALineCodeIsKeptOnAPolylineHeader()
         {

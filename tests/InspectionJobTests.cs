@@ -22,7 +22,6 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             return polyline.GetSegments().Select(s => s.SegmentColor).ToArray();
         }
 
-        // Job 15
         [Fact]
         public void CriteriaCollectionsAndTheirCriteriaAreKeptInTheJob()
         {
@@ -51,7 +50,6 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             }
         }
 
-        // Job 23
         [Fact]
         public void InspectionPointsAreTrackedAlongPipesAndAtNodes()
         {
@@ -81,7 +79,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             }
         }
 
-        // Job 23: a pipe of two whole sections, measured at its end station.
+        // a pipe of two whole sections, measured at its end station.
         [Fact]
         public void PointAtTheEndOfAPipeOfWholeSectionsLandsInTheLastSection()
         {
@@ -103,7 +101,6 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             }
         }
 
-        // Job 24
         [Fact]
         public void InspectionProgressOfAPipeAndItsRun()
         {
@@ -138,7 +135,6 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             }
         }
 
-        // Job 25
         [Fact]
         public void DesignObjectsAreFoundByNameGuidAndRun()
         {
@@ -162,7 +158,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             }
         }
 
-        // Job 26: a point measured for a design point on the pipe, and one at the node.
+        // a point measured for a design point on the pipe, and one at the node.
         [Fact]
         public void ResultsOfDesignPointsAreReadBack()
         {
@@ -214,7 +210,6 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             }
         }
 
-        // Job 27
         [Fact]
         public void ReinspectionPointsAreSteppedThroughAlongTheRun()
         {

@@ -27,7 +27,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
                 new JOB_INSPECTION_RESULT_ISSUE { gIssueId = issueId, bSentToServer = true, issueDateTime = new SYSTEMTIME(Caller.Start) }));
         }
 
-        // Job 16: a failed inspection and an issue markup point.
+        // a failed inspection and an issue markup point.
         [Fact]
         public void IssueItemsAreBuiltFromFailedInspectionsAndMarkupPoints()
         {
@@ -64,7 +64,6 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             }
         }
 
-        // Job 17
         [Fact]
         public void IssueIdTimeAndPhotosAreRecordedOnThePoint()
         {
@@ -93,7 +92,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             }
         }
 
-        // Job 18: uploading twice stores the issue and its photo once and marks the item as sent.
+        // uploading twice stores the issue and its photo once and marks the item as sent.
         [Fact]
         public void IssuesAndPhotosAreUploadedOnce()
         {
@@ -126,7 +125,6 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             }
         }
 
-        // Job 28
         [Fact]
         public void IssuesStillToBeUploadedAreRecognised()
         {

@@ -295,7 +295,7 @@ internal static partial class JobDataMarshaller
     public static bool JobGetDataTimeValueByID(DataSetObject dataSetObject, int id, ref TimeValue value) { return ReadValue(dataSetObject, id, null, ref value); }
     public static bool JobSetDataStringValueByName(DataSetObject dataSetObject, string name, string value) { return WriteValue(dataSetObject, name, value); }
     public static bool JobGetDataStringValueByID(DataSetObject dataSetObject, int id, ref IntPtr value) { return ReadText(dataSetObject, id, null, ref value); }
-    // Called with the parameter id (GAPS section 5).
+    // Called with the parameter id, as its wrapper passes it.
     public static bool JobGetDataStringValueByName(DataSetObject dataSetObject, int id, ref IntPtr value) { return ReadText(dataSetObject, id, null, ref value); }
     public static bool JobSetDataFileValueByName(DataSetObject dataSetObject, string name, string value) { return WriteValue(dataSetObject, name, value); }
     public static bool JobGetDataFileValueByID(DataSetObject dataSetObject, int id, ref IntPtr value) { return ReadText(dataSetObject, id, null, ref value); }

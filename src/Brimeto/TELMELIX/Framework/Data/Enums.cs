@@ -1,6 +1,6 @@
 namespace Brimeto.TELMELIX.Framework.Data
 {
-    // The second block of members are other names for the same groups (GAPS section 4 D).
+    // The second block of members are other names for the same groups.
     public enum jobDataGroup
     {
         gUnknown,
