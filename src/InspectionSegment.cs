@@ -9,12 +9,12 @@ internal class InspectionSegment : JobPointSegment, IGCLineSegment
 	/// </summary>
 	public InspectionSegment(GCJobPoint point1, GCJobPoint point2, JobDataMarshaller.CountBuffer countBuffer) : base(point1, point2, countBuffer)
 	{
-		object obj = point1[PointAttributes.InspectionResultGroup];
-		object obj2 = point2[PointAttributes.InspectionResultGroup];
-		if (obj != null && obj2 != null)
+		object resultGroup1 = point1[PointAttributes.InspectionResultGroup];
+		object resultGroup2 = point2[PointAttributes.InspectionResultGroup];
+		if (resultGroup1 != null && resultGroup2 != null)
 		{
 			// One failing end is enough to mark the whole segment red.
-			if (((JOB_INSPECTION_RESULT_GROUP)obj).eInspectionResult != jobInspectionResultType.Pass || ((JOB_INSPECTION_RESULT_GROUP)obj2).eInspectionResult != jobInspectionResultType.Pass)
+			if (((JOB_INSPECTION_RESULT_GROUP)resultGroup1).eInspectionResult != jobInspectionResultType.Pass || ((JOB_INSPECTION_RESULT_GROUP)resultGroup2).eInspectionResult != jobInspectionResultType.Pass)
 			{
 				this.color = System.Drawing.Color.Red;
 			}

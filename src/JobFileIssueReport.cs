@@ -22,7 +22,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
 
     public const string NewLine = "\n";
 
-    private IInspectionDataManager guidToIssueCollectionMap;
+    private IInspectionDataManager inspectionDataManager;
     private JobDataMarshaller.DataSession dataSession;
     private IGCInspectionPoint lastMeasuredPointInitial;
 
@@ -30,7 +30,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
     {
         get
         {
-            return guidToIssueCollectionMap;
+            return inspectionDataManager;
         }
     }
 
@@ -42,11 +42,11 @@ internal class JobFileIssueReport : IJobFileIssueReport
     private List<IGCInspectionPoint> inspectionPoints = new List<IGCInspectionPoint>();
     private Dictionary<Guid, Dictionary<Guid, List<SyncDataPoint>>> mapDesignObjIdToSyncIdToInspecPoints = new Dictionary<Guid, Dictionary<Guid, List<SyncDataPoint>>>();
     private Dictionary<Guid, List<SyncDataPoint>> mapCurrSyncIdToInspecPoints = new Dictionary<Guid, List<SyncDataPoint>>();
-    private Dictionary<Guid, Guid> syncIdToInspecIdMaps = new Dictionary<Guid, Guid>();
-    private Dictionary<int, JobDataMarshaller.ObjectReference> jobCodeFxlHeaderMaps = new Dictionary<int, JobDataMarshaller.ObjectReference>();
-    private Dictionary<ObjectKey, JobDataMarshaller.BlockEntryBuffer> jobCodeMapFxlAttribMaps = new Dictionary<ObjectKey, JobDataMarshaller.BlockEntryBuffer>();
+    private Dictionary<Guid, Guid> inspecIdToSyncIdMaps = new Dictionary<Guid, Guid>();
+    private Dictionary<int, JobDataMarshaller.ObjectReference> criteriaCollectionRecords = new Dictionary<int, JobDataMarshaller.ObjectReference>();
+    private Dictionary<ObjectKey, JobDataMarshaller.BlockEntryBuffer> criterionEntries = new Dictionary<ObjectKey, JobDataMarshaller.BlockEntryBuffer>();
     private List<TAMIssueItem> issueItems = new List<TAMIssueItem>();
-    private List<IGCInspectionPoint> syncedPoints = new List<IGCInspectionPoint>();
+    private List<IGCInspectionPoint> pendingPoints = new List<IGCInspectionPoint>();
 
     #endregion
     #region Constructors
@@ -59,9 +59,9 @@ internal class JobFileIssueReport : IJobFileIssueReport
     #endregion
     #region Methods
 
-    public void SetInspectionDataManager(IInspectionDataManager issueCollMap)
+    public void SetInspectionDataManager(IInspectionDataManager dataManager)
     {
-        guidToIssueCollectionMap = issueCollMap;
+        inspectionDataManager = dataManager;
     }
 
     public void BuildSyncPointTable(IEnumerable<IGCPoint> points)
@@ -81,9 +81,9 @@ internal class JobFileIssueReport : IJobFileIssueReport
             mapCurrSyncIdToInspecPoints.Clear();
         }
 
-        if (syncedPoints.Count > 0)
+        if (pendingPoints.Count > 0)
         {
-            syncedPoints.Clear();
+            pendingPoints.Clear();
         }
 
         // first add all non-linked points, then the linked points
@@ -124,14 +124,14 @@ internal class JobFileIssueReport : IJobFileIssueReport
         {
             foreach (SyncDataPoint inspecPoint in GetSyncDataPointsForDesignObjectPerSyncId(designObjId, true))
             {
-                guidToIssueCollectionMap.AddInspectionPoint(designObjId, inspecPoint);
+                inspectionDataManager.AddInspectionPoint(designObjId, inspecPoint);
             }
         }
     }
 
     public void AddPendingPoint(IGCInspectionPoint point)
     {
-        syncedPoints.Add(point);
+        pendingPoints.Add(point);
     }
 
     /// <summary>
@@ -145,9 +145,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
             return;
         }
 
-        IGCInspectionPoint inspectionPoint = point;
-
-        IShapeAttributeMap attribs = inspectionPoint[new ShapeAttribute[] { PointAttributes.VclDesignRef, PointAttributes.InspectionID }];
+        IShapeAttributeMap attribs = point[new ShapeAttribute[] { PointAttributes.VclDesignRef, PointAttributes.InspectionID }];
 
         object obj = attribs[PointAttributes.InspectionID];
 
@@ -164,12 +162,12 @@ internal class JobFileIssueReport : IJobFileIssueReport
             return;
         }
 
-        if (!syncIdToInspecIdMaps.ContainsKey(gInspectionID))
+        if (!inspecIdToSyncIdMaps.ContainsKey(gInspectionID))
         {
             return;
         }
 
-        Guid syncID = syncIdToInspecIdMaps[gInspectionID];
+        Guid syncID = inspecIdToSyncIdMaps[gInspectionID];
 
         if (!mapCurrSyncIdToInspecPoints.ContainsKey(syncID))
         {
@@ -268,7 +266,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
                 resultId = (JOB_LINKED_RESULT_ID)resultObj;
                 inspectionID = resultId.gInspectionID;
                 if (!mapCurrSyncIdToInspecPoints.ContainsKey(inspectionID) ||
-                    !GetDesignPointForLinkedPointAnyResult(mapCurrSyncIdToInspecPoints[inspectionID][0].Point, out resultGroup))
+                    !TryGetResultGroup(mapCurrSyncIdToInspecPoints[inspectionID][0].Point, out resultGroup))
                 {
                     return;
                 }
@@ -312,15 +310,15 @@ internal class JobFileIssueReport : IJobFileIssueReport
         if (!mapCurrSyncIdToInspecPoints.ContainsKey(inspectionID))
         {
             IGCPoint nodePoint = null;
-            IGCUtilityNodePoint igcPoint = guidToIssueCollectionMap.GetUtilityNodeByGuid(objectId);
-            if (igcPoint != null)
+            IGCUtilityNodePoint utilityNode = inspectionDataManager.GetUtilityNodeByGuid(objectId);
+            if (utilityNode != null)
             {
-                nodePoint = igcPoint;
+                nodePoint = utilityNode;
             }
             else
             {
                 // Utility point not found, save the inspection id to find it for the following points
-                syncIdToInspecIdMaps[inspectionDesignPointId] = inspectionID;
+                inspecIdToSyncIdMaps[inspectionDesignPointId] = inspectionID;
             }
 
             newSyncDataPoint = new SyncDataPoint(objectId, inspectionDesignPointId, syncId,
@@ -344,7 +342,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
                                          issueID, point, null,
                                          inspectionResult);
         existPoints.Add(newSyncDataPoint);
-        syncIdToInspecIdMaps[inspectionDesignPointId] = inspectionID;
+        inspecIdToSyncIdMaps[inspectionDesignPointId] = inspectionID;
     }
 
     /// <summary>
@@ -362,7 +360,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
 
         if (!bInitialBuild)
         {
-            guidToIssueCollectionMap.AddInspectionPoint(designObjId, point);
+            inspectionDataManager.AddInspectionPoint(designObjId, point);
         }
 
         List<SyncDataPoint> predList = new List<SyncDataPoint>();
@@ -417,7 +415,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
             // Remove the points that are replaced by the newer one, including their linked points.
             foreach (var dataPoint in predList)
             {
-                guidToIssueCollectionMap.RemoveInspectionPoint(dataPoint.Point);
+                inspectionDataManager.RemoveInspectionPoint(dataPoint.Point);
 
                 if (!mapCurrSyncIdToInspecPoints.ContainsKey(dataPoint.ResultId))
                 {
@@ -428,7 +426,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
 
                 for (int i = 1; i < listToRemove.Count; i++)
                 {
-                    guidToIssueCollectionMap.RemoveInspectionPoint(listToRemove[i].Point);
+                    inspectionDataManager.RemoveInspectionPoint(listToRemove[i].Point);
                 }
             }
         }
@@ -436,9 +434,9 @@ internal class JobFileIssueReport : IJobFileIssueReport
 
     public void RemovePoint(IGCInspectionPoint point)
     {
-        if (syncedPoints.Contains(point))
+        if (pendingPoints.Contains(point))
         {
-            syncedPoints.Remove(point);
+            pendingPoints.Remove(point);
             return;
         }
 
@@ -457,7 +455,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
             return false;
         }
 
-        foreach (IGCInspectionPoint point in syncedPoints)
+        foreach (IGCInspectionPoint point in pendingPoints)
         {
             if (point != null)
             {
@@ -465,7 +463,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
             }
         }
 
-        foreach (IGCInspectionPoint point in syncedPoints)
+        foreach (IGCInspectionPoint point in pendingPoints)
         {
             if (point != null)
             {
@@ -473,7 +471,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
             }
         }
 
-        syncedPoints.Clear();
+        pendingPoints.Clear();
 
         foreach (Dictionary<Guid, List<SyncDataPoint>> pointsBySync in mapDesignObjIdToSyncIdToInspecPoints.Values)
         {
@@ -672,7 +670,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
         return mapDesignObjIdToSyncIdToInspecPoints.Keys;
     }
 
-    private bool GetDesignPointForLinkedPointAnyResult(IGCInspectionPoint point, out JOB_INSPECTION_RESULT_GROUP result)
+    private bool TryGetResultGroup(IGCInspectionPoint point, out JOB_INSPECTION_RESULT_GROUP result)
     {
         result = default(JOB_INSPECTION_RESULT_GROUP);
 
@@ -776,8 +774,8 @@ internal class JobFileIssueReport : IJobFileIssueReport
     /// </summary>
     private bool LoadInspectionCriteria()
     {
-        jobCodeFxlHeaderMaps.Clear();
-        jobCodeMapFxlAttribMaps.Clear();
+        criteriaCollectionRecords.Clear();
+        criterionEntries.Clear();
 
         JobDataMarshaller.InspectionCriteriaCollections collections = default(JobDataMarshaller.InspectionCriteriaCollections);
         if (!JobDataMarshaller.JobLoadInspectionCriteriaCollections(dataSession, ref collections))
@@ -792,7 +790,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
         {
             JobDataMarshaller.ObjectReference record = default(JobDataMarshaller.ObjectReference);
             JobDataMarshaller.TryReadRecordEntry(collections, i, ref record);
-            jobCodeFxlHeaderMaps[i] = record;
+            criteriaCollectionRecords[i] = record;
 
             JobDataMarshaller.BlockSession block = default(JobDataMarshaller.BlockSession);
             JobDataMarshaller.JobLoadInspectionCriterions(dataSession, ref block);
@@ -804,7 +802,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
             {
                 JobDataMarshaller.BlockEntryBuffer entry = default(JobDataMarshaller.BlockEntryBuffer);
                 JobDataMarshaller.TryReadBlockEntry(block, (uint)i, j, ref entry);
-                jobCodeMapFxlAttribMaps[new ObjectKey((uint)i, (uint)j)] = entry;
+                criterionEntries[new ObjectKey((uint)i, (uint)j)] = entry;
             }
 
             JobDataMarshaller.JobUnloadInspectionCriterions(dataSession, ref block);
@@ -830,9 +828,9 @@ internal class JobFileIssueReport : IJobFileIssueReport
         AppendNewLine(builder, text, 0);
     }
 
-    private void GetContentFromPointResultsAttributes(IShapeAttributeMap attributes, StringBuilder content, out string strAttrName)
+    private void GetContentFromPointResultsAttributes(IShapeAttributeMap attributes, StringBuilder content, out string utilityNodeValue)
     {
-        strAttrName = null;
+        utilityNodeValue = null;
 
         string networkName = "";
         string runName = "";
@@ -869,7 +867,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
 
                 if (keyInfoMap.ContainsKey(JobFileIssueReportHelper.STRING_UTILITY_NODE))
                 {
-                    strAttrName = keyInfoMap[JobFileIssueReportHelper.STRING_UTILITY_NODE];
+                    utilityNodeValue = keyInfoMap[JobFileIssueReportHelper.STRING_UTILITY_NODE];
                 }
             }
             catch (XmlException)
@@ -944,8 +942,8 @@ internal class JobFileIssueReport : IJobFileIssueReport
         AppendNewLine(content, resultGroup.wzNote);
         AppendNewLine(content, "");
 
-        string resultAttrStringTemp;
-        GetContentFromPointResultsAttributes(attributes, content, out resultAttrStringTemp);
+        string utilityNodeValue;
+        GetContentFromPointResultsAttributes(attributes, content, out utilityNodeValue);
 
         resultObj = attributes[PointAttributes.VclDesignRef];
         if (resultObj != null)
@@ -1051,7 +1049,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
         resultObj = attributes[PointAttributes.InspectionCritieraResults];
         if (resultObj != null)
         {
-            AppendNewLine(content, resultAttrStringTemp + "\r\n");
+            AppendNewLine(content, utilityNodeValue + "\r\n");
         }
 
         item.ContentVal = content.ToString();
@@ -1179,7 +1177,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
                 case FXLAttribute.AttributeType.FXL_TYPE_DOUBLE:
                     {
                         FXLDoubleAttribute doubleItem = (FXLDoubleAttribute)fxlItem;
-                        if (!doubleItem.IsUserValueEmpty() && doubleItem.GetUserValue() != -9.99e+27)
+                        if (!doubleItem.IsUserValueEmpty() && doubleItem.GetUserValue() != NLConstants.MissingValue)
                         {
                             strRes = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Distance3).ToString(
                                 doubleItem.GetUserValue(), doubleItem.m_nPrecision).ToString();
@@ -1191,8 +1189,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
                         FXLIntegerAttribute intItem = (FXLIntegerAttribute)fxlItem;
                         if (!intItem.IsUserValueEmpty() && intItem.GetUserValue() != int.MinValue)
                         {
-                            int intVal = intItem.GetUserValue();
-                            strRes = intVal.ToString();
+                            strRes = intItem.GetUserValue().ToString();
                         }
                         break;
                     }
@@ -1208,7 +1205,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
                 case FXLAttribute.AttributeType.FXL_TYPE_LIST:
                     {
                         FXLListAttribute listItem = (FXLListAttribute)fxlItem;
-                        strRes = ((FXLStringAttribute)listItem).GetUserValue();
+                        strRes = listItem.GetUserValue();
                         break;
                     }
                 case FXLAttribute.AttributeType.FXL_TYPE_DATE:
@@ -1226,7 +1223,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
                 case FXLAttribute.AttributeType.FXL_TYPE_PHOTO:
                     {
                         FXLPhotoAttribute photoItem = (FXLPhotoAttribute)fxlItem;
-                        strRes = ((FXLStringAttribute)photoItem).GetUserValue();
+                        strRes = photoItem.GetUserValue();
                         photoNames.Add(strRes);
                         break;
                     }
@@ -1266,12 +1263,12 @@ internal class JobFileIssueReport : IJobFileIssueReport
             return false;
         }
 
-        if (!jobCodeFxlHeaderMaps.ContainsKey(index))
+        if (!criteriaCollectionRecords.ContainsKey(index))
         {
             return false;
         }
 
-        record = jobCodeFxlHeaderMaps[index];
+        record = criteriaCollectionRecords[index];
         return true;
     }
 
@@ -1285,12 +1282,12 @@ internal class JobFileIssueReport : IJobFileIssueReport
             return false;
         }
 
-        if (!jobCodeMapFxlAttribMaps.ContainsKey(key))
+        if (!criterionEntries.ContainsKey(key))
         {
             return false;
         }
 
-        item = jobCodeMapFxlAttribMaps[key];
+        item = criterionEntries[key];
         return true;
     }
 
@@ -1326,14 +1323,14 @@ internal class JobFileIssueReport : IJobFileIssueReport
             return false;
         }
 
-        Dictionary<Guid, List<SyncDataPoint>> keyValues = mapDesignObjIdToSyncIdToInspecPoints[objectId];
+        Dictionary<Guid, List<SyncDataPoint>> pointsBySync = mapDesignObjIdToSyncIdToInspecPoints[objectId];
 
-        if (!keyValues.ContainsKey(syncId))
+        if (!pointsBySync.ContainsKey(syncId))
         {
             return false;
         }
 
-        List<SyncDataPoint> points = keyValues[syncId];
+        List<SyncDataPoint> points = pointsBySync[syncId];
 
         if (points.Count <= 0)
         {
@@ -1341,8 +1338,8 @@ internal class JobFileIssueReport : IJobFileIssueReport
         }
 
         // The latest inspection result must not be sent already
-        IGCInspectionPoint preInspPoint = points[points.Count - 1].Point;
-        var tempIssueObj = preInspPoint[PointAttributes.InspectionResultIssue];
+        IGCInspectionPoint lastPoint = points[points.Count - 1].Point;
+        var tempIssueObj = lastPoint[PointAttributes.InspectionResultIssue];
         if (tempIssueObj != null)
         {
             JOB_INSPECTION_RESULT_ISSUE issueRes = (JOB_INSPECTION_RESULT_ISSUE)tempIssueObj;

@@ -98,7 +98,7 @@ internal class PolylineInspectionTracker
         // sections end at 50, 100 and 120, the last one shortened.
         while (startRearStation <= virtualEndStation)
         {
-            StationBucket line = new StationBucket();
+            StationBucket bucket = new StationBucket();
             bool isTangentPt = false;
 
             // Splits a section at every tangent station it crosses so each virtual segment stays
@@ -129,7 +129,7 @@ internal class PolylineInspectionTracker
 
                 m_VirtualPipeline.AddSegment(nlLineSegment);
 
-                line.AddSegment(nlLineSegment);
+                bucket.AddSegment(nlLineSegment);
 
 
                 virtualV1 = v2;
@@ -141,7 +141,7 @@ internal class PolylineInspectionTracker
                 }
             }
 
-            m_SegmentReinspectionMappings.Add(line);
+            m_SegmentReinspectionMappings.Add(bucket);
 
             // Exact equality ends the loop after the shortened final section; without it the
             // clamped station would repeat forever.
@@ -374,14 +374,14 @@ internal class PolylineInspectionTracker
     /// </summary>
     public bool IsLocationContiguous(NLLocation location)
     {
-        int index = 0;
+        int acceptableCount = 0;
         bool contiguous = false;
 
         foreach (StationBucket segment in m_SegmentReinspectionMappings)
         {
             if (segment.IsAcceptable())
             {
-                index++;
+                acceptableCount++;
                 continue;
             }
 
@@ -398,12 +398,12 @@ internal class PolylineInspectionTracker
             contiguous = segment.ContainsStation(station);
         }
 
-        if (index == m_SegmentReinspectionMappings.Count)
+        if (acceptableCount == m_SegmentReinspectionMappings.Count)
         {
             return true;
         }
 
-        if (index + 1 == m_SegmentReinspectionMappings.Count)
+        if (acceptableCount + 1 == m_SegmentReinspectionMappings.Count)
         {
             return contiguous;
         }
@@ -438,7 +438,7 @@ internal class PolylineInspectionTracker
 
             // This value marks a location the utility line could not station; such results fall
             // through to the clamping below.
-            if (station != -9.99e+27)
+            if (station != NLConstants.MissingValue)
             {
                 offset = 0;
                 m_VisiblePipeline.GetStationAndOffsetLocations(
@@ -474,22 +474,22 @@ internal class PolylineInspectionTracker
     {
         private List<NLLineSegment> m_VirtualSegments;
 
-        private SortedList<double, List<SyncDataPoint>> m_SortedOriginalSegments;
+        private SortedList<double, List<SyncDataPoint>> m_PointsByStation;
 
         public StationBucket()
         {
             m_VirtualSegments = new List<NLLineSegment>();
-            m_SortedOriginalSegments = new SortedList<double, List<SyncDataPoint>>();
+            m_PointsByStation = new SortedList<double, List<SyncDataPoint>>();
         }
 
         public IGCPoint GetFirstMatchingPoint()
         {
-            if (m_SortedOriginalSegments.Count == 0)
+            if (m_PointsByStation.Count == 0)
             {
                 return null;
             }
 
-            foreach (List<SyncDataPoint> syncDataPoints in m_SortedOriginalSegments.Values)
+            foreach (List<SyncDataPoint> syncDataPoints in m_PointsByStation.Values)
             {
                 if (syncDataPoints.Count == 0)
                 {
@@ -510,12 +510,12 @@ internal class PolylineInspectionTracker
 
         public IGCPoint GetLastPoint()
         {
-            if (m_SortedOriginalSegments.Count == 0)
+            if (m_PointsByStation.Count == 0)
             {
                 return null;
             }
 
-            List<SyncDataPoint> syncDataPoints = this.m_SortedOriginalSegments.Values[this.m_SortedOriginalSegments.Count - 1];
+            List<SyncDataPoint> syncDataPoints = this.m_PointsByStation.Values[this.m_PointsByStation.Count - 1];
             if (syncDataPoints.Count == 0)
             {
                 return null;
@@ -532,12 +532,12 @@ internal class PolylineInspectionTracker
 
         public void AddSyncPoint(double station, NLLocation virtualLocation, SyncDataPoint syncDataPoint)
         {
-            if (m_SortedOriginalSegments.ContainsKey(station) == false)
+            if (m_PointsByStation.ContainsKey(station) == false)
             {
-                this.m_SortedOriginalSegments[station] = new List<SyncDataPoint>();
+                this.m_PointsByStation[station] = new List<SyncDataPoint>();
             }
 
-            List<SyncDataPoint> syncDataPoints = this.m_SortedOriginalSegments[station];
+            List<SyncDataPoint> syncDataPoints = this.m_PointsByStation[station];
 
             bool inserted = false;
             // Inserts before the first later point, so equal GPS times keep arrival order.
@@ -564,9 +564,9 @@ internal class PolylineInspectionTracker
 
         public SyncDataPoint RemovePoint(IGCInspectionPoint inspectionPoint)
         {
-            for (int index = 0; index < this.m_SortedOriginalSegments.Count; index++)
+            for (int index = 0; index < this.m_PointsByStation.Count; index++)
             {
-                List<SyncDataPoint> syncDataPoints = this.m_SortedOriginalSegments.Values[index];
+                List<SyncDataPoint> syncDataPoints = this.m_PointsByStation.Values[index];
                 for (int i = 0; i < syncDataPoints.Count; i++)
                 {
                     if (syncDataPoints[i].Point == inspectionPoint)
@@ -578,7 +578,7 @@ internal class PolylineInspectionTracker
                         // GetLastPoint never meet them.
                         if (syncDataPoints.Count() == 0)
                         {
-                            this.m_SortedOriginalSegments.RemoveAt(index);
+                            this.m_PointsByStation.RemoveAt(index);
                         }
 
                         UpdateInspectionSegmentColors();
@@ -599,9 +599,9 @@ internal class PolylineInspectionTracker
         private void UpdateInspectionSegmentColors()
         {
             Color segmentColor = PipeInspectionColors.NOT_INSPECTED_COLOR;
-            int num = 0;
+            int passedCount = 0;
 
-            foreach (List<SyncDataPoint> syncDataPoints in m_SortedOriginalSegments.Values)
+            foreach (List<SyncDataPoint> syncDataPoints in m_PointsByStation.Values)
             {
                 foreach (SyncDataPoint syncDataPoint in syncDataPoints)
                 {
@@ -618,7 +618,7 @@ internal class PolylineInspectionTracker
                     }
                     if (inspectionResultType == jobInspectionResultType.Passed)
                     {
-                        num++;
+                        passedCount++;
                     }
                 }
             }
@@ -626,7 +626,7 @@ internal class PolylineInspectionTracker
             if (segmentColor != PipeInspectionColors.FAILED_COLOR &&
                 segmentColor != PipeInspectionColors.RE_INSPECTION_COLOR)
             {
-                switch (num)
+                switch (passedCount)
                 {
                     default:
                         segmentColor = PipeInspectionColors.ALL_PASSED_COLOR;
@@ -650,7 +650,7 @@ internal class PolylineInspectionTracker
 
         public IEnumerable<SyncDataPoint> GetSyncPoints()
         {
-            foreach (List<SyncDataPoint> list in this.m_SortedOriginalSegments.Values)
+            foreach (List<SyncDataPoint> list in this.m_PointsByStation.Values)
             {
                 foreach (SyncDataPoint point in list)
                 {

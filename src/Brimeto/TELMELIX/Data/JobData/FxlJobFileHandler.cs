@@ -3,6 +3,7 @@ namespace Brimeto.TELMELIX.Data.JobData
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using Brimeto.Notelib;
     using Brimeto.TELMELIX.Framework.Data;
 
     /// <summary>
@@ -237,7 +238,6 @@ namespace Brimeto.TELMELIX.Data.JobData
         /// <returns>true if the definitions were successfully transferred.</returns>
         internal bool TransferDefinitionsInternal(JobDataMarshaller.DataSession stPoint, FxlFile fxlFile)
         {
-            bool bRetVal = true;
             if (!LoadLayerDefinitions(stPoint))
             {
                 return false;
@@ -266,7 +266,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 AddFxlLineStyleDefinition(newLineStyleDef);
             }
             EndAddingFxlLineStyleDefinition();
-            return bRetVal;
+            return true;
         }
 
         #endregion
@@ -501,7 +501,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                         {
                             continue;
                         }
-                        if (dblAttrib.GetUserValue() == -9.99E27)
+                        if (dblAttrib.GetUserValue() == NLConstants.MissingValue)
                         {
                             continue;
                         }
@@ -537,7 +537,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                             continue;
                         }
                         JobDataMarshaller.JobSetDataFileValueByName(dataSetObject, curAttribute.m_sName, 
-                            ((FXLStringAttribute)fileAttrib).GetUserValue());
+                            fileAttrib.GetUserValue());
                         break;
                     case FXLAttribute.AttributeType.FxlPhoto:
                         FXLPhotoAttribute photoAttrib = (FXLPhotoAttribute)curAttribute;
@@ -546,7 +546,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                             continue;
                         }
                         JobDataMarshaller.JobSetDataPhotoValueByName(dataSetObject, curAttribute.m_sName, 
-                            ((FXLStringAttribute)photoAttrib).GetUserValue());
+                            photoAttrib.GetUserValue());
                         break;
                     case FXLAttribute.AttributeType.FxlList:
                         FXLListAttribute listAttrib = (FXLListAttribute)curAttribute;
@@ -555,7 +555,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                             continue;
                         }
                         JobDataMarshaller.JobSetDataListValueByName(dataSetObject, curAttribute.m_sName,
-                            ((FXLStringAttribute)listAttrib).GetUserValue());
+                            listAttrib.GetUserValue());
                         break;
                     case FXLAttribute.AttributeType.FxlDate:
                         FXLDateAttribute dateAttrib = (FXLDateAttribute)curAttribute;
@@ -896,7 +896,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 }
                 if (curParameter.Option == JobDataMarshaller.LevelOption.Double)
                 {
-                    double curDoubleVal = -9.99E27;
+                    double curDoubleVal = NLConstants.MissingValue;
                     int curPrecision = 0;
                     if (JobDataMarshaller.JobGetDataDoubleValueByID(dataSetObject, nParamId, ref curDoubleVal, 
                         ref curPrecision))
@@ -1098,19 +1098,19 @@ namespace Brimeto.TELMELIX.Data.JobData
         }
 
         // Compare the job line code properties with the FXL code properties.
-        private bool IsJobDataSame(JobDataMarshaller.ExtendedFileEntry jbLineStyle, FxlCodeProperty fxlProperty)
+        private bool IsJobDataSame(JobDataMarshaller.ExtendedFileEntry jbLineProperties, FxlCodeProperty fxlProperty)
         {
-            if (jbLineStyle.Enabled == fxlProperty.bIncludeInSurface)
+            if (jbLineProperties.Enabled == fxlProperty.bIncludeInSurface)
             {
-                if ((StringCompare(jbLineStyle.Title, fxlProperty.sName, true) == 0)
-                    && (jbLineStyle.Length == fxlProperty.dwColor)
-                    && (StringCompare(jbLineStyle.Location, fxlProperty.sCategory, true) == 0)
-                    && (StringCompare(jbLineStyle.Comment, fxlProperty.sLayer, true) == 0)
-                    && (StringCompare(jbLineStyle.Label, fxlProperty.sFieldLineStyle, true) == 0)
-                    && (StringCompare(jbLineStyle.Tag, fxlProperty.sLineStyleName, true) == 0)
-                    && (jbLineStyle.Hidden == fxlProperty.bIsBreakline)
-                    && (jbLineStyle.Weight == fxlProperty.dLineStyleScale)
-                    && (jbLineStyle.Flagged == fxlProperty.bReverseDirection))
+                if ((StringCompare(jbLineProperties.Title, fxlProperty.sName, true) == 0)
+                    && (jbLineProperties.Length == fxlProperty.dwColor)
+                    && (StringCompare(jbLineProperties.Location, fxlProperty.sCategory, true) == 0)
+                    && (StringCompare(jbLineProperties.Comment, fxlProperty.sLayer, true) == 0)
+                    && (StringCompare(jbLineProperties.Label, fxlProperty.sFieldLineStyle, true) == 0)
+                    && (StringCompare(jbLineProperties.Tag, fxlProperty.sLineStyleName, true) == 0)
+                    && (jbLineProperties.Hidden == fxlProperty.bIsBreakline)
+                    && (jbLineProperties.Weight == fxlProperty.dLineStyleScale)
+                    && (jbLineProperties.Flagged == fxlProperty.bReverseDirection))
                 {
                     return true;
                 }
@@ -1252,15 +1252,15 @@ namespace Brimeto.TELMELIX.Data.JobData
         // the job file line style record and determines if
         // they are the same; if they are then returns true.
         private bool IsJobDataSame(JobDataMarshaller.TableBuffer jobLineStyle, 
-            FxlCodeLineStyleDefinition fxlLayerDef)
+            FxlCodeLineStyleDefinition fxlLineStyleDef)
         {
-            if (StringCompare(jobLineStyle.Line1, fxlLayerDef.sName, true) == 0 &&
-                StringCompare(jobLineStyle.Line2, fxlLayerDef.sDescription, true) == 0 &&
-                StringCompare(jobLineStyle.Line3, fxlLayerDef.sUnitReference, true) == 0 &&
-                StringCompare(jobLineStyle.Line4, fxlLayerDef.sUnitLength, true) == 0 &&
-                StringCompare(jobLineStyle.Line5, fxlLayerDef.sPatternType, true) == 0 &&
-                StringCompare(jobLineStyle.Line7, fxlLayerDef.sPatternXML, true) == 0 &&
-                StringCompare(jobLineStyle.Line6, fxlLayerDef.sColorXML, true) == 0)
+            if (StringCompare(jobLineStyle.Line1, fxlLineStyleDef.sName, true) == 0 &&
+                StringCompare(jobLineStyle.Line2, fxlLineStyleDef.sDescription, true) == 0 &&
+                StringCompare(jobLineStyle.Line3, fxlLineStyleDef.sUnitReference, true) == 0 &&
+                StringCompare(jobLineStyle.Line4, fxlLineStyleDef.sUnitLength, true) == 0 &&
+                StringCompare(jobLineStyle.Line5, fxlLineStyleDef.sPatternType, true) == 0 &&
+                StringCompare(jobLineStyle.Line7, fxlLineStyleDef.sPatternXML, true) == 0 &&
+                StringCompare(jobLineStyle.Line6, fxlLineStyleDef.sColorXML, true) == 0)
             {
                 return true;
             }
@@ -1283,7 +1283,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             {
                 return null;
             }
-            FxlCodeAttribute fxlCode = new FxlCodeAttribute(sDescription, default(FXLFILE_FEATURE));
+            FxlCodeAttribute codeAttribute = new FxlCodeAttribute(sDescription, default(FXLFILE_FEATURE));
             for (int nIndex = 0; nIndex < nCount; ++nIndex)
             {
                 int nParamId = 0;
@@ -1296,7 +1296,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 string sName = curValue.Label;
                 if (curValue.Option == JobDataMarshaller.LevelOption.Double)
                 {
-                    double curDoubleVal = -9.99E27;
+                    double curDoubleVal = NLConstants.MissingValue;
                     int curPrecision = 0;
                     FXLDoubleAttribute fxlDblAttrib = new FXLDoubleAttribute();
                     fxlDblAttrib.m_sName = sName;
@@ -1307,7 +1307,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                         fxlDblAttrib.SetUserValue(curDoubleVal);
                         fxlDblAttrib.m_nPrecision = curPrecision;
                     }
-                    fxlCode.AppendAttribute(fxlDblAttrib);
+                    codeAttribute.AppendAttribute(fxlDblAttrib);
                 }
                 if (curValue.Option == JobDataMarshaller.LevelOption.Integer)
                 {
@@ -1319,7 +1319,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                     {
                         fxlIntAttrib.SetUserValue(curIntVal);
                     }
-                    fxlCode.AppendAttribute(fxlIntAttrib);
+                    codeAttribute.AppendAttribute(fxlIntAttrib);
                 }
                 if (curValue.Option == JobDataMarshaller.LevelOption.List)
                 {
@@ -1330,9 +1330,9 @@ namespace Brimeto.TELMELIX.Data.JobData
                     if (JobDataMarshaller.TryReadUtf16String(dataSetObject, nParamId, ref curListString))
                     {
                         fxlListAttrib.m_items.Add(curListString);
-                        ((FXLStringAttribute)fxlListAttrib).SetUserValue(curListString);
+                        fxlListAttrib.SetUserValue(curListString);
                     }
-                    fxlCode.AppendAttribute(fxlListAttrib);
+                    codeAttribute.AppendAttribute(fxlListAttrib);
                 }
                 if (curValue.Option == JobDataMarshaller.LevelOption.String)
                 {
@@ -1344,7 +1344,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                     {
                         fxlStringAttrib.SetUserValue(curStringVal);
                     }
-                    fxlCode.AppendAttribute(fxlStringAttrib);
+                    codeAttribute.AppendAttribute(fxlStringAttrib);
                 }
                 if (curValue.Option == JobDataMarshaller.LevelOption.File)
                 {
@@ -1354,9 +1354,9 @@ namespace Brimeto.TELMELIX.Data.JobData
                     string curFileVal = "";
                     if (JobDataMarshaller.TryReadUtf16Name(dataSetObject, nParamId, ref curFileVal))
                     {
-                        ((FXLStringAttribute)fxlFileAttrib).SetUserValue(curFileVal);
+                        fxlFileAttrib.SetUserValue(curFileVal);
                     }
-                    fxlCode.AppendAttribute(fxlFileAttrib);
+                    codeAttribute.AppendAttribute(fxlFileAttrib);
                 }
                 if (curValue.Option == JobDataMarshaller.LevelOption.Photo)
                 {
@@ -1366,9 +1366,9 @@ namespace Brimeto.TELMELIX.Data.JobData
                     string curPhotoVal = "";
                     if (JobDataMarshaller.TryReadUtf16Text(dataSetObject, nParamId, ref curPhotoVal))
                     {
-                        ((FXLStringAttribute)fxlPhotoAttrib).SetUserValue(curPhotoVal);
+                        fxlPhotoAttrib.SetUserValue(curPhotoVal);
                     }
-                    fxlCode.AppendAttribute(fxlPhotoAttrib);
+                    codeAttribute.AppendAttribute(fxlPhotoAttrib);
                 }
                 if (curValue.Option == JobDataMarshaller.LevelOption.Date)
                 {
@@ -1380,7 +1380,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                     {
                         fxlDateAttrib.SetUserValue(curDateVal.DateTime());
                     }
-                    fxlCode.AppendAttribute(fxlDateAttrib);
+                    codeAttribute.AppendAttribute(fxlDateAttrib);
                 }
                 if (curValue.Option != JobDataMarshaller.LevelOption.Time)
                 {
@@ -1396,16 +1396,16 @@ namespace Brimeto.TELMELIX.Data.JobData
                     userTime.Hour = (short)curTimeVal.Hour;
                     userTime.Minute = (short)curTimeVal.Minute;
                     userTime.Second = (short)curTimeVal.Second;
-                    DateTime nowTime = DateTime.MinValue;
-                    userTime.Year = (short)nowTime.Year;
-                    userTime.Month = (short)nowTime.Month;
-                    userTime.Day = (short)nowTime.Day;
-                    userTime.DayOfWeek = (short)nowTime.DayOfWeek;
+                    DateTime minDate = DateTime.MinValue;
+                    userTime.Year = (short)minDate.Year;
+                    userTime.Month = (short)minDate.Month;
+                    userTime.Day = (short)minDate.Day;
+                    userTime.DayOfWeek = (short)minDate.DayOfWeek;
                     fxlTimeAttrib.SetUserValue(userTime.DateTime());
                 }
-                fxlCode.AppendAttribute(fxlTimeAttrib);
+                codeAttribute.AppendAttribute(fxlTimeAttrib);
             }
-            return fxlCode;
+            return codeAttribute;
         }
 
         // Returns the job file dataset ID matching the FXL code, adding a new dataset to the
@@ -1526,12 +1526,12 @@ namespace Brimeto.TELMELIX.Data.JobData
             }
             else
             {
-                JobDataMarshaller.ExtendedFileEntry lineStyleStatus = default(JobDataMarshaller.ExtendedFileEntry);
-                if (!JobDataMarshaller.ReadLayerInfo(stPoint, nDataSetId, ref lineStyleStatus))
+                JobDataMarshaller.ExtendedFileEntry lineProperties = default(JobDataMarshaller.ExtendedFileEntry);
+                if (!JobDataMarshaller.ReadLayerInfo(stPoint, nDataSetId, ref lineProperties))
                 {
                     return false;
                 }
-                if (!IsJobDataSame(lineStyleStatus, fxlCode.GetProperty()))
+                if (!IsJobDataSame(lineProperties, fxlCode.GetProperty()))
                 {
                     return false;
                 }
@@ -1614,7 +1614,6 @@ namespace Brimeto.TELMELIX.Data.JobData
         private bool WriteCodeProperties(JobDataMarshaller.DataSession stPoint, int nDataSetId, FxlCode fxlCode)
         {
             FxlCodeProperty fxlProperty = fxlCode.GetProperty();
-            bool bStatus = false;
             if (fxlCode.IsPointFeatureCode())
             {
                 JobDataMarshaller.LocatorFileEntry properties = default(JobDataMarshaller.LocatorFileEntry);
@@ -1623,22 +1622,20 @@ namespace Brimeto.TELMELIX.Data.JobData
                 properties.Name = fxlProperty.sName;
                 properties.Path = fxlProperty.sCategory;
                 properties.Description = fxlProperty.sLayer;
-                bStatus = JobDataMarshaller.ReadSiteData(stPoint, nDataSetId, ref properties);
-                return bStatus;
+                return JobDataMarshaller.ReadSiteData(stPoint, nDataSetId, ref properties);
             }
-            JobDataMarshaller.ExtendedFileEntry lineStyleStatus = default(JobDataMarshaller.ExtendedFileEntry);
-            lineStyleStatus.Enabled = fxlProperty.bIncludeInSurface;
-            lineStyleStatus.Hidden = fxlProperty.bIsBreakline;
-            lineStyleStatus.Flagged = fxlProperty.bReverseDirection;
-            lineStyleStatus.Weight = fxlProperty.dLineStyleScale;
-            lineStyleStatus.Length = fxlProperty.dwColor;
-            lineStyleStatus.Title = fxlProperty.sName;
-            lineStyleStatus.Location = fxlProperty.sCategory;
-            lineStyleStatus.Comment = fxlProperty.sLayer;
-            lineStyleStatus.Label = fxlProperty.sFieldLineStyle;
-            lineStyleStatus.Tag = fxlProperty.sLineStyleName;
-            bStatus = JobDataMarshaller.ReadLayerData(stPoint, nDataSetId, ref lineStyleStatus);
-            return bStatus;
+            JobDataMarshaller.ExtendedFileEntry lineProperties = default(JobDataMarshaller.ExtendedFileEntry);
+            lineProperties.Enabled = fxlProperty.bIncludeInSurface;
+            lineProperties.Hidden = fxlProperty.bIsBreakline;
+            lineProperties.Flagged = fxlProperty.bReverseDirection;
+            lineProperties.Weight = fxlProperty.dLineStyleScale;
+            lineProperties.Length = fxlProperty.dwColor;
+            lineProperties.Title = fxlProperty.sName;
+            lineProperties.Location = fxlProperty.sCategory;
+            lineProperties.Comment = fxlProperty.sLayer;
+            lineProperties.Label = fxlProperty.sFieldLineStyle;
+            lineProperties.Tag = fxlProperty.sLineStyleName;
+            return JobDataMarshaller.ReadLayerData(stPoint, nDataSetId, ref lineProperties);
         }
 
         // This method takes the FXL code symbols and writes them to the dataset definition
@@ -1778,16 +1775,16 @@ namespace Brimeto.TELMELIX.Data.JobData
         /// <returns>true if success.</returns>
         protected bool GetIdFromList(string sCode, ref int nDataSetId)
         {
-            int nDataSetCode = 0;
+            int nIndex = 0;
             int nDataSetTotalCount = m_SynchedCodeJobFileIdList.Count();
 
-            while (nDataSetCode < nDataSetTotalCount)
+            while (nIndex < nDataSetTotalCount)
             {
                 if (m_SynchedCodeJobFileIdList.TryGetValue(sCode, out nDataSetId))
                 {
                     return true;
                 }
-                nDataSetCode++;
+                nIndex++;
             }
             return false;
         }

@@ -16,7 +16,7 @@ namespace Brimeto.TELMELIX.Data.JobData
         /// Color.Empty marks a shape that has had no colour set, and GetColor returns it until
         /// SetColor is called.
         /// </summary>
-        private Color _initialColor = Color.Empty;
+        private Color _color = Color.Empty;
         private int _loadTimePoint;
 
         public abstract NLBoundary Boundary { get; }
@@ -50,12 +50,12 @@ namespace Brimeto.TELMELIX.Data.JobData
 
         public virtual Color GetColor()
         {
-            return _initialColor;
+            return _color;
         }
 
         public virtual void SetColor( Color color )
         {
-            _initialColor = color;
+            _color = color;
         }
 
         public void ResetToInitialColor()
@@ -74,9 +74,9 @@ namespace Brimeto.TELMELIX.Data.JobData
         /// <summary>
         /// Indexer to easily get a list of multiple attributes.
         /// </summary>
-        /// <param name="atttributes">attributes names to get</param>
+        /// <param name="attributes">attributes names to get</param>
         /// <returns>list of properties as an IShapeAttributeMap</returns>
-        public virtual IShapeAttributeMap this[params ShapeAttribute[] atttributes]
+        public virtual IShapeAttributeMap this[params ShapeAttribute[] attributes]
         {
             get
             {
@@ -84,7 +84,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 // Each requested attribute goes through the single-attribute indexer, so a
                 // subclass's lookup decides every value. Attributes that come back null are left
                 // out of the map, so callers must check for a key instead of a null value.
-                foreach ( var at in atttributes )
+                foreach ( var at in attributes )
                 {
                     object val = this[at];
                     if ( val != null )

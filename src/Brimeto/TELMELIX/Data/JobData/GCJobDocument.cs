@@ -225,21 +225,21 @@ namespace Brimeto.TELMELIX.Data.JobData
                 JobDataMarshaller.JobFileInfo uSurveySettings = new JobDataMarshaller.JobFileInfo();
                 if (JobDataMarshaller.JobGetFileInfo(m_pJobObject, ref uSurveySettings))
                 {
-                    if ((int)uSurveySettings.Mode == 0.0)
+                    if (uSurveySettings.Mode == 0)
                         m_eSurveyUnits = Notelib.Units.SurveyUnits.USSurveyFeet;
                     else if (uSurveySettings.Mode == JobDataMarshaller.ModeKind.INTL_FOOT)
                         m_eSurveyUnits = Notelib.Units.SurveyUnits.IntlFeet;
                     else if (uSurveySettings.Mode == JobDataMarshaller.ModeKind.METER)
                         m_eSurveyUnits = Notelib.Units.SurveyUnits.Meter;
 
-                    if ((int)uSurveySettings.State == 0.0)
+                    if (uSurveySettings.State == 0)
                         m_eAngleUnits = Notelib.Units.AngleUnits.AngleDms;
                     else if (uSurveySettings.State == JobDataMarshaller.ToggleState.GONS)
                         m_eAngleUnits = Notelib.Units.AngleUnits.Gons;
 
                     if (uSurveySettings.Priority == JobDataMarshaller.PriorityLevel.STATION_DECIMAL)
                         m_eStationFormats = Notelib.Units.StationFormats.StationPlus2d;
-                    else if ((int)uSurveySettings.Priority == 0.0)
+                    else if (uSurveySettings.Priority == 0)
                         m_eStationFormats = Notelib.Units.StationFormats.StationPlus3d;
                     else if (uSurveySettings.Priority == JobDataMarshaller.PriorityLevel.STATION_FEET_1000)
                         m_eStationFormats = Notelib.Units.StationFormats.StationPlus2dFt;
@@ -394,15 +394,15 @@ namespace Brimeto.TELMELIX.Data.JobData
         /// <returns>true if successful, else false.</returns>
         public bool LoadShapeObjects(IShapeObjectStore store, UI.IGCUIFactory uiFactory)
         {
-            CallbackHost pointRecords = new CallbackHost();
-            if (!pointRecords.Install(m_pJobObject))
+            CallbackHost jobRecords = new CallbackHost();
+            if (!jobRecords.Install(m_pJobObject))
                 return false;
 
             // The points are looked up by name to connect the polyline segments.
-            Dictionary<string, IGCInspectionPoint> attrRecords = new Dictionary<string, IGCInspectionPoint>();
+            Dictionary<string, IGCInspectionPoint> pointsByName = new Dictionary<string, IGCInspectionPoint>();
             
             // Load all the points
-            foreach (var recEntry in pointRecords.RecordsById)
+            foreach (var recEntry in jobRecords.RecordsById)
             {
                 uint id = recEntry.Key;
                 JobDataMarshaller.ProjectHandle ptRecord = recEntry.Value;
@@ -421,13 +421,13 @@ namespace Brimeto.TELMELIX.Data.JobData
                 if (store != null)
                     store.AddPoint(ptObject);
 
-                attrRecords[ptRecord.Name] = ptObject;
+                pointsByName[ptRecord.Name] = ptObject;
             }
 
             // Next load in all the lines and arcs.
-            for (int i = 0; i < pointRecords.Objects.Count; ++i)
+            for (int i = 0; i < jobRecords.Objects.Count; ++i)
             {
-                ItemContainer polyEntry = pointRecords.Objects[i];
+                ItemContainer polyEntry = jobRecords.Objects[i];
 
                 GCJobPolyline pLine = new GCJobPolyline(this, polyEntry.Header.ady, polyEntry.Revision);
                 pLine.SetRecord(polyEntry.Header);
@@ -439,22 +439,22 @@ namespace Brimeto.TELMELIX.Data.JobData
                 if (polyEntry.Header.aeb.Length == 0)
                     continue;
 
-                GCJobPoint pGCFirstPoint = (GCJobPoint)attrRecords[polyEntry.Header.aea];
-                foreach (JobDataMarshaller.CountBuffer lineAttr in polyEntry.Items)
+                GCJobPoint pGCFirstPoint = (GCJobPoint)pointsByName[polyEntry.Header.aea];
+                foreach (JobDataMarshaller.CountBuffer segmentRecord in polyEntry.Items)
                 {
                     JobPointSegment segment = null;
                     // We still need to keep track of the last line to be added to the polyline so the next line can connect to it.
-                    GCJobPoint pGCSecondPoint = (GCJobPoint)attrRecords[lineAttr.aez];
+                    GCJobPoint pGCSecondPoint = (GCJobPoint)pointsByName[segmentRecord.aez];
 
-                    var segmentType = lineAttr.aey & 0x0f;
+                    var segmentType = segmentRecord.aey & 0x0f;
                     switch (segmentType)
                     {
                         case 0x01: // line
-                            segment = new InspectionSegment(pGCFirstPoint, pGCSecondPoint, lineAttr);
+                            segment = new InspectionSegment(pGCFirstPoint, pGCSecondPoint, segmentRecord);
                             break;
 
                         case 0x02: // arc
-                            segment = new ArcJobSegment(pGCFirstPoint, pGCSecondPoint, lineAttr);
+                            segment = new ArcJobSegment(pGCFirstPoint, pGCSecondPoint, segmentRecord);
                             break;
                     }
                     pLine.AddSegment(segment);
@@ -522,7 +522,7 @@ namespace Brimeto.TELMELIX.Data.JobData
 
             m_pJobObjectWrapper.RemovePoint(p);
 
-            p.RecordID = (uint)0;
+            p.RecordID = 0;
 
             return true;
         }
@@ -733,21 +733,21 @@ namespace Brimeto.TELMELIX.Data.JobData
                                                 IGCPoint pt2,
                                                 bool bSaveToFile)
         {
-            JobDataMarshaller.CountBuffer coord = new JobDataMarshaller.CountBuffer();
+            JobDataMarshaller.CountBuffer segmentRecord = new JobDataMarshaller.CountBuffer();
 
             if (polyline as GCJobPolyline != null)
-                coord.aex = ((GCJobPolyline)polyline).LineId;
+                segmentRecord.aex = ((GCJobPolyline)polyline).LineId;
 
             // Construct a line segment record.
-            coord.aey = 1;
-            coord.aez = ((IGCShapeObject)pt2)[PointAttributes.Name].ToString();
+            segmentRecord.aey = 1;
+            segmentRecord.aez = pt2[PointAttributes.Name].ToString();
 
             if (bSaveToFile)
             {
-                JobDataMarshaller.ReadCount(m_pJobObject, ref coord);
+                JobDataMarshaller.ReadCount(m_pJobObject, ref segmentRecord);
             }
 
-            return new InspectionSegment(pt1 as GCJobPoint, pt2 as GCJobPoint, coord);
+            return new InspectionSegment(pt1 as GCJobPoint, pt2 as GCJobPoint, segmentRecord);
 
         }
 
@@ -811,10 +811,10 @@ namespace Brimeto.TELMELIX.Data.JobData
         {
             get
             {
-                int tsSetupGroupCount = -1;
-                JobDataMarshaller.JobGetTsStationSetupTotalCount(this.m_pJobObject, ref tsSetupGroupCount);
+                int setupCount = -1;
+                JobDataMarshaller.JobGetTsStationSetupTotalCount(this.m_pJobObject, ref setupCount);
 
-                return tsSetupGroupCount;
+                return setupCount;
             }
         }
 
@@ -1074,14 +1074,14 @@ namespace Brimeto.TELMELIX.Data.JobData
 
         public bool GetCriteriaCollectionGuidById(
             int iCollectionId,
-            out Guid collecitonGuid)
+            out Guid collectionGuid)
         {
-            collecitonGuid = Guid.Empty;
-            JobDataMarshaller.ObjectReference js = new JobDataMarshaller.ObjectReference();
-            if (!m_pJobObjectWrapper.TryGetRecord(iCollectionId, out js))
+            collectionGuid = Guid.Empty;
+            JobDataMarshaller.ObjectReference collectionRecord = new JobDataMarshaller.ObjectReference();
+            if (!m_pJobObjectWrapper.TryGetRecord(iCollectionId, out collectionRecord))
                 return false;
 
-            collecitonGuid = js.Object.gObject;
+            collectionGuid = collectionRecord.Object.gObject;
             return true;
         }
       
@@ -1533,13 +1533,13 @@ namespace Brimeto.TELMELIX.Data.JobData
             return true;
         }
 
-        private void CreateShotTsSetupRepetitionSection(ITsSetupRecord tsSetupRecord, jobPointSubType gpsPointSubType, int idx, string wzPointName,
+        private void CreateShotTsSetupRepetitionSection(ITsSetupRecord tsSetupRecord, jobPointSubType pointSubType, int idx, string wzPointName,
             double targetHeight, double instrumentHeight, Brimeto.Notelib.NLLocation location, List<Json_TraverseRepetitionShot> repShots)
         {
             JOB_TS_SETUP_POINT tsSetupPoint = new JOB_TS_SETUP_POINT();
 
             tsSetupPoint.ePointRecType = jobPointRecType.setupPoint;
-            tsSetupPoint.ePointRecSubType = gpsPointSubType; // back sight or fore sight point record
+            tsSetupPoint.ePointRecSubType = pointSubType; // back sight or fore sight point record
             tsSetupPoint.ePointPrecisionType = jobPrecisionType.observation;
             tsSetupPoint.wzPointName = wzPointName;
             tsSetupPoint.wzPointDescription = "";
@@ -1581,22 +1581,22 @@ namespace Brimeto.TELMELIX.Data.JobData
             tsSetupTarget.wzCustomPrismName = "";
             tsSetupRecord.SaveTsSetupPointTargetInfo(TsSetupDataAttributes.TsSetupPointTargetInfo, idx, tsSetupTarget);
 
-            int iPoint = 0;
+            int shotIndex = 0;
             foreach (var repShot in repShots)
             {
-                JOB_REPETITION_SHOT repetitionShots = new JOB_REPETITION_SHOT();
-                repetitionShots.dHAError = unselectedCoordValue;
-                repetitionShots.dVAError = unselectedCoordValue;
-                repetitionShots.dSDError = unselectedCoordValue;
-                repetitionShots.dHA = Framework.Converter.Formatters.Instance.GetDoubleFormatter(Framework.Converter.DoubleFormatTypes.HorizontalAngle).FromString(repShot.HA);
-                repetitionShots.dVA = Framework.Converter.Formatters.Instance.GetDoubleFormatter(Framework.Converter.DoubleFormatTypes.VerticalAngle).FromString(repShot.VA);
-                repetitionShots.dSD = Framework.Converter.Formatters.Instance.GetDoubleFormatter(Framework.Converter.DoubleFormatTypes.SlopeDistance).FromString(repShot.SD);
-                repetitionShots.eFaceType = ((iPoint % 2 == 1) ? jobTSFaceType.faceLeft : jobTSFaceType.faceRight);
+                JOB_REPETITION_SHOT repetitionShot = new JOB_REPETITION_SHOT();
+                repetitionShot.dHAError = unselectedCoordValue;
+                repetitionShot.dVAError = unselectedCoordValue;
+                repetitionShot.dSDError = unselectedCoordValue;
+                repetitionShot.dHA = Framework.Converter.Formatters.Instance.GetDoubleFormatter(Framework.Converter.DoubleFormatTypes.HorizontalAngle).FromString(repShot.HA);
+                repetitionShot.dVA = Framework.Converter.Formatters.Instance.GetDoubleFormatter(Framework.Converter.DoubleFormatTypes.VerticalAngle).FromString(repShot.VA);
+                repetitionShot.dSD = Framework.Converter.Formatters.Instance.GetDoubleFormatter(Framework.Converter.DoubleFormatTypes.SlopeDistance).FromString(repShot.SD);
+                repetitionShot.eFaceType = ((shotIndex % 2 == 1) ? jobTSFaceType.faceLeft : jobTSFaceType.faceRight);
 
                 DateTime time = DateTime.Now;
 
-                repetitionShots.gpsTime = new SYSTEMTIME(time.ToLocalTime());
-                tsSetupRecord.SaveTsSetupRepetitionShot(TsSetupDataAttributes.TsReptitionShot, idx, iPoint++, repetitionShots);
+                repetitionShot.gpsTime = new SYSTEMTIME(time.ToLocalTime());
+                tsSetupRecord.SaveTsSetupRepetitionShot(TsSetupDataAttributes.TsReptitionShot, idx, shotIndex++, repetitionShot);
             }
         }
         #endregion
@@ -1828,10 +1828,10 @@ namespace Brimeto.TELMELIX.Data.JobData
                 return true;
             }
 
-            public bool GetTsAtmosphereInfo(out JOB_ATMOSPHERE_INFO totalStationInfo)
+            public bool GetTsAtmosphereInfo(out JOB_ATMOSPHERE_INFO atmosphereInfo)
             {
-                totalStationInfo = new JOB_ATMOSPHERE_INFO();
-                if (JobDataMarshaller.JobGetTsAtmosphereInfo(setupRecord, ref totalStationInfo) == false)
+                atmosphereInfo = new JOB_ATMOSPHERE_INFO();
+                if (JobDataMarshaller.JobGetTsAtmosphereInfo(setupRecord, ref atmosphereInfo) == false)
                     return false;
                 return true;
             }
@@ -1913,10 +1913,10 @@ namespace Brimeto.TELMELIX.Data.JobData
         // A non-traverse Station Setup Record
         private class LoadedTsSetupRecord : TsSetupRecordBase
         {
-            public LoadedTsSetupRecord(JobDataMarshaller.DataSession m, JobDataMarshaller.IntRecordH r)
+            public LoadedTsSetupRecord(JobDataMarshaller.DataSession document, JobDataMarshaller.IntRecordH record)
             {
-                documentHandle = m;
-                setupRecord = r;
+                documentHandle = document;
+                setupRecord = record;
             }
             public override void SaveTsSetup()
             {
@@ -1933,19 +1933,16 @@ namespace Brimeto.TELMELIX.Data.JobData
         {
             private int _iRecordNdx = -1;
 
-            public IndexedTsSetupRecord(JobDataMarshaller.DataSession o, int r, JobDataMarshaller.IntRecordH t)
+            public IndexedTsSetupRecord(JobDataMarshaller.DataSession document, int recordIndex, JobDataMarshaller.IntRecordH record)
             {
-                documentHandle = o;
-                _iRecordNdx = r;
-                setupRecord = t;
+                documentHandle = document;
+                _iRecordNdx = recordIndex;
+                setupRecord = record;
             }
             public override bool SetTsTraverseSetupRecordIndex(int iRecordIndex)
             {
-                int iMaxNdx = _iRecordNdx;
-                int iMinNdx = 0;
-
                 // the index can only be assigned once
-                if (iMaxNdx >= iMinNdx)
+                if (_iRecordNdx >= 0)
                     return false;
 
                 if (JobDataMarshaller.JobSetTsTraverseSetupLinkedIndex(setupRecord, iRecordIndex) == false)
@@ -1957,10 +1954,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             }
             public override bool GetTsTraverseSetupRecordIndex(ref int iRecordIndex)
             {
-                int iMaxNdx = _iRecordNdx;
-                int iMinNdx = 0;
-
-                if (iMaxNdx < iMinNdx)
+                if (_iRecordNdx < 0)
                     return false;
 
                 iRecordIndex = _iRecordNdx;

@@ -236,13 +236,11 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     return Guid.Empty;
                 }
                 Guid result = Guid.Empty;
-                JOB_INSPECTION_ID inspectionId;
                 // The indexer returns null when the record can't be fetched or has no inspection
                 // ID, so the null check comes before the unboxing cast.
                 object idValue = this[PointAttributes.InspectionID];
                 if (idValue != null) {
-                    inspectionId = ((JOB_INSPECTION_ID)(idValue));
-                    result = inspectionId.gInspectionID;
+                    result = ((JOB_INSPECTION_ID)(idValue)).gInspectionID;
                 }
                 return result;
             }
@@ -311,7 +309,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
         public override object this[ShapeAttribute attribute] {
             get {
                 System.Text.StringBuilder sb;
-                int where;
+                int fieldIndex;
                 uint len;
                 object result = null;
                 if ((attribute == PointAttributes.Name)) {
@@ -640,8 +638,8 @@ namespace Brimeto.TELMELIX.Data.JobData {
                         int count;
                         if (JobDataMarshaller.JobGetPointInspectionResultCount(msg, out count)) {
                             JOB_INSPECTION_RESULT[] results = new JOB_INSPECTION_RESULT[count];
-                            for (int item = 0; (item < count); item = (item + 1)) {
-                                if (!(JobDataMarshaller.TryReadInspectionResult(msg, item, ref results[item]))) {
+                            for (int i = 0; (i < count); i = (i + 1)) {
+                                if (!(JobDataMarshaller.TryReadInspectionResult(msg, i, ref results[i]))) {
                                     break;
                                 }
                             }
@@ -659,8 +657,8 @@ namespace Brimeto.TELMELIX.Data.JobData {
                         int count;
                         if (JobDataMarshaller.JobGetPointInspectionResultIssuePhotoCount(msg, out count)) {
                             JOB_INSPECTION_RESULT_ISSUE_PHOTO[] issuePhotos = new JOB_INSPECTION_RESULT_ISSUE_PHOTO[count];
-                            for (int item = 0; (item < count); item = (item + 1)) {
-                                if (!(JobDataMarshaller.TryReadIssuePhoto(msg, item, ref issuePhotos[item]))) {
+                            for (int i = 0; (i < count); i = (i + 1)) {
+                                if (!(JobDataMarshaller.TryReadIssuePhoto(msg, i, ref issuePhotos[i]))) {
                                     break;
                                 }
                             }
@@ -778,17 +776,17 @@ namespace Brimeto.TELMELIX.Data.JobData {
                         if (JobDataMarshaller.JobGetCustomFieldCount(msg, out count)) {
                             string[] fieldValues = new string[count];
                             sb = new System.Text.StringBuilder();
-                            for (where = 0; (where < count); where = (where + 1)) {
-                                len = JobDataMarshaller.JobGetCustomFieldEx(msg, where, null, 0u);
+                            for (fieldIndex = 0; (fieldIndex < count); fieldIndex = (fieldIndex + 1)) {
+                                len = JobDataMarshaller.JobGetCustomFieldEx(msg, fieldIndex, null, 0u);
                                 // A length of 0 or 1 is stored as an empty string rather than a
                                 // fetched value, so no entry in the array is ever null.
                                 if ((len > 1)) {
                                     sb.EnsureCapacity(((int)(len)));
-                                    JobDataMarshaller.JobGetCustomFieldEx(msg, where, sb, len);
-                                    fieldValues[where] = sb.ToString();
+                                    JobDataMarshaller.JobGetCustomFieldEx(msg, fieldIndex, sb, len);
+                                    fieldValues[fieldIndex] = sb.ToString();
                                 }
                                 else {
-                                    fieldValues[where] = string.Empty;
+                                    fieldValues[fieldIndex] = string.Empty;
                                 }
                             }
                             result = fieldValues;
@@ -980,12 +978,12 @@ namespace Brimeto.TELMELIX.Data.JobData {
             // array throws.
             if ((attribute == PointAttributes.InspectionCritieraResults)) {
                 JOB_INSPECTION_RESULT[] results = ((JOB_INSPECTION_RESULT[])(val));
-                int item = default(int);
+                int i = default(int);
                 JobDataMarshaller.JobSetPointInspectionResultCount(msg, results.Length);
-                for (item = 0; (item < results.Length); item = (item + 1)) {
-                    JOB_INSPECTION_RESULT subItem = default(JOB_INSPECTION_RESULT);
-                    subItem = results[item];
-                    JobDataMarshaller.TryGetInspectionResult(msg, item, ref subItem);
+                for (i = 0; (i < results.Length); i = (i + 1)) {
+                    JOB_INSPECTION_RESULT inspectionResult = default(JOB_INSPECTION_RESULT);
+                    inspectionResult = results[i];
+                    JobDataMarshaller.TryGetInspectionResult(msg, i, ref inspectionResult);
                 }
                 return true;
             }
@@ -1031,7 +1029,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
             }
             if ((attribute == PointAttributes.CustomFields)) {
                 string[] fieldValues = ((string[])(val));
-                int item = default(int);
+                int i = default(int);
                 // A null array clears all custom fields by setting the count to 0. An empty array
                 // has the same effect.
                 if ((fieldValues == null)) {
@@ -1039,10 +1037,8 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     return true;
                 }
                 JobDataMarshaller.JobSetCustomFieldCount(msg, fieldValues.Length);
-                for (item = 0; (item < fieldValues.Length); item = (item + 1)) {
-                    string subItem = default(string);
-                    subItem = fieldValues[item];
-                    JobDataMarshaller.JobSetCustomField(msg, item, subItem);
+                for (i = 0; (i < fieldValues.Length); i = (i + 1)) {
+                    JobDataMarshaller.JobSetCustomField(msg, i, fieldValues[i]);
                 }
                 return true;
             }

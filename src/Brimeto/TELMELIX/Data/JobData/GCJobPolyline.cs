@@ -56,8 +56,7 @@ namespace Brimeto.TELMELIX.Data.JobData
 		{
 			get
 			{
-				double result = this.record.adz;
-				return result;
+				return this.record.adz;
 			}
 		}
 
@@ -67,8 +66,7 @@ namespace Brimeto.TELMELIX.Data.JobData
 			{
 				// Throws when the polyline has no segments; callers must add at least one first.
 				JobPointSegment lastSegment = this.segments[this.segments.Count - 1];
-				double endStation = lastSegment.EndStation;
-				return endStation;
+				return lastSegment.EndStation;
 			}
 		}
         public bool IsSameObjectForSelection(IGCPolyline other)
@@ -164,12 +162,12 @@ namespace Brimeto.TELMELIX.Data.JobData
 		{
 			// With no segments the result stays double.MaxValue, so an empty polyline is never the
 			// nearest shape.
-			double num = double.MaxValue;
+			double minDistance = double.MaxValue;
 			foreach (JobPointSegment segment in this.segments)
 			{
-				num = Math.Min(num, segment.DistanceFrom(loc));
+				minDistance = Math.Min(minDistance, segment.DistanceFrom(loc));
 			}
-			return num;
+			return minDistance;
 		}
 
 		/// <summary>
@@ -395,7 +393,7 @@ namespace Brimeto.TELMELIX.Data.JobData
 			SCS900Polyline polyline = new SCS900Polyline();
 			// Stationing starts at the stored start station and grows by each horizontal length,
 			// so with 100.0 and segments of 10 and 5 the vertical ranges are 100-110 and 110-115.
-			double num = this.record.adz;
+			double station = this.record.adz;
 
 			foreach (JobPointSegment segment in this.segments)
 			{
@@ -403,9 +401,9 @@ namespace Brimeto.TELMELIX.Data.JobData
 				{
 					NLLineSegment nllineSegment = new NLLineSegment(segment.Point1.Location, segment.Point2.Location, false, 0.0, 0.0, segment.SegmentColor);
 					polyline.AddSegment(nllineSegment);
-					NLVerticalLineSegment verticalSegment = new NLVerticalLineSegment(segment.Point1.Location, segment.Point2.Location, num, num + nllineSegment.Length);
+					NLVerticalLineSegment verticalSegment = new NLVerticalLineSegment(segment.Point1.Location, segment.Point2.Location, station, station + nllineSegment.Length);
 					polyline.AddVerticalSegment(verticalSegment);
-					num += nllineSegment.Length;
+					station += nllineSegment.Length;
 				}
 				else
 				{
@@ -418,9 +416,9 @@ namespace Brimeto.TELMELIX.Data.JobData
 					IGCArcSegment arcSegment = (IGCArcSegment)segment;
 					NLArcSegment nlarcSegment = new NLArcSegment(segment.Point1.Location, arcSegment.RadiusPoint, segment.Point2.Location, arcSegment.Left, false, 0.0, 0.0);
 					polyline.AddSegment(nlarcSegment);
-					NLVerticalLineSegment verticalSegment = new NLVerticalLineSegment(segment.Point1.Location, segment.Point2.Location, num, num + nlarcSegment.Length);
+					NLVerticalLineSegment verticalSegment = new NLVerticalLineSegment(segment.Point1.Location, segment.Point2.Location, station, station + nlarcSegment.Length);
 					polyline.AddVerticalSegment(verticalSegment);
-					num += nlarcSegment.Length;
+					station += nlarcSegment.Length;
 				}
 			}
 			polyline.SetStationOrigin(this.record.adz);

@@ -146,9 +146,9 @@ namespace Brimeto.TELMELIX.Data.JobData
         {
             foreach (List<SyncDataPoint> list in _nodePointListDictionary.Values)
             {
-                foreach (SyncDataPoint node in list)
+                foreach (SyncDataPoint point in list)
                 {
-                    yield return node;
+                    yield return point;
                 }
             }
         }
@@ -216,7 +216,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             IGCUtilityObject activeObj;
             // If the last measured point cannot be traced to an object in a run, the active run
             // and object stay as they were.
-            if (GetRunWithLastMeasuredPointOrFirstPipe(out activeRun, out activeObj))
+            if (GetRunWithLastMeasuredPoint(out activeRun, out activeObj))
             {
                 ActiveRunPolyline = activeRun;
                 ActiveObject = activeObj;
@@ -306,7 +306,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 Guid objGuid = GetUtilityLineObjectGuid(designPoint);
                 if (Guid.Empty != objGuid)
                 {
-                    IGCUtilityObject obj = GetLineObjectFromObjectId(objGuid) as IGCUtilityObject;
+                    IGCUtilityObject obj = GetLineObjectFromObjectId(objGuid);
                     if (obj != null)
                     {
                         // The cast throws InvalidCastException if designPoint is not an
@@ -368,8 +368,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             }
 
             // We found a syncpoint referring to the Design object.
-            IGCPoint p = checkedPoint.Point;
-            lastMeasuredPoint = p;
+            lastMeasuredPoint = checkedPoint.Point;
 
             syncId = checkedPoint.SyncId;
             issueId = checkedPoint.IssueId;
@@ -418,14 +417,14 @@ namespace Brimeto.TELMELIX.Data.JobData
         }
 
         public bool GetDesignPointInfo(IGCPoint designPoint,
-                                                out IGCUtilityLinePolyline temp,
+                                                out IGCUtilityLinePolyline utilityLine,
                                                 out IGCPoint measuredPoint,
                                                 out Guid syncId,
                                                 out Guid issueId,
                                                 out KeyValuePair<Guid, NLSmartString> checkReportType
             )
         {
-            temp = null;
+            utilityLine = null;
             Guid objGuid = GetUtilityLineObjectGuid(designPoint);
             syncId = Guid.Empty;
             issueId = Guid.Empty;
@@ -435,20 +434,20 @@ namespace Brimeto.TELMELIX.Data.JobData
                 return false;
             Guid resultId;
             Guid critCollGuid = Guid.Empty;
-            temp = GetLineObjectFromObjectId(objGuid);
-            bool rc =  GetLastCheckedPointForDesign((IGCPoint)designPoint, objGuid, 
+            utilityLine = GetLineObjectFromObjectId(objGuid);
+            bool rc =  GetLastCheckedPointForDesign(designPoint, objGuid, 
                                                     out syncId, 
                                                     out issueId, 
                                                     out resultId, 
                                                     out measuredPoint);
             // Returns true for any checked point on a known line, even when the criteria
             // collection cannot be resolved. checkReportType then stays the default pair.
-            if (rc && temp != null)
+            if (rc && utilityLine != null)
             {
                 if (GetCritCollGuidFromScs900Point(designPoint, measuredPoint, out critCollGuid))
                 {
                     checkReportType =
-                        temp.AllInspectionCollections.FirstOrDefault(val => val.Key == critCollGuid);
+                        utilityLine.AllInspectionCollections.FirstOrDefault(val => val.Key == critCollGuid);
                 }
                 return true;
             }
@@ -488,11 +487,10 @@ namespace Brimeto.TELMELIX.Data.JobData
             IGCUtilityNodePoint node = designPoint as IGCUtilityNodePoint;
             if (null != node)
             {
-                Guid guid;
-                Guid guid2;
-                Guid guid3;
-                IGCPoint fpoint;
-                GetLastCheckedPointForDesign(designPoint, node.ObjectGuid, out syncID, out guid, out guid2, out fpoint);
+                Guid issueId;
+                Guid resultId;
+                IGCPoint measuredPoint;
+                GetLastCheckedPointForDesign(designPoint, node.ObjectGuid, out syncID, out issueId, out resultId, out measuredPoint);
             }
             else
             {
@@ -533,11 +531,11 @@ namespace Brimeto.TELMELIX.Data.JobData
             }
 
 
-            JOB_INSPECTION_RESULT[] desingPointResults = measuredPoint[PointAttributes.InspectionCritieraResults] as JOB_INSPECTION_RESULT[];
-            if (desingPointResults == null)
+            JOB_INSPECTION_RESULT[] measuredPointResults = measuredPoint[PointAttributes.InspectionCritieraResults] as JOB_INSPECTION_RESULT[];
+            if (measuredPointResults == null)
                 return false;
             // Only the first result is read. An empty array throws IndexOutOfRangeException here.
-            uint id = desingPointResults[0].iCollectionId;
+            uint id = measuredPointResults[0].iCollectionId;
             m_GcJobDoc.GetCriteriaCollectionGuidById((int)id, out critCollGuid);
             return true;
         }
@@ -546,7 +544,7 @@ namespace Brimeto.TELMELIX.Data.JobData
         /// Use this method when the active object has not yet been initialized.
         /// Finds the run and the object referenced by the last measured point.
         /// </summary>
-        bool GetRunWithLastMeasuredPointOrFirstPipe(out IGCUtilityRunPolyline runPolyline, out IGCUtilityObject activeObj)
+        bool GetRunWithLastMeasuredPoint(out IGCUtilityRunPolyline runPolyline, out IGCUtilityObject activeObj)
         {
             runPolyline = null;
             activeObj = null;
@@ -748,8 +746,7 @@ namespace Brimeto.TELMELIX.Data.JobData
 
         public bool IsPipeInspectionComplete(IGCUtilityLinePolyline utilityLine)
         {
-            IGCUtilityLinePolyline pipe = utilityLine;
-            if (pipe == null)
+            if (utilityLine == null)
                 return false;
             // This indexer throws for a pipe without a tracker, so the null check below only
             // catches a stored null value.
@@ -771,8 +768,7 @@ namespace Brimeto.TELMELIX.Data.JobData
 
         public bool IsPipeInspectionToBecomeComplete(IGCUtilityLinePolyline utilityLine, NLLocation shotLocation)
         {
-            IGCUtilityLinePolyline pipe = utilityLine;
-            if (pipe == null)
+            if (utilityLine == null)
                 return false;
             PolylineInspectionTracker pipeMgr = _pipeInspectionInfo[utilityLine];
             if (pipeMgr == null)
@@ -783,11 +779,10 @@ namespace Brimeto.TELMELIX.Data.JobData
         public IGCInspectionPoint GetLastMeasuredPointOnActivePipe(
             out IGCInspectionPoint lastMeasuredPointWithResultGroup)
         {
-            IGCInspectionPoint pointWithResultOnLine = null;
             PolylineInspectionTracker pipeMgr = ActivePipeMgr;
             if (pipeMgr == null)
             {
-                lastMeasuredPointWithResultGroup = pointWithResultOnLine;
+                lastMeasuredPointWithResultGroup = null;
                 return null;
             }
             return pipeMgr.GetLatestInspectionPoint(out lastMeasuredPointWithResultGroup);
@@ -858,8 +853,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             if (!_nodePointListDictionary.ContainsKey(node)) 
                 return false;
 
-            List<SyncDataPoint> list = new List<SyncDataPoint>();
-            list = _nodePointListDictionary[node];
+            List<SyncDataPoint> list = _nodePointListDictionary[node];
             if (list.Count > 0)
             {
                 return true;
@@ -874,15 +868,14 @@ namespace Brimeto.TELMELIX.Data.JobData
 
         public bool DoesMeasurementCompleteLastSegmentOfPipe(IGCUtilityLinePolyline utilityLine, NLLocation shotLocation)
         {
-            IGCUtilityLinePolyline pipe = utilityLine;
-            if (pipe == null)
+            if (utilityLine == null)
                 return false;
             PolylineInspectionTracker mgr = _pipeInspectionInfo[utilityLine];
             if (mgr == null)
                 return false;
             // Bucket acceptance is only tested when the shot lies at the end of the pipe.
-            bool wasMeasured = mgr.IsAtPolylineEnd(shotLocation);
-            if (wasMeasured == false)
+            bool isAtPipeEnd = mgr.IsAtPolylineEnd(shotLocation);
+            if (isAtPipeEnd == false)
             {
                 // the shot is not at the end of the pipe so test is invalid
                 return false;
