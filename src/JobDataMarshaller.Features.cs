@@ -8,7 +8,7 @@ internal static partial class JobDataMarshaller
     /// Looks up a string value by name. On failure, value is set to empty and never left as the
     /// caller passed it.
     /// </summary>
-    public static bool TryReadString(DataSetObject dataSet, string name, ref string value)
+    public static bool GetDataPhotoValueByName(DataSetObject dataSet, string name, ref string value)
     {
         var nativeAddress = IntPtr.Zero;
 
@@ -28,7 +28,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Adds a layer definition built from record and returns the native result.
     /// </summary>
-    public static int ReadInt(IntRecordI records, ref RecordBuffer record)
+    public static int AddLayerDefinition(IntRecordI records, ref RecordBuffer record)
     {
         var native = new LayerDefinition(record);
 
@@ -45,7 +45,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Reads the layer definition at index, returning its id through id.
     /// </summary>
-    public static bool TryReadEntry(IntRecordI records, int index, ref int id, ref RecordBuffer record)
+    public static bool GetLayerDefinitionByIndex(IntRecordI records, int index, ref int id, ref RecordBuffer record)
     {
         var native = default(LayerDefinition);
 
@@ -61,7 +61,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Overwrites the layer definition at index with record.
     /// </summary>
-    public static bool TryReadRecord(IntRecordI records, int index, ref RecordBuffer record)
+    public static bool SetLayerDefinition(IntRecordI records, int index, ref RecordBuffer record)
     {
         var native = new LayerDefinition(record);
 
@@ -75,7 +75,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Adds a line style definition built from table and returns the native result.
     /// </summary>
-    public static int ReadStatusCode(IntRecordL records, ref TableBuffer table)
+    public static int AddLineStyleDefinition(IntRecordL records, ref TableBuffer table)
     {
         var native = new LineStyleDefinition(table);
 
@@ -89,7 +89,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Reads the line style definition at index and its id. The copy below also runs on failure.
     /// </summary>
-    public static bool TryReadTableEntry(IntRecordL records, int index, ref int id, ref TableBuffer table)
+    public static bool GetLineStyleDefinitionByIndex(IntRecordL records, int index, ref int id, ref TableBuffer table)
     {
         var native = default(LineStyleDefinition);
 
@@ -103,7 +103,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Overwrites the line style definition at index with table.
     /// </summary>
-    public static bool TryReadTableRecord(IntRecordL records, int index, ref TableBuffer table)
+    public static bool SetLineStyleDefinition(IntRecordL records, int index, ref TableBuffer table)
     {
         var native = new LineStyleDefinition(table);
 
@@ -117,7 +117,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Adds symbol to the data set at index.
     /// </summary>
-    public static bool TryReadDataSymbol(DataSession session, int index, ref JOB_DATA_SYMBOL symbol)
+    public static bool AddDataSetSymbol(DataSession session, int index, ref JOB_DATA_SYMBOL symbol)
     {
         var native = new DataSetSymbol(symbol);
 
@@ -131,7 +131,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Reads symbol symbolIndex of data set index. It is copied out even on failure.
     /// </summary>
-    public static bool TryGetDataSymbol(DataSession session, int index, int symbolIndex, ref JOB_DATA_SYMBOL symbol)
+    public static bool GetDataSetSymbol(DataSession session, int index, int symbolIndex, ref JOB_DATA_SYMBOL symbol)
     {
         var native = default(DataSetSymbol);
 
@@ -145,7 +145,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Reads the polyline header. header is overwritten even on failure.
     /// </summary>
-    public static bool TryReadBlock(IntRecordD polyline, ref BlockBuffer header)
+    public static bool GetPolylineHeaderData(IntRecordD polyline, ref BlockBuffer header)
     {
         var native = default(BlockAccessor);
 
@@ -159,7 +159,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Reads only the extended header's path. On failure, Path is set to empty.
     /// </summary>
-    public static bool TryReadName(IntRecordD polyline, ref NameBuffer header)
+    public static bool GetPolylineExtendedHeaderData(IntRecordD polyline, ref NameBuffer header)
     {
         var native = default(HandleHolder);
 
@@ -178,19 +178,19 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Adds a point and returns the value from JobAddPoint unchanged.
     /// </summary>
-    public static uint ReadLength(DataSession session, ref ProjectHandle point)
+    public static uint AddPoint(DataSession session, ref ProjectHandle point)
     {
         var native = new PartWrapper(point);
         return JobAddPoint(session, ref native);
     }
 
-    public static uint ReadSize(DataSession session, ref BlockBuffer header)
+    public static uint AddPolylineHeader(DataSession session, ref BlockBuffer header)
     {
         var native = new BlockAccessor(header);
         return JobAddPolylineHeader(session, ref native);
     }
 
-    public static uint ReadCount(DataSession session, ref CountBuffer segment)
+    public static uint AddPolylineSegment(DataSession session, ref CountBuffer segment)
     {
         var native = new CountAccessor(segment);
         return JobAddPolylineSegment(session, ref native);
@@ -199,7 +199,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Writes the setup point at index. pointRole is passed through as given.
     /// </summary>
-    public static bool TryReadSetupPoint(IntRecordH station, int index, ref JOB_TS_SETUP_POINT tsSetupPoint, int pointRole)
+    public static bool SetTsStationSetupPoint(IntRecordH station, int index, ref JOB_TS_SETUP_POINT tsSetupPoint, int pointRole)
     {
         var native = new SetupPointAccessor(tsSetupPoint);
 
@@ -214,7 +214,7 @@ internal static partial class JobDataMarshaller
     /// Reads the setup point at index and its point id. tsSetupPoint is overwritten even on
     /// failure.
     /// </summary>
-    public static bool TryGetSetupPoint(IntRecordH station, int index, ref JOB_TS_SETUP_POINT tsSetupPoint, ref int pointId)
+    public static bool GetTsStationSetupPoint(IntRecordH station, int index, ref JOB_TS_SETUP_POINT tsSetupPoint, ref int pointId)
     {
         var native = default(SetupPointAccessor);
 
@@ -225,7 +225,7 @@ internal static partial class JobDataMarshaller
         return status;
     }
 
-    public static bool TryReadOperatorInfo(IntRecordH station, ref JOB_OPERATOR_INFO jobInfo)
+    public static bool GetTsStationOperatorInfo(IntRecordH station, ref JOB_OPERATOR_INFO jobInfo)
     {
         var native = default(OperatorHandle);
 
@@ -248,7 +248,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// jobInfo is overwritten even on failure.
     /// </summary>
-    public static bool TryReadTotalStationInfo(IntRecordH station, ref JOB_TOTAL_STATION_INFO jobInfo)
+    public static bool GetTsStationTotalStationInfo(IntRecordH station, ref JOB_TOTAL_STATION_INFO jobInfo)
     {
         var native = default(StationInfoBuffer);
 
@@ -259,7 +259,7 @@ internal static partial class JobDataMarshaller
         return status;
     }
 
-    public static bool TryReadWorkOrderInfo(IntRecordH station, ref JOB_WORKORDER_INFO workOrderInfo)
+    public static bool GetTsWorkOrderInfo(IntRecordH station, ref JOB_WORKORDER_INFO workOrderInfo)
     {
         var native = default(TsWorkOrderInfo);
 
@@ -270,7 +270,7 @@ internal static partial class JobDataMarshaller
         return status;
     }
 
-    public static bool TryReadSetupPointTarget(IntRecordH station, int index, ref JOB_TS_SETUP_POINT_TARGET_INFO tsPointTargetInfo)
+    public static bool GetTsStationSetupPointTargetInfo(IntRecordH station, int index, ref JOB_TS_SETUP_POINT_TARGET_INFO tsPointTargetInfo)
     {
         var native = default(SetupTargetBuffer);
 
@@ -284,7 +284,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Writes the stakeout reference point from reference.
     /// </summary>
-    public static bool TryReadStakeoutRefPoint(FeatureSession feature, ref JOB_STAKEOUT_REFPT reference)
+    public static bool SetStakeoutRefPt(FeatureSession feature, ref JOB_STAKEOUT_REFPT reference)
     {
         var native = new StakeoutRefPoint(reference);
 
@@ -298,7 +298,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Reads the stakeout reference point. reference is overwritten even on failure.
     /// </summary>
-    public static bool TryGetStakeoutRefPoint(FeatureSession feature, ref JOB_STAKEOUT_REFPT reference)
+    public static bool GetStakeoutRefPt(FeatureSession feature, ref JOB_STAKEOUT_REFPT reference)
     {
         var native = default(StakeoutRefPoint);
 
@@ -312,7 +312,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Writes the roadway feature from jobFeature.
     /// </summary>
-    public static bool TryReadRoadwayFeature(FeatureSession feature, ref JOB_ROADWAY_FEATURE jobFeature)
+    public static bool SetRoadwayFeature(FeatureSession feature, ref JOB_ROADWAY_FEATURE jobFeature)
     {
         var native = new RoadwayFeature(jobFeature);
 
@@ -326,7 +326,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Reads the roadway feature. jobFeature is overwritten even on failure.
     /// </summary>
-    public static bool TryGetRoadwayFeature(FeatureSession feature, ref JOB_ROADWAY_FEATURE jobFeature)
+    public static bool GetRoadwayFeature(FeatureSession feature, ref JOB_ROADWAY_FEATURE jobFeature)
     {
         var native = default(RoadwayFeature);
 
@@ -340,7 +340,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Reads the design reference into jobVCLRef.
     /// </summary>
-    public static bool TryReadVclObjectRef(FeatureSession feature, ref JOB_VCL_OBJ_REF jobVCLRef)
+    public static bool GetDesignVclReference(FeatureSession feature, ref JOB_VCL_OBJ_REF jobVCLRef)
     {
         var native = default(DesignVclReference);
 
@@ -359,7 +359,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Writes jobVCLObjRef as the design reference.
     /// </summary>
-    public static bool TryGetVclObjectRef(FeatureSession feature, ref JOB_VCL_OBJ_REF jobVCLObjRef)
+    public static bool SetDesignVclReference(FeatureSession feature, ref JOB_VCL_OBJ_REF jobVCLObjRef)
     {
         var native = new DesignVclReference(jobVCLObjRef);
 
@@ -373,7 +373,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Writes jobVCLProps as the design properties.
     /// </summary>
-    public static bool TryReadVclObjectProps(FeatureSession feature, ref JOB_VCL_OBJ_PROPS jobVCLProps)
+    public static bool SetDesignVclProperties(FeatureSession feature, ref JOB_VCL_OBJ_PROPS jobVCLProps)
     {
         var native = new DesignVclProperties(jobVCLProps);
 
@@ -384,7 +384,7 @@ internal static partial class JobDataMarshaller
         return status;
     }
 
-    public static bool TryGetVclObjectProps(FeatureSession feature, ref JOB_VCL_OBJ_PROPS jobVCLProps)
+    public static bool GetDesignVclProperties(FeatureSession feature, ref JOB_VCL_OBJ_PROPS jobVCLProps)
     {
         var native = default(DesignVclProperties);
 
@@ -401,7 +401,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Adds an inspection criteria collection and returns the native result.
     /// </summary>
-    public static int ReadRecordLength(InspectionCriteriaCollections collections, ref ObjectReference collection)
+    public static int AddInspectionCriteriaCollection(InspectionCriteriaCollections collections, ref ObjectReference collection)
     {
         var native = new InspectionCriteriaCollection(collection);
 
@@ -412,7 +412,7 @@ internal static partial class JobDataMarshaller
         return result;
     }
 
-    public static bool TryReadRecordEntry(InspectionCriteriaCollections collections, int index, ref ObjectReference collection)
+    public static bool GetInspectionCriteriaCollectionByIndex(InspectionCriteriaCollections collections, int index, ref ObjectReference collection)
     {
         var native = default(InspectionCriteriaCollection);
 
@@ -429,7 +429,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Adds criterion to the collection collectionId and returns the native result.
     /// </summary>
-    public static int ReadBlockSize(BlockSession session, uint collectionId, ref BlockEntryBuffer criterion)
+    public static int AddInspectionCriterion(BlockSession session, uint collectionId, ref BlockEntryBuffer criterion)
     {
         var native = new BlockEntryAccessor(criterion);
 
@@ -443,7 +443,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Reads criterion index of collection collectionId. criterion changes only on success.
     /// </summary>
-    public static bool TryReadBlockEntry(BlockSession session, uint collectionId, int index, ref BlockEntryBuffer criterion)
+    public static bool GetInspectionCriterion(BlockSession session, uint collectionId, int index, ref BlockEntryBuffer criterion)
     {
         var native = default(BlockEntryAccessor);
 
@@ -460,7 +460,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Reads the inspection result group. resultGroup changes only on success.
     /// </summary>
-    public static bool TryReadInspectionGroup(FeatureSession feature, ref JOB_INSPECTION_RESULT_GROUP resultGroup)
+    public static bool GetPointInspectionResultGroup(FeatureSession feature, ref JOB_INSPECTION_RESULT_GROUP resultGroup)
     {
         var native = default(InspectionGroupBuffer);
 
@@ -477,7 +477,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Writes resultGroup as the inspection result group.
     /// </summary>
-    public static bool TryGetInspectionGroup(FeatureSession feature, ref JOB_INSPECTION_RESULT_GROUP resultGroup)
+    public static bool SetPointInspectionResultGroup(FeatureSession feature, ref JOB_INSPECTION_RESULT_GROUP resultGroup)
     {
         var native = new InspectionGroupBuffer(resultGroup);
 
@@ -488,7 +488,7 @@ internal static partial class JobDataMarshaller
         return status;
     }
 
-    public static bool TryReadInspectionIssue(FeatureSession feature, ref JOB_INSPECTION_RESULT_ISSUE issues)
+    public static bool GetPointInspectionResultIssue(FeatureSession feature, ref JOB_INSPECTION_RESULT_ISSUE issues)
     {
         var native = default(InspectionIssueBuffer);
 
@@ -502,7 +502,7 @@ internal static partial class JobDataMarshaller
         return status;
     }
 
-    public static bool TryGetInspectionIssue(FeatureSession feature, ref JOB_INSPECTION_RESULT_ISSUE issues)
+    public static bool SetPointInspectionResultIssue(FeatureSession feature, ref JOB_INSPECTION_RESULT_ISSUE issues)
     {
         var native = new InspectionIssueBuffer(issues);
 
@@ -516,7 +516,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Reads result resultId. result changes only on success.
     /// </summary>
-    public static bool TryReadInspectionResult(FeatureSession feature, int resultId, ref JOB_INSPECTION_RESULT result)
+    public static bool GetPointInspectionResult(FeatureSession feature, int resultId, ref JOB_INSPECTION_RESULT result)
     {
         var native = default(InspectionResult);
 
@@ -533,7 +533,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Writes result as result resultId.
     /// </summary>
-    public static bool TryGetInspectionResult(FeatureSession feature, int resultId, ref JOB_INSPECTION_RESULT result)
+    public static bool SetPointInspectionResult(FeatureSession feature, int resultId, ref JOB_INSPECTION_RESULT result)
     {
         var native = new InspectionResult(result);
 
@@ -547,7 +547,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Reads the issue photo of result resultId. photo changes only on success.
     /// </summary>
-    public static bool TryReadIssuePhoto(FeatureSession feature, int resultId, ref JOB_INSPECTION_RESULT_ISSUE_PHOTO photo)
+    public static bool GetPointInspectionResultIssuePhoto(FeatureSession feature, int resultId, ref JOB_INSPECTION_RESULT_ISSUE_PHOTO photo)
     {
         var native = default(InspectionResultPhoto);
 
@@ -561,7 +561,7 @@ internal static partial class JobDataMarshaller
         return status;
     }
 
-    public static bool TryGetIssuePhoto(FeatureSession feature, int resultId, ref JOB_INSPECTION_RESULT_ISSUE_PHOTO photo)
+    public static bool SetPointInspectionResultIssuePhoto(FeatureSession feature, int resultId, ref JOB_INSPECTION_RESULT_ISSUE_PHOTO photo)
     {
         var native = new InspectionResultPhoto(photo);
 
@@ -575,7 +575,7 @@ internal static partial class JobDataMarshaller
     /// <summary>
     /// Reads the linked result id. linkResultId changes only on success.
     /// </summary>
-    public static bool TryReadLinkedResultId(FeatureSession feature, ref JOB_LINKED_RESULT_ID linkResultId)
+    public static bool GetPointLinkedResultIDProperty(FeatureSession feature, ref JOB_LINKED_RESULT_ID linkResultId)
     {
         var native = default(LinkedResultId);
 

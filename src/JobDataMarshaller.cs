@@ -8,7 +8,7 @@ internal static partial class JobDataMarshaller
 	/// Reads the data-set name and value at the given index; on failure both outputs are empty
 	/// strings, never null.
 	/// </summary>
-	public static bool TryReadStringPair(DataSession session, int index, out string name, out string value)
+	public static bool GetDataSetName(DataSession session, int index, out string name, out string value)
 	{
 		IntPtr nameHandle = IntPtr.Zero;
 		IntPtr valueHandle = IntPtr.Zero;
@@ -23,7 +23,7 @@ internal static partial class JobDataMarshaller
 		return true;
 	}
 
-	public static bool ReadPointRecord(DataSession session, int index, ref LabeledOption record)
+	public static bool AddDataSetParam(DataSession session, int index, ref LabeledOption record)
 	{
 		// The record is marshalled into unmanaged memory for the call and freed straight after,
 		// whether or not the call succeeded.
@@ -33,7 +33,7 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool ReadPointRecordAt(DataSession session, int index, int position, ref int count, ref LabeledOption record)
+	public static bool GetDataSetParam(DataSession session, int index, int position, ref int count, ref LabeledOption record)
 	{
 		// The buffer starts zeroed and is copied into the record even when the call fails, so on
 		// failure the record receives default values instead of keeping its old ones.
@@ -46,7 +46,7 @@ internal static partial class JobDataMarshaller
 	/// <summary>
 	/// Returns false with the string fields empty when the point properties cannot be read.
 	/// </summary>
-	public static bool ReadSiteInfo(DataSession session, int index, ref LocatorFileEntry entry)
+	public static bool GetDataSetPointProperties(DataSession session, int index, ref LocatorFileEntry entry)
 	{
 		DataSetPointProperties properties = default(DataSetPointProperties);
 		if (!JobGetDataSetPointProperties(session, index, ref properties))
@@ -69,7 +69,7 @@ internal static partial class JobDataMarshaller
 		return true;
 	}
 
-	public static bool ReadSiteData(DataSession session, int index, ref LocatorFileEntry entry)
+	public static bool SetDataSetPointProperties(DataSession session, int index, ref LocatorFileEntry entry)
 	{
 		// This sends the entry's properties to the library and, only on success, copies the struct
 		// back into the entry so changes made by the native side are kept.
@@ -86,7 +86,7 @@ internal static partial class JobDataMarshaller
 		return true;
 	}
 
-	public static bool ReadLayerInfo(DataSession session, int index, ref ExtendedFileEntry entry)
+	public static bool GetDataSetLineProperties(DataSession session, int index, ref ExtendedFileEntry entry)
 	{
 		DataSetLineProperties properties = default(DataSetLineProperties);
 		bool result = JobGetDataSetLineProperties(session, index, ref properties);
@@ -96,7 +96,7 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool ReadLayerData(DataSession session, int index, ref ExtendedFileEntry entry)
+	public static bool SetDataSetLineProperties(DataSession session, int index, ref ExtendedFileEntry entry)
 	{
 		// Writes the entry's line properties to the library; the entry itself is not updated from
 		// the result.
@@ -106,7 +106,7 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool ReadOperatorInfo(FeatureSession session, ref JOB_OPERATOR_INFO info)
+	public static bool GetOperatorInfo(FeatureSession session, ref JOB_OPERATOR_INFO info)
 	{
 		OperatorHandle handle = default(OperatorHandle);
 		if (!JobGetOperatorInfo(session, ref handle))
@@ -122,7 +122,7 @@ internal static partial class JobDataMarshaller
 		return true;
 	}
 
-	public static bool ReadProjectInfo(FeatureSession session, ref ProjectHandle info)
+	public static bool GetPointData(FeatureSession session, ref ProjectHandle info)
 	{
 		PartWrapper wrapper = default(PartWrapper);
 		bool result = JobGetPointData(session, ref wrapper);
@@ -130,7 +130,7 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool ReadProjectInfoSimple(FeatureSession session, ref ProjectHandle info)
+	public static bool SetPointData(FeatureSession session, ref ProjectHandle info)
 	{
 		// No Free is called here, unlike the other write paths that build a buffer from managed
 		// data.
@@ -138,7 +138,7 @@ internal static partial class JobDataMarshaller
 		return JobSetPointData(session, ref wrapper);
 	}
 
-	public static bool ReadPointRecordType(FeatureSession session, ref JOB_POINT_RECORD_TYPE recordType)
+	public static bool GetPointRecType(FeatureSession session, ref JOB_POINT_RECORD_TYPE recordType)
 	{
 		PointRecType buffer = default(PointRecType);
 		bool result = JobGetPointRecType(session, ref buffer);
@@ -146,17 +146,17 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool ReadPointRecordTypeSimple(FeatureSession session, ref JOB_POINT_RECORD_TYPE recordType)
+	public static bool SetPointRecType(FeatureSession session, ref JOB_POINT_RECORD_TYPE recordType)
 	{
 		PointRecType buffer = new PointRecType(recordType);
 		return JobSetPointRecType(session, ref buffer);
 	}
 
 	/// <summary>
-	/// This pushes the design point to the library and then frees the buffer; the Load counterpart
+	/// This pushes the design point to the library and then frees the buffer; GetDesignPoint
 	/// fetches it.
 	/// </summary>
-	public static bool ReadDesignPoint(FeatureSession session, ref JOB_DESIGN_POINT point)
+	public static bool SetDesignPoint(FeatureSession session, ref JOB_DESIGN_POINT point)
 	{
 		DesignPoint2 buffer = new DesignPoint2(point);
 		bool result = JobSetDesignPoint(session, ref buffer);
@@ -164,7 +164,7 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool LoadDesignPoint(FeatureSession session, ref JOB_DESIGN_POINT point)
+	public static bool GetDesignPoint(FeatureSession session, ref JOB_DESIGN_POINT point)
 	{
 		DesignPoint2 buffer = default(DesignPoint2);
 		bool result = JobGetDesignPoint(session, ref buffer);
@@ -172,7 +172,7 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool ReadReferenceLine(FeatureSession session, ref JOB_REFERENCE_LINE_INFO line)
+	public static bool SetReferenceLineInfo(FeatureSession session, ref JOB_REFERENCE_LINE_INFO line)
 	{
 		ReferenceLineInfo2 buffer = new ReferenceLineInfo2(line);
 		bool result = JobSetReferenceLineInfo(session, ref buffer);
@@ -180,7 +180,7 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool LoadReferenceLine(FeatureSession session, ref JOB_REFERENCE_LINE_INFO line)
+	public static bool GetReferenceLineInfo(FeatureSession session, ref JOB_REFERENCE_LINE_INFO line)
 	{
 		ReferenceLineInfo2 buffer = default(ReferenceLineInfo2);
 		bool result = JobGetReferenceLineInfo(session, ref buffer);
@@ -188,7 +188,7 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool ReadReceiverInfo(FeatureSession session, ref JOB_RECEIVER_INFO receiver)
+	public static bool SetGpsReceiverInfo(FeatureSession session, ref JOB_RECEIVER_INFO receiver)
 	{
 		GpsReceiverInfo buffer = new GpsReceiverInfo(receiver);
 		bool result = JobSetGpsReceiverInfo(session, ref buffer);
@@ -196,7 +196,7 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool LoadReceiverInfo(FeatureSession session, ref JOB_RECEIVER_INFO receiver)
+	public static bool GetGpsReceiverInfo(FeatureSession session, ref JOB_RECEIVER_INFO receiver)
 	{
 		GpsReceiverInfo buffer = default(GpsReceiverInfo);
 		bool result = JobGetGpsReceiverInfo(session, ref buffer);
@@ -204,7 +204,7 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool ReadTotalStationInfo(FeatureSession session, ref JOB_TOTAL_STATION_INFO station)
+	public static bool SetTotalStationInfo(FeatureSession session, ref JOB_TOTAL_STATION_INFO station)
 	{
 		StationInfoBuffer buffer = new StationInfoBuffer(station);
 		bool result = JobSetTotalStationInfo(session, ref buffer);
@@ -212,7 +212,7 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool LoadTotalStationInfo(FeatureSession session, ref JOB_TOTAL_STATION_INFO station)
+	public static bool GetTotalStationInfo(FeatureSession session, ref JOB_TOTAL_STATION_INFO station)
 	{
 		StationInfoBuffer buffer = default(StationInfoBuffer);
 		bool result = JobGetTotalStationInfo(session, ref buffer);
@@ -221,10 +221,10 @@ internal static partial class JobDataMarshaller
 	}
 
 	/// <summary>
-	/// Here the Read method fetches from the library and the Load method below writes, the reverse
-	/// of the design point, reference line, receiver, station, surface and locator pairs.
+	/// Here the getter comes first and the setter below it, the reverse of the design point,
+	/// reference line, receiver, station, surface and locator pairs.
 	/// </summary>
-	public static bool ReadControllerInfo(FeatureSession session, ref JOB_CONTROLLER_INFO controller)
+	public static bool GetPointControllerInfo(FeatureSession session, ref JOB_CONTROLLER_INFO controller)
 	{
 		ControllerWrapper buffer = default(ControllerWrapper);
 		bool result = JobGetPointControllerInfo(session, ref buffer);
@@ -232,7 +232,7 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool LoadControllerInfo(FeatureSession session, ref JOB_CONTROLLER_INFO controller)
+	public static bool SetPointControllerInfo(FeatureSession session, ref JOB_CONTROLLER_INFO controller)
 	{
 		ControllerWrapper buffer = new ControllerWrapper(controller);
 		bool result = JobSetPointControllerInfo(session, ref buffer);
@@ -240,14 +240,14 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool ReadDesignSurfaceInfo(FeatureSession session, ref JOB_DESIGN_SURFACE_INFO surface)
+	public static bool SetDesignSurfaceInfo(FeatureSession session, ref JOB_DESIGN_SURFACE_INFO surface)
 	{
 		DesignSurfaceInfo2 buffer = new DesignSurfaceInfo2(surface);
 		// The buffer is not freed after the call.
 		return JobSetDesignSurfaceInfo(session, ref buffer);
 	}
 
-	public static bool LoadDesignSurfaceInfo(FeatureSession session, ref JOB_DESIGN_SURFACE_INFO surface)
+	public static bool GetDesignSurfaceInfo(FeatureSession session, ref JOB_DESIGN_SURFACE_INFO surface)
 	{
 		DesignSurfaceInfo2 buffer = default(DesignSurfaceInfo2);
 		bool result = JobGetDesignSurfaceInfo(session, ref buffer);
@@ -255,7 +255,7 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool ReadUtilityLocatorData(FeatureSession session, ref JOB_UTILITY_LOCATOR_DATA locatorData)
+	public static bool SetUtilityLocatorData(FeatureSession session, ref JOB_UTILITY_LOCATOR_DATA locatorData)
 	{
 		LocatorDataBuffer buffer = new LocatorDataBuffer(locatorData);
 		bool result = JobSetUtilityLocatorData(session, ref buffer);
@@ -263,7 +263,7 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool LoadUtilityLocatorData(FeatureSession session, ref JOB_UTILITY_LOCATOR_DATA locatorData)
+	public static bool GetUtilityLocatorData(FeatureSession session, ref JOB_UTILITY_LOCATOR_DATA locatorData)
 	{
 		LocatorDataBuffer buffer = default(LocatorDataBuffer);
 		bool result = JobGetUtilityLocatorData(session, ref buffer);
@@ -271,7 +271,7 @@ internal static partial class JobDataMarshaller
 		return result;
 	}
 
-	public static bool TryReadString(DataSetObject dataSet, int id, ref string value)
+	public static bool GetDataStringValueByID(DataSetObject dataSet, int id, ref string value)
 	{
 		IntPtr handle = IntPtr.Zero;
 		// The lookup is tried up to three times with the same handle; the first success returns at
@@ -288,7 +288,7 @@ internal static partial class JobDataMarshaller
 		return false;
 	}
 
-	public static bool TryReadUtf16String(DataSetObject dataSet, int id, ref string value)
+	public static bool GetDataListValueByID(DataSetObject dataSet, int id, ref string value)
 	{
 		IntPtr handle = IntPtr.Zero;
 		if (!JobGetDataListValueByID(dataSet, id, ref handle))
@@ -300,7 +300,7 @@ internal static partial class JobDataMarshaller
 		return true;
 	}
 
-	public static bool TryReadUtf16Name(DataSetObject dataSet, int id, ref string value)
+	public static bool GetDataFileValueByID(DataSetObject dataSet, int id, ref string value)
 	{
 		IntPtr handle = IntPtr.Zero;
 		if (!JobGetDataFileValueByID(dataSet, id, ref handle))
@@ -312,7 +312,7 @@ internal static partial class JobDataMarshaller
 		return true;
 	}
 
-	public static bool TryReadUtf16Text(DataSetObject dataSet, int id, ref string value)
+	public static bool GetDataPhotoValueByID(DataSetObject dataSet, int id, ref string value)
 	{
 		IntPtr handle = IntPtr.Zero;
 		if (!JobGetDataPhotoValueByID(dataSet, id, ref handle))
@@ -327,7 +327,7 @@ internal static partial class JobDataMarshaller
 	/// <summary>
 	/// Despite taking an integer id, this looks up by name through the native call.
 	/// </summary>
-	public static bool TryReadUtf16Value(DataSetObject dataSet, int id, out string value)
+	public static bool GetDataStringValueByName(DataSetObject dataSet, int id, out string value)
 	{
 		IntPtr handle = IntPtr.Zero;
 		if (!JobGetDataStringValueByName(dataSet, id, ref handle))
@@ -343,7 +343,7 @@ internal static partial class JobDataMarshaller
 	/// Each of these lookups returns an empty string, not null, when the native call reports
 	/// failure.
 	/// </summary>
-	public static bool TryLookupString(DataSetObject dataSet, string key, ref string value)
+	public static bool GetDataListValueByName(DataSetObject dataSet, string key, ref string value)
 	{
 		IntPtr handle = IntPtr.Zero;
 		if (!JobGetDataListValueByName(dataSet, key, ref handle))
@@ -355,7 +355,7 @@ internal static partial class JobDataMarshaller
 		return true;
 	}
 
-	public static bool TryFindString(DataSetObject dataSet, string key, ref string value)
+	public static bool GetDataFileValueByName(DataSetObject dataSet, string key, ref string value)
 	{
 		IntPtr handle = IntPtr.Zero;
 		if (!JobGetDataFileValueByName(dataSet, key, ref handle))

@@ -593,7 +593,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
         }
 
         JOB_INSPECTION_RESULT_ISSUE issue = default(JOB_INSPECTION_RESULT_ISSUE);
-        if (JobDataMarshaller.TryReadInspectionIssue(session, ref issue))
+        if (JobDataMarshaller.GetPointInspectionResultIssue(session, ref issue))
         {
             if (issue.bSentToServer)
             {
@@ -605,7 +605,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
         issue.gIssueId = gid;
         issue.issueDateTime = new SYSTEMTIME(updateTime);
         issue.bSentToServer = true;
-        bool result = JobDataMarshaller.TryGetInspectionIssue(session, ref issue);
+        bool result = JobDataMarshaller.SetPointInspectionResultIssue(session, ref issue);
         JobDataMarshaller.JobSavePointRecord(dataSession, session);
         JobDataMarshaller.JobUnloadPointRecord(dataSession, ref session);
         return result;
@@ -620,7 +620,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
         }
 
         JOB_INSPECTION_RESULT_ISSUE issue = default(JOB_INSPECTION_RESULT_ISSUE);
-        if (!JobDataMarshaller.TryReadInspectionIssue(session, ref issue))
+        if (!JobDataMarshaller.GetPointInspectionResultIssue(session, ref issue))
         {
             JobDataMarshaller.JobUnloadPointRecord(dataSession, ref session);
             return false;
@@ -659,7 +659,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
         photo.wzPhoto = photoName;
         photo.gPhotoIssueId = photoIssueId;
         photo.issueDateTime = new SYSTEMTIME(updateTime);
-        bool result = JobDataMarshaller.TryGetIssuePhoto(session, photoCount - 1, ref photo);
+        bool result = JobDataMarshaller.SetPointInspectionResultIssuePhoto(session, photoCount - 1, ref photo);
         JobDataMarshaller.JobSavePointRecord(dataSession, session);
         JobDataMarshaller.JobUnloadPointRecord(dataSession, ref session);
         return result;
@@ -789,7 +789,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
         for (int i = 0; i < collectionCount; ++i)
         {
             JobDataMarshaller.ObjectReference record = default(JobDataMarshaller.ObjectReference);
-            JobDataMarshaller.TryReadRecordEntry(collections, i, ref record);
+            JobDataMarshaller.GetInspectionCriteriaCollectionByIndex(collections, i, ref record);
             criteriaCollectionRecords[i] = record;
 
             JobDataMarshaller.BlockSession block = default(JobDataMarshaller.BlockSession);
@@ -801,7 +801,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
             for (int j = 0; j < criterionCount; ++j)
             {
                 JobDataMarshaller.BlockEntryBuffer entry = default(JobDataMarshaller.BlockEntryBuffer);
-                JobDataMarshaller.TryReadBlockEntry(block, (uint)i, j, ref entry);
+                JobDataMarshaller.GetInspectionCriterion(block, (uint)i, j, ref entry);
                 criterionEntries[new ObjectKey((uint)i, (uint)j)] = entry;
             }
 
@@ -1240,7 +1240,7 @@ internal class JobFileIssueReport : IJobFileIssueReport
         }
 
         JobDataMarshaller.ProjectHandle projectInfo = new JobDataMarshaller.ProjectHandle();
-        JobDataMarshaller.ReadProjectInfo(session, ref projectInfo);
+        JobDataMarshaller.GetPointData(session, ref projectInfo);
 
         item.ProjectID = Guid.Empty;
         item.Photos = photoNames.ToArray();

@@ -114,7 +114,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 for (int nIndex = 0; nIndex < nCount; nIndex++)
                 {
                     LayerEntry entry = new LayerEntry();
-                    if (JobDataMarshaller.TryReadEntry(curDefinition, nIndex, ref entry.DataSetId, 
+                    if (JobDataMarshaller.GetLayerDefinitionByIndex(curDefinition, nIndex, ref entry.DataSetId, 
                         ref entry.LayerRecord))
                     {
                         m_DataSetLayerHandler.LayerEntries.Add(entry);
@@ -144,7 +144,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 for (int nIndex = 0; nIndex < nCount; nIndex++)
                 {
                     LineStyleEntry entry = new LineStyleEntry();
-                    if (JobDataMarshaller.TryReadTableEntry(curDataSetDef, nIndex, ref entry.DataSetId, 
+                    if (JobDataMarshaller.GetLineStyleDefinitionByIndex(curDataSetDef, nIndex, ref entry.DataSetId, 
                         ref entry.LineStyleRecord))
                     {
                         m_DataSetLineStyleHandler.LineStyleEntries.Add(entry);
@@ -295,11 +295,11 @@ namespace Brimeto.TELMELIX.Data.JobData
                 tableConfig.Revision = layerDef.dwColor;
                 if (nTableIndex == -1)
                 {
-                    JobDataMarshaller.ReadInt(m_DataSetLayerHandler.LayerRecord, ref tableConfig);
+                    JobDataMarshaller.AddLayerDefinition(m_DataSetLayerHandler.LayerRecord, ref tableConfig);
                 }
                 else
                 {
-                    JobDataMarshaller.TryReadRecord(m_DataSetLayerHandler.LayerRecord, nTableIndex, 
+                    JobDataMarshaller.SetLayerDefinition(m_DataSetLayerHandler.LayerRecord, nTableIndex, 
                         ref tableConfig);
                 }
             }
@@ -351,11 +351,11 @@ namespace Brimeto.TELMELIX.Data.JobData
                 tableConfig.Line7 = lineStyleDef.sPatternXML;
                 if (nTableIndex == -1)
                 {
-                    JobDataMarshaller.ReadStatusCode(m_DataSetLineStyleHandler.LineStyleRecord, ref tableConfig);
+                    JobDataMarshaller.AddLineStyleDefinition(m_DataSetLineStyleHandler.LineStyleRecord, ref tableConfig);
                 }
                 else
                 {
-                    JobDataMarshaller.TryReadTableRecord(m_DataSetLineStyleHandler.LineStyleRecord, 
+                    JobDataMarshaller.SetLineStyleDefinition(m_DataSetLineStyleHandler.LineStyleRecord, 
                         nTableIndex, ref tableConfig);
                 }
             }
@@ -643,12 +643,12 @@ namespace Brimeto.TELMELIX.Data.JobData
                 if (bIsSurveyGroup)
                 {
                     JOB_POINT_RECORD_TYPE newPtRecType = new JOB_POINT_RECORD_TYPE();
-                    if (JobDataMarshaller.ReadPointRecordType(stRecord, ref newPtRecType))
+                    if (JobDataMarshaller.GetPointRecType(stRecord, ref newPtRecType))
                     {
                         if (!IsJobDataSame(newPtRecType, newFxlCode))
                         {
                             EditJobPointRecordType(ref newPtRecType, newFxlCode);
-                            JobDataMarshaller.ReadPointRecordTypeSimple(stRecord, ref newPtRecType);
+                            JobDataMarshaller.SetPointRecType(stRecord, ref newPtRecType);
                             bWriteRecord = true;
                         }
                     }
@@ -795,7 +795,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 if (JobDataMarshaller.JobLoadPolylineHeaderRecord(stPoint, record.RecordId, ref stPoly))
                 {
                     JobDataMarshaller.NameBuffer polylineHeader = default(JobDataMarshaller.NameBuffer);
-                    if (JobDataMarshaller.TryReadName(stPoly, ref polylineHeader))
+                    if (JobDataMarshaller.GetPolylineExtendedHeaderData(stPoly, ref polylineHeader))
                     {
                         if (!string.IsNullOrEmpty(polylineHeader.Path))
                         {
@@ -884,7 +884,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             {
                 int nParamId = 0;
                 JobDataMarshaller.LabeledOption curParameter = default(JobDataMarshaller.LabeledOption);
-                if (!JobDataMarshaller.ReadPointRecordAt(stPoint, nDataSetId, nIndex, ref nParamId, 
+                if (!JobDataMarshaller.GetDataSetParam(stPoint, nDataSetId, nIndex, ref nParamId, 
                     ref curParameter))
                 {
                     continue;
@@ -916,7 +916,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 if (curParameter.Option == JobDataMarshaller.LevelOption.String)
                 {
                     string curStringVal = null;
-                    if (JobDataMarshaller.TryReadString(dataSetObject, nParamId, ref curStringVal))
+                    if (JobDataMarshaller.GetDataStringValueByID(dataSetObject, nParamId, ref curStringVal))
                     {
                         ((FXLStringAttribute)curAttribute).SetUserValue(curStringVal);
                     }
@@ -924,7 +924,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 if (curParameter.Option == JobDataMarshaller.LevelOption.File)
                 {
                     string curFileVal = null;
-                    if (JobDataMarshaller.TryReadUtf16Name(dataSetObject, nParamId, ref curFileVal))
+                    if (JobDataMarshaller.GetDataFileValueByID(dataSetObject, nParamId, ref curFileVal))
                     {
                         FXLStringAttribute fileAttrib = (FXLFileAttribute)curAttribute;
                         fileAttrib.SetUserValue(curFileVal);
@@ -933,7 +933,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 if (curParameter.Option == JobDataMarshaller.LevelOption.Photo)
                 {
                     string curPhotoVal = null;
-                    if (JobDataMarshaller.TryReadUtf16Text(dataSetObject, nParamId, ref curPhotoVal))
+                    if (JobDataMarshaller.GetDataPhotoValueByID(dataSetObject, nParamId, ref curPhotoVal))
                     {
                         FXLStringAttribute photoAttrib = (FXLPhotoAttribute)curAttribute;
                         photoAttrib.SetUserValue(curPhotoVal);
@@ -942,7 +942,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 if (curParameter.Option == JobDataMarshaller.LevelOption.List)
                 {
                     string curListString = null;
-                    if (JobDataMarshaller.TryReadUtf16String(dataSetObject, nParamId, ref curListString))
+                    if (JobDataMarshaller.GetDataListValueByID(dataSetObject, nParamId, ref curListString))
                     {
                         FXLStringAttribute listAttrib = (FXLListAttribute)curAttribute;
                         listAttrib.SetUserValue(curListString);
@@ -1288,7 +1288,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             {
                 int nParamId = 0;
                 JobDataMarshaller.LabeledOption curValue = default(JobDataMarshaller.LabeledOption);
-                if (!JobDataMarshaller.ReadPointRecordAt(stPoint, nDataSetId, nIndex, ref nParamId, 
+                if (!JobDataMarshaller.GetDataSetParam(stPoint, nDataSetId, nIndex, ref nParamId, 
                     ref curValue))
                 {
                     continue;
@@ -1327,7 +1327,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                     fxlListAttrib.m_sName = sName;
                     fxlListAttrib.m_eKeyinProperties = FXLAttribute.KeyinProperties.ReadOnly;
                     string curListString = "";
-                    if (JobDataMarshaller.TryReadUtf16String(dataSetObject, nParamId, ref curListString))
+                    if (JobDataMarshaller.GetDataListValueByID(dataSetObject, nParamId, ref curListString))
                     {
                         fxlListAttrib.m_items.Add(curListString);
                         fxlListAttrib.SetUserValue(curListString);
@@ -1340,7 +1340,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                     fxlStringAttrib.m_sName = sName;
                     fxlStringAttrib.m_eKeyinProperties = FXLAttribute.KeyinProperties.ReadOnly;
                     string curStringVal = "";
-                    if (JobDataMarshaller.TryReadString(dataSetObject, nParamId, ref curStringVal))
+                    if (JobDataMarshaller.GetDataStringValueByID(dataSetObject, nParamId, ref curStringVal))
                     {
                         fxlStringAttrib.SetUserValue(curStringVal);
                     }
@@ -1352,7 +1352,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                     fxlFileAttrib.m_sName = sName;
                     fxlFileAttrib.m_eKeyinProperties = FXLAttribute.KeyinProperties.ReadOnly;
                     string curFileVal = "";
-                    if (JobDataMarshaller.TryReadUtf16Name(dataSetObject, nParamId, ref curFileVal))
+                    if (JobDataMarshaller.GetDataFileValueByID(dataSetObject, nParamId, ref curFileVal))
                     {
                         fxlFileAttrib.SetUserValue(curFileVal);
                     }
@@ -1364,7 +1364,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                     fxlPhotoAttrib.m_sName = sName;
                     fxlPhotoAttrib.m_eKeyinProperties = FXLAttribute.KeyinProperties.ReadOnly;
                     string curPhotoVal = "";
-                    if (JobDataMarshaller.TryReadUtf16Text(dataSetObject, nParamId, ref curPhotoVal))
+                    if (JobDataMarshaller.GetDataPhotoValueByID(dataSetObject, nParamId, ref curPhotoVal))
                     {
                         fxlPhotoAttrib.SetUserValue(curPhotoVal);
                     }
@@ -1503,7 +1503,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 }
                 updDataSetValue.Label = curAttribute.m_sName;
                 updDataSetValue.Description = "";
-                JobDataMarshaller.ReadPointRecord(stPoint, nDataSetId, ref updDataSetValue);
+                JobDataMarshaller.AddDataSetParam(stPoint, nDataSetId, ref updDataSetValue);
             }
             return nDataSetId;
         }
@@ -1515,7 +1515,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             if (fxlCode.IsPointFeatureCode())
             {
                 JobDataMarshaller.LocatorFileEntry properties = default(JobDataMarshaller.LocatorFileEntry);
-                if (!JobDataMarshaller.ReadSiteInfo(stPoint, nDataSetId, ref properties))
+                if (!JobDataMarshaller.GetDataSetPointProperties(stPoint, nDataSetId, ref properties))
                 {
                     return false;
                 }
@@ -1527,7 +1527,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             else
             {
                 JobDataMarshaller.ExtendedFileEntry lineProperties = default(JobDataMarshaller.ExtendedFileEntry);
-                if (!JobDataMarshaller.ReadLayerInfo(stPoint, nDataSetId, ref lineProperties))
+                if (!JobDataMarshaller.GetDataSetLineProperties(stPoint, nDataSetId, ref lineProperties))
                 {
                     return false;
                 }
@@ -1549,7 +1549,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             {
                 JOB_DATA_SYMBOL symbol = default(JOB_DATA_SYMBOL);
                 FxlCodeSymbol tempFxlSymbol = new FxlCodeSymbol();
-                if (!JobDataMarshaller.TryGetDataSymbol(stPoint, nDataSetId, nIndex, ref symbol))
+                if (!JobDataMarshaller.GetDataSetSymbol(stPoint, nDataSetId, nIndex, ref symbol))
                 {
                     return false;
                 }
@@ -1583,7 +1583,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 int nParamId = -1;
                 JobDataMarshaller.LabeledOption curParameter = default(JobDataMarshaller.LabeledOption);
                 FXLAttribute ourAttribute = null;
-                if (!JobDataMarshaller.ReadPointRecordAt(stPoint, nDataSetId, nIndex, ref nParamId, 
+                if (!JobDataMarshaller.GetDataSetParam(stPoint, nDataSetId, nIndex, ref nParamId, 
                     ref curParameter))
                 {
                     return false;
@@ -1622,7 +1622,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 properties.Name = fxlProperty.sName;
                 properties.Path = fxlProperty.sCategory;
                 properties.Description = fxlProperty.sLayer;
-                return JobDataMarshaller.ReadSiteData(stPoint, nDataSetId, ref properties);
+                return JobDataMarshaller.SetDataSetPointProperties(stPoint, nDataSetId, ref properties);
             }
             JobDataMarshaller.ExtendedFileEntry lineProperties = default(JobDataMarshaller.ExtendedFileEntry);
             lineProperties.Enabled = fxlProperty.bIncludeInSurface;
@@ -1635,7 +1635,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             lineProperties.Comment = fxlProperty.sLayer;
             lineProperties.Label = fxlProperty.sFieldLineStyle;
             lineProperties.Tag = fxlProperty.sLineStyleName;
-            return JobDataMarshaller.ReadLayerData(stPoint, nDataSetId, ref lineProperties);
+            return JobDataMarshaller.SetDataSetLineProperties(stPoint, nDataSetId, ref lineProperties);
         }
 
         // This method takes the FXL code symbols and writes them to the dataset definition
@@ -1671,7 +1671,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 curSymbol.bDimensionThreeValueFixed = fxlSymbol.bDimensionThreeValueFixed;
                 curSymbol.dDimensionThreeValue = fxlSymbol.dDimensionThreeValue;
                 curSymbol.wzDimensionThreeValueParamName = fxlSymbol.sDimensionThreeValueParamName;
-                if (!JobDataMarshaller.TryReadDataSymbol(stPoint, nDataSetId, ref curSymbol))
+                if (!JobDataMarshaller.AddDataSetSymbol(stPoint, nDataSetId, ref curSymbol))
                 {
                     return false;
                 }

@@ -492,7 +492,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             pointrec.Easting = location.x;
             pointrec.Northing = location.y;
             pointrec.Elevation = location.z;
-            var newPointId = JobDataMarshaller.ReadLength(m_pJobObject, ref pointrec);
+            var newPointId = JobDataMarshaller.AddPoint(m_pJobObject, ref pointrec);
             GCJobPoint newPoint = new GCJobPoint(this, newPointId, pointrec);
             m_pJobObjectWrapper.AddPendingPoint(newPoint);
             return newPoint;
@@ -602,7 +602,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                     rec.aex = sline.LineId;
 
                     // insert record now
-                    JobDataMarshaller.ReadCount(m_pJobObject, ref rec);
+                    JobDataMarshaller.AddPolylineSegment(m_pJobObject, ref rec);
                 }
                 else if (segment.Type == SegmentType.Arc)
                 {
@@ -619,7 +619,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                         rec.aey |= 16;
 
                     // insert record now
-                    JobDataMarshaller.ReadCount(m_pJobObject, ref rec);
+                    JobDataMarshaller.AddPolylineSegment(m_pJobObject, ref rec);
                 }
 
                 i++;
@@ -665,7 +665,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 if (JobDataMarshaller.JobLoadPolylineHeaderRecord(m_pJobObject, sline.RecordId, ref hPLIndex) == true)
                 {
                     rec = new JobDataMarshaller.NameBuffer();
-                    if (JobDataMarshaller.TryReadName(hPLIndex, ref rec) == true)
+                    if (JobDataMarshaller.GetPolylineExtendedHeaderData(hPLIndex, ref rec) == true)
                     {
                         if (string.IsNullOrEmpty(rec.Path) == false)
                             sFeatureCodeName = rec.Path;
@@ -701,7 +701,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             rec.aeb = sline[PolylineAttributes.Description].ToString();
 
             // insert record now.  This returns the new polyline id, rather than zero on success
-            sline.RecordId = JobDataMarshaller.ReadSize(m_pJobObject, ref rec);
+            sline.RecordId = JobDataMarshaller.AddPolylineHeader(m_pJobObject, ref rec);
             return (sline.RecordId != 0);
         }
 
@@ -744,7 +744,7 @@ namespace Brimeto.TELMELIX.Data.JobData
 
             if (bSaveToFile)
             {
-                JobDataMarshaller.ReadCount(m_pJobObject, ref segmentRecord);
+                JobDataMarshaller.AddPolylineSegment(m_pJobObject, ref segmentRecord);
             }
 
             return new InspectionSegment(pt1 as GCJobPoint, pt2 as GCJobPoint, segmentRecord);
@@ -917,7 +917,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             tsCriteria.Name = objType;
             tsCriteria.Description = objSubType;
 
-            int retCollectionId = JobDataMarshaller.ReadRecordLength(tsCriteriaCollection, ref tsCriteria);
+            int retCollectionId = JobDataMarshaller.AddInspectionCriteriaCollection(tsCriteriaCollection, ref tsCriteria);
             JobDataMarshaller.JobSaveInspectionCriteriaCollections(m_pJobObject, tsCriteriaCollection);
             JobDataMarshaller.JobUnloadInspectionCriteriaCollections(m_pJobObject, ref tsCriteriaCollection);
 
@@ -968,7 +968,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             tsCriterion.Title = criteria;
             tsCriterion.Path = "";
 
-            int retCriterionId = JobDataMarshaller.ReadBlockSize(tsCriterionCollection, (uint)collectionID, ref tsCriterion);
+            int retCriterionId = JobDataMarshaller.AddInspectionCriterion(tsCriterionCollection, (uint)collectionID, ref tsCriterion);
 
             JobDataMarshaller.JobSaveInspectionCriterions(m_pJobObject, tsCriterionCollection);
             JobDataMarshaller.JobUnloadInspectionCriterions(m_pJobObject, ref tsCriterionCollection);
@@ -1671,7 +1671,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 if (attribute == TsSetupDataAttributes.TsSetupPoint)
                 {
                     JOB_TS_SETUP_POINT tsSetupPoint = (JOB_TS_SETUP_POINT)attributeData;
-                    JobDataMarshaller.TryReadSetupPoint(setupRecord, iIndex, ref tsSetupPoint, iTotalShots);
+                    JobDataMarshaller.SetTsStationSetupPoint(setupRecord, iIndex, ref tsSetupPoint, iTotalShots);
                 }
             }
             public void SaveTsSetupPointTargetInfo(ShapeAttribute attribute, int iIndex, Object attributeData)
@@ -1712,7 +1712,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 get
                 {
                     JOB_TOTAL_STATION_INFO totalStationInfo = new JOB_TOTAL_STATION_INFO();
-                    JobDataMarshaller.TryReadTotalStationInfo(setupRecord, ref totalStationInfo);
+                    JobDataMarshaller.GetTsStationTotalStationInfo(setupRecord, ref totalStationInfo);
                     return totalStationInfo.wzHorzAngleAccuracy;
                 }
             }
@@ -1722,7 +1722,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 get
                 {
                     JOB_TOTAL_STATION_INFO totalStationInfo = new JOB_TOTAL_STATION_INFO();
-                    JobDataMarshaller.TryReadTotalStationInfo(setupRecord, ref totalStationInfo);
+                    JobDataMarshaller.GetTsStationTotalStationInfo(setupRecord, ref totalStationInfo);
                     return totalStationInfo.wzVertAngleAccuracy;
                 }
             }
@@ -1732,7 +1732,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 get
                 {
                     JOB_TOTAL_STATION_INFO totalStationInfo = new JOB_TOTAL_STATION_INFO();
-                    JobDataMarshaller.TryReadTotalStationInfo(setupRecord, ref totalStationInfo);
+                    JobDataMarshaller.GetTsStationTotalStationInfo(setupRecord, ref totalStationInfo);
                     return totalStationInfo.wzModel;
                 }
             }
@@ -1742,7 +1742,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 get
                 {
                     JOB_TOTAL_STATION_INFO totalStationInfo = new JOB_TOTAL_STATION_INFO();
-                    JobDataMarshaller.TryReadTotalStationInfo(setupRecord, ref totalStationInfo);
+                    JobDataMarshaller.GetTsStationTotalStationInfo(setupRecord, ref totalStationInfo);
                     return totalStationInfo.wzSerialNumber;
                 }
             }
@@ -1752,7 +1752,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 get
                 {
                     JOB_TOTAL_STATION_INFO totalStationInfo = new JOB_TOTAL_STATION_INFO();
-                    JobDataMarshaller.TryReadTotalStationInfo(setupRecord, ref totalStationInfo);
+                    JobDataMarshaller.GetTsStationTotalStationInfo(setupRecord, ref totalStationInfo);
                     return totalStationInfo.wzFirmwareVersion;
                 }
             }
@@ -1793,7 +1793,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             public JOB_TS_SETUP_POINT TempTsStationSetupPoint(int index, ref int repShotCount)
             {
                 JOB_TS_SETUP_POINT SetupPoint = new JOB_TS_SETUP_POINT();
-                JobDataMarshaller.TryGetSetupPoint(setupRecord, index, ref SetupPoint, ref repShotCount);
+                JobDataMarshaller.GetTsStationSetupPoint(setupRecord, index, ref SetupPoint, ref repShotCount);
                 return SetupPoint;
             }
             public JOB_TOTAL_STATION_ACCURACY TempTSAccuracy()
@@ -1815,14 +1815,14 @@ namespace Brimeto.TELMELIX.Data.JobData
             public JOB_TS_SETUP_POINT_TARGET_INFO TempTsStationSetupPointTargetInfo(int pointIndex)
             {
                 JOB_TS_SETUP_POINT_TARGET_INFO pointInfo = new JOB_TS_SETUP_POINT_TARGET_INFO();
-                JobDataMarshaller.TryReadSetupPointTarget(setupRecord, pointIndex, ref pointInfo);
+                JobDataMarshaller.GetTsStationSetupPointTargetInfo(setupRecord, pointIndex, ref pointInfo);
                 return pointInfo;
             }
 
             public bool TempTsStationSetupPointTargetInfo(int pointIndex, out JOB_TS_SETUP_POINT_TARGET_INFO pointInfo)
             {
                 pointInfo = new JOB_TS_SETUP_POINT_TARGET_INFO();
-                if (JobDataMarshaller.TryReadSetupPointTarget(setupRecord, pointIndex, ref pointInfo) == false)
+                if (JobDataMarshaller.GetTsStationSetupPointTargetInfo(setupRecord, pointIndex, ref pointInfo) == false)
                     return false;
 
                 return true;
@@ -1839,7 +1839,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             public bool GetTsWorkOrderInfo(out JOB_WORKORDER_INFO workOrderInfo)
             {
                 workOrderInfo = new JOB_WORKORDER_INFO();
-                if (JobDataMarshaller.TryReadWorkOrderInfo(setupRecord, ref workOrderInfo) == false)
+                if (JobDataMarshaller.GetTsWorkOrderInfo(setupRecord, ref workOrderInfo) == false)
                     return false;
 
                 return true;
@@ -1848,7 +1848,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             public bool GetTsOperatorInfo(out JOB_OPERATOR_INFO operatorInfo)
             {
                 operatorInfo = new JOB_OPERATOR_INFO();
-                if (JobDataMarshaller.TryReadOperatorInfo(setupRecord, ref operatorInfo) == false)
+                if (JobDataMarshaller.GetTsStationOperatorInfo(setupRecord, ref operatorInfo) == false)
                     return false;
                 return true;
             }
@@ -1856,7 +1856,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             public bool GetTsTotalStationInfo(out JOB_TOTAL_STATION_INFO totalStationInfo)
             {
                 totalStationInfo = new JOB_TOTAL_STATION_INFO();
-                if (JobDataMarshaller.TryReadTotalStationInfo(setupRecord, ref totalStationInfo) == false)
+                if (JobDataMarshaller.GetTsStationTotalStationInfo(setupRecord, ref totalStationInfo) == false)
                     return false;
 
                 return true;

@@ -294,7 +294,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
             // The cached record is written into the fetched session first. AddRecord and
             // UpdateRecord then commit it, and they must come after the write or the change is
             // lost.
-            JobDataMarshaller.ReadProjectInfoSimple(msg, ref this.pointRecord);
+            JobDataMarshaller.SetPointData(msg, ref this.pointRecord);
             JobDocument.AddRecord(msg);
             JobDocument.UpdateRecord(msg);
             return true;
@@ -335,7 +335,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                             // what stays in the local if the read fails, but it isn't cached in
                             // that case.
                             JOB_POINT_RECORD_TYPE recType = new JOB_POINT_RECORD_TYPE(jobPointRecType.gRoadsoftPointRec, jobPointSubType.gSubTypeStandard, jobPrecisionType.gPrecisionStandard);
-                            if (JobDataMarshaller.ReadPointRecordType(msg, ref recType)) {
+                            if (JobDataMarshaller.GetPointRecType(msg, ref recType)) {
                                 this.recordType = recType;
                                 this.recordTypeLoaded = true;
                             }
@@ -350,7 +350,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     JobDataMarshaller.FeatureSession msg = new JobDataMarshaller.FeatureSession();
                     if (JobDocument.GetRecord(this.RecordID, ref msg)) {
                         JOB_RECEIVER_INFO item = new JOB_RECEIVER_INFO();
-                        if (JobDataMarshaller.LoadReceiverInfo(msg, ref item)) {
+                        if (JobDataMarshaller.GetGpsReceiverInfo(msg, ref item)) {
                             result = item;
                         }
                         JobDocument.UpdateRecord(msg);
@@ -427,7 +427,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     JobDataMarshaller.FeatureSession msg = new JobDataMarshaller.FeatureSession();
                     if (JobDocument.GetRecord(this.RecordID, ref msg)) {
                         JOB_CONTROLLER_INFO item = new JOB_CONTROLLER_INFO();
-                        if (JobDataMarshaller.ReadControllerInfo(msg, ref item)) {
+                        if (JobDataMarshaller.GetPointControllerInfo(msg, ref item)) {
                             result = item;
                         }
                         JobDocument.UpdateRecord(msg);
@@ -438,7 +438,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     JobDataMarshaller.FeatureSession msg = new JobDataMarshaller.FeatureSession();
                     if (JobDocument.GetRecord(this.RecordID, ref msg)) {
                         JOB_TOTAL_STATION_INFO item = new JOB_TOTAL_STATION_INFO();
-                        if (JobDataMarshaller.LoadTotalStationInfo(msg, ref item)) {
+                        if (JobDataMarshaller.GetTotalStationInfo(msg, ref item)) {
                             result = item;
                         }
                         JobDocument.UpdateRecord(msg);
@@ -449,7 +449,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     JobDataMarshaller.FeatureSession msg = new JobDataMarshaller.FeatureSession();
                     if (JobDocument.GetRecord(this.RecordID, ref msg)) {
                         JOB_DESIGN_POINT item = new JOB_DESIGN_POINT();
-                        if (JobDataMarshaller.LoadDesignPoint(msg, ref item)) {
+                        if (JobDataMarshaller.GetDesignPoint(msg, ref item)) {
                             result = item;
                         }
                         JobDocument.UpdateRecord(msg);
@@ -479,7 +479,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     JobDataMarshaller.FeatureSession msg = new JobDataMarshaller.FeatureSession();
                     if (JobDocument.GetRecord(this.RecordID, ref msg)) {
                         JOB_REFERENCE_LINE_INFO item = new JOB_REFERENCE_LINE_INFO();
-                        if (JobDataMarshaller.LoadReferenceLine(msg, ref item)) {
+                        if (JobDataMarshaller.GetReferenceLineInfo(msg, ref item)) {
                             result = item;
                         }
                         JobDocument.UpdateRecord(msg);
@@ -523,7 +523,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     JobDataMarshaller.FeatureSession msg = new JobDataMarshaller.FeatureSession();
                     if (JobDocument.GetRecord(this.RecordID, ref msg)) {
                         JOB_DESIGN_SURFACE_INFO item = new JOB_DESIGN_SURFACE_INFO();
-                        if (JobDataMarshaller.LoadDesignSurfaceInfo(msg, ref item)) {
+                        if (JobDataMarshaller.GetDesignSurfaceInfo(msg, ref item)) {
                             result = item;
                         }
                         JobDocument.UpdateRecord(msg);
@@ -556,7 +556,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     JobDataMarshaller.FeatureSession msg = new JobDataMarshaller.FeatureSession();
                     if (JobDocument.GetRecord(this.RecordID, ref msg)) {
                         JOB_STAKEOUT_REFPT item = new JOB_STAKEOUT_REFPT();
-                        if (JobDataMarshaller.TryGetStakeoutRefPoint(msg, ref item)) {
+                        if (JobDataMarshaller.GetStakeoutRefPt(msg, ref item)) {
                             result = item;
                         }
                         JobDocument.UpdateRecord(msg);
@@ -589,7 +589,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     JobDataMarshaller.FeatureSession msg = new JobDataMarshaller.FeatureSession();
                     if (JobDocument.GetRecord(this.RecordID, ref msg)) {
                         JOB_ROADWAY_FEATURE item = new JOB_ROADWAY_FEATURE();
-                        if (JobDataMarshaller.TryGetRoadwayFeature(msg, ref item)) {
+                        if (JobDataMarshaller.GetRoadwayFeature(msg, ref item)) {
                             result = item;
                         }
                         JobDocument.UpdateRecord(msg);
@@ -600,7 +600,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     JobDataMarshaller.FeatureSession msg = new JobDataMarshaller.FeatureSession();
                     if (JobDocument.GetRecord(this.RecordID, ref msg)) {
                         JOB_OPERATOR_INFO item = new JOB_OPERATOR_INFO();
-                        if (JobDataMarshaller.ReadOperatorInfo(msg, ref item)) {
+                        if (JobDataMarshaller.GetOperatorInfo(msg, ref item)) {
                             result = item;
                         }
                         JobDocument.UpdateRecord(msg);
@@ -611,7 +611,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     JobDataMarshaller.FeatureSession msg = new JobDataMarshaller.FeatureSession();
                     if (JobDocument.GetRecord(this.RecordID, ref msg)) {
                         JOB_VCL_OBJ_REF item = new JOB_VCL_OBJ_REF();
-                        if (JobDataMarshaller.TryReadVclObjectRef(msg, ref item)) {
+                        if (JobDataMarshaller.GetDesignVclReference(msg, ref item)) {
                             result = item;
                         }
                         JobDocument.UpdateRecord(msg);
@@ -622,7 +622,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     JobDataMarshaller.FeatureSession msg = new JobDataMarshaller.FeatureSession();
                     if (JobDocument.GetRecord(this.RecordID, ref msg)) {
                         JOB_VCL_OBJ_PROPS item = new JOB_VCL_OBJ_PROPS();
-                        if (JobDataMarshaller.TryGetVclObjectProps(msg, ref item)) {
+                        if (JobDataMarshaller.GetDesignVclProperties(msg, ref item)) {
                             result = item;
                         }
                         JobDocument.UpdateRecord(msg);
@@ -639,7 +639,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                         if (JobDataMarshaller.JobGetPointInspectionResultCount(msg, out count)) {
                             JOB_INSPECTION_RESULT[] results = new JOB_INSPECTION_RESULT[count];
                             for (int i = 0; (i < count); i = (i + 1)) {
-                                if (!(JobDataMarshaller.TryReadInspectionResult(msg, i, ref results[i]))) {
+                                if (!(JobDataMarshaller.GetPointInspectionResult(msg, i, ref results[i]))) {
                                     break;
                                 }
                             }
@@ -658,7 +658,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                         if (JobDataMarshaller.JobGetPointInspectionResultIssuePhotoCount(msg, out count)) {
                             JOB_INSPECTION_RESULT_ISSUE_PHOTO[] issuePhotos = new JOB_INSPECTION_RESULT_ISSUE_PHOTO[count];
                             for (int i = 0; (i < count); i = (i + 1)) {
-                                if (!(JobDataMarshaller.TryReadIssuePhoto(msg, i, ref issuePhotos[i]))) {
+                                if (!(JobDataMarshaller.GetPointInspectionResultIssuePhoto(msg, i, ref issuePhotos[i]))) {
                                     break;
                                 }
                             }
@@ -672,7 +672,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     JobDataMarshaller.FeatureSession msg = new JobDataMarshaller.FeatureSession();
                     if (JobDocument.GetRecord(this.RecordID, ref msg)) {
                         JOB_INSPECTION_RESULT_GROUP group = new JOB_INSPECTION_RESULT_GROUP();
-                        if (JobDataMarshaller.TryReadInspectionGroup(msg, ref group)) {
+                        if (JobDataMarshaller.GetPointInspectionResultGroup(msg, ref group)) {
                             result = group;
                         }
                         JobDocument.UpdateRecord(msg);
@@ -683,7 +683,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     JobDataMarshaller.FeatureSession msg = new JobDataMarshaller.FeatureSession();
                     if (JobDocument.GetRecord(this.RecordID, ref msg)) {
                         JOB_INSPECTION_RESULT_ISSUE issue = new JOB_INSPECTION_RESULT_ISSUE();
-                        if (JobDataMarshaller.TryReadInspectionIssue(msg, ref issue)) {
+                        if (JobDataMarshaller.GetPointInspectionResultIssue(msg, ref issue)) {
                             result = issue;
                         }
                         JobDocument.UpdateRecord(msg);
@@ -694,7 +694,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     JobDataMarshaller.FeatureSession msg = new JobDataMarshaller.FeatureSession();
                     if (JobDocument.GetRecord(this.RecordID, ref msg)) {
                         JOB_LINKED_RESULT_ID item = new JOB_LINKED_RESULT_ID();
-                        if (JobDataMarshaller.TryReadLinkedResultId(msg, ref item)) {
+                        if (JobDataMarshaller.GetPointLinkedResultIDProperty(msg, ref item)) {
                             result = item;
                         }
                         JobDocument.UpdateRecord(msg);
@@ -760,7 +760,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
                     JobDataMarshaller.FeatureSession msg = new JobDataMarshaller.FeatureSession();
                     if (JobDocument.GetRecord(this.RecordID, ref msg)) {
                         JOB_UTILITY_LOCATOR_DATA item = new JOB_UTILITY_LOCATOR_DATA();
-                        if (JobDataMarshaller.LoadUtilityLocatorData(msg, ref item)) {
+                        if (JobDataMarshaller.GetUtilityLocatorData(msg, ref item)) {
                             result = item;
                         }
                         JobDocument.UpdateRecord(msg);
@@ -810,27 +810,27 @@ namespace Brimeto.TELMELIX.Data.JobData {
                 // Name, description, data group and created time are first set on the cached
                 // record, and then the whole cached record is written into the session. Any
                 // pending Location change is written along with them.
-                JobDataMarshaller.ReadProjectInfoSimple(msg, ref this.pointRecord);
+                JobDataMarshaller.SetPointData(msg, ref this.pointRecord);
                 return true;
             }
             if ((attribute == PointAttributes.Description)) {
                 this.pointRecord.Description = ((string)(val));
-                JobDataMarshaller.ReadProjectInfoSimple(msg, ref this.pointRecord);
+                JobDataMarshaller.SetPointData(msg, ref this.pointRecord);
                 return true;
             }
             if ((attribute == PointAttributes.DataGroup)) {
                 this.pointRecord.DataGroup = ((jobDataGroup)(val));
-                JobDataMarshaller.ReadProjectInfoSimple(msg, ref this.pointRecord);
+                JobDataMarshaller.SetPointData(msg, ref this.pointRecord);
                 return true;
             }
             if ((attribute == PointAttributes.CreatedTime)) {
                 this.pointRecord.Timestamp = ((DateTime)(val));
-                JobDataMarshaller.ReadProjectInfoSimple(msg, ref this.pointRecord);
+                JobDataMarshaller.SetPointData(msg, ref this.pointRecord);
                 return true;
             }
             if ((attribute == PointAttributes.RecordType)) {
                 JOB_POINT_RECORD_TYPE recType = ((JOB_POINT_RECORD_TYPE)(val));
-                JobDataMarshaller.ReadPointRecordTypeSimple(msg, ref recType);
+                JobDataMarshaller.SetPointRecType(msg, ref recType);
                 // The cache is refreshed only if it was already loaded. Otherwise the next indexer
                 // read loads the new value from the store.
                 if (this.recordTypeLoaded) {
@@ -850,12 +850,12 @@ namespace Brimeto.TELMELIX.Data.JobData {
             }
             if ((attribute == PointAttributes.ReceiverInfo)) {
                 JOB_RECEIVER_INFO info = ((JOB_RECEIVER_INFO)(val));
-                JobDataMarshaller.ReadReceiverInfo(msg, ref info);
+                JobDataMarshaller.SetGpsReceiverInfo(msg, ref info);
                 return true;
             }
             if ((attribute == PointAttributes.TSInfo)) {
                 JOB_TOTAL_STATION_INFO info = ((JOB_TOTAL_STATION_INFO)(val));
-                JobDataMarshaller.ReadTotalStationInfo(msg, ref info);
+                JobDataMarshaller.SetTotalStationInfo(msg, ref info);
                 return true;
             }
             if ((attribute == PointAttributes.OperatorInfo)) {
@@ -875,12 +875,12 @@ namespace Brimeto.TELMELIX.Data.JobData {
             }
             if ((attribute == PointAttributes.DesignPoint)) {
                 JOB_DESIGN_POINT point = ((JOB_DESIGN_POINT)(val));
-                JobDataMarshaller.ReadDesignPoint(msg, ref point);
+                JobDataMarshaller.SetDesignPoint(msg, ref point);
                 return true;
             }
             if ((attribute == PointAttributes.DesignSurfaceInfo)) {
                 JOB_DESIGN_SURFACE_INFO info = ((JOB_DESIGN_SURFACE_INFO)(val));
-                JobDataMarshaller.ReadDesignSurfaceInfo(msg, ref info);
+                JobDataMarshaller.SetDesignSurfaceInfo(msg, ref info);
                 return true;
             }
             if ((attribute == PointAttributes.ThicknessInfo)) {
@@ -905,7 +905,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
             }
             if ((attribute == PointAttributes.ControllerInfo)) {
                 JOB_CONTROLLER_INFO info = ((JOB_CONTROLLER_INFO)(val));
-                JobDataMarshaller.LoadControllerInfo(msg, ref info);
+                JobDataMarshaller.SetPointControllerInfo(msg, ref info);
                 return true;
             }
             if ((attribute == PointAttributes.TopOfStakeElv)) {
@@ -925,7 +925,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
             }
             if ((attribute == PointAttributes.ReferenceLineInfo)) {
                 JOB_REFERENCE_LINE_INFO info = ((JOB_REFERENCE_LINE_INFO)(val));
-                JobDataMarshaller.ReadReferenceLine(msg, ref info);
+                JobDataMarshaller.SetReferenceLineInfo(msg, ref info);
                 return true;
             }
             // The count is written before the individual shots. A null list throws here, before
@@ -956,22 +956,22 @@ namespace Brimeto.TELMELIX.Data.JobData {
             }
             if ((attribute == PointAttributes.StakeRefPoint)) {
                 JOB_STAKEOUT_REFPT item = ((JOB_STAKEOUT_REFPT)(val));
-                JobDataMarshaller.TryReadStakeoutRefPoint(msg, ref item);
+                JobDataMarshaller.SetStakeoutRefPt(msg, ref item);
                 return true;
             }
             if ((attribute == PointAttributes.RoadFeature)) {
                 JOB_ROADWAY_FEATURE item = ((JOB_ROADWAY_FEATURE)(val));
-                JobDataMarshaller.TryReadRoadwayFeature(msg, ref item);
+                JobDataMarshaller.SetRoadwayFeature(msg, ref item);
                 return true;
             }
             if ((attribute == PointAttributes.VclDesignRef)) {
                 JOB_VCL_OBJ_REF item = ((JOB_VCL_OBJ_REF)(val));
-                JobDataMarshaller.TryGetVclObjectRef(msg, ref item);
+                JobDataMarshaller.SetDesignVclReference(msg, ref item);
                 return true;
             }
             if ((attribute == PointAttributes.VclDesignProps)) {
                 JOB_VCL_OBJ_PROPS item = ((JOB_VCL_OBJ_PROPS)(val));
-                JobDataMarshaller.TryReadVclObjectProps(msg, ref item);
+                JobDataMarshaller.SetDesignVclProperties(msg, ref item);
                 return true;
             }
             // The result count is set from the array length before each entry is written. A null
@@ -983,18 +983,18 @@ namespace Brimeto.TELMELIX.Data.JobData {
                 for (i = 0; (i < results.Length); i = (i + 1)) {
                     JOB_INSPECTION_RESULT inspectionResult = default(JOB_INSPECTION_RESULT);
                     inspectionResult = results[i];
-                    JobDataMarshaller.TryGetInspectionResult(msg, i, ref inspectionResult);
+                    JobDataMarshaller.SetPointInspectionResult(msg, i, ref inspectionResult);
                 }
                 return true;
             }
             if ((attribute == PointAttributes.InspectionResultGroup)) {
                 JOB_INSPECTION_RESULT_GROUP item = ((JOB_INSPECTION_RESULT_GROUP)(val));
-                JobDataMarshaller.TryGetInspectionGroup(msg, ref item);
+                JobDataMarshaller.SetPointInspectionResultGroup(msg, ref item);
                 return true;
             }
             if ((attribute == PointAttributes.InspectionResultIssue)) {
                 JOB_INSPECTION_RESULT_ISSUE item = ((JOB_INSPECTION_RESULT_ISSUE)(val));
-                JobDataMarshaller.TryGetInspectionIssue(msg, ref item);
+                JobDataMarshaller.SetPointInspectionResultIssue(msg, ref item);
                 return true;
             }
             if ((attribute == PointAttributes.LinkedResultID)) {
@@ -1054,7 +1054,7 @@ namespace Brimeto.TELMELIX.Data.JobData {
             }
             if ((attribute == PointAttributes.UtilityLocatorData)) {
                 JOB_UTILITY_LOCATOR_DATA item = ((JOB_UTILITY_LOCATOR_DATA)(val));
-                JobDataMarshaller.ReadUtilityLocatorData(msg, ref item);
+                JobDataMarshaller.SetUtilityLocatorData(msg, ref item);
                 return true;
             }
             return false;
