@@ -9,7 +9,7 @@ internal class ArcJobSegment : JobPointSegment, IGCArcSegment
 		this.segmentType = SegmentType.Arc;
 		// The radius point is built from the stored geometry buffer, so the buffer must already
 		// hold it when the segment is created.
-		this.radiusPoint = new NLLocation(this.geometry.afb, this.geometry.afa);
+		this.radiusPoint = new NLLocation(this.geometry.RadiusPointX, this.geometry.RadiusPointY);
 	}
 
 	public double Radius
@@ -25,7 +25,7 @@ internal class ArcJobSegment : JobPointSegment, IGCArcSegment
 	{
 		get
 		{
-		    return (this.geometry.aey & 16) != 0;
+		    return (this.geometry.TypeFlags & 16) != 0;
 		}
 	}
 

@@ -80,13 +80,13 @@ internal class CallbackHost {
 	private void AddPolyline(uint recordId, ref JobDataMarshaller.BlockBuffer header) {
 		ItemContainer polyline = new ItemContainer(recordId, header);
 		Objects.Add(polyline);
-		ObjectsByKey.Add(header.ady, polyline);
+		ObjectsByKey.Add(header.LineId, polyline);
 	}
 
 	private void AddSegment(uint recordId, ref JobDataMarshaller.CountBuffer segment) {
 		ItemContainer item = null;
-		if (ObjectsByKey.ContainsKey(segment.aex)) {
-			item = ObjectsByKey[segment.aex];
+		if (ObjectsByKey.ContainsKey(segment.LineId)) {
+			item = ObjectsByKey[segment.LineId];
 		}
 		if (item != null) {
 			item.AddItem(segment);

@@ -43,22 +43,22 @@ internal static partial class JobDataMarshaller
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct BlockBuffer
     {
-        public uint ady;
-        public double adz;
-        public string aea;
-        public string aeb;
-        public jobDataGroup aec;
-        public SYSTEMTIME aed;
+        public uint LineId;
+        public double StartStation;
+        public string FirstPointName;
+        public string Description;
+        public jobDataGroup DataGroup;
+        public SYSTEMTIME CreatedTime;
     }
 
-    // A polyline segment: aey is 1 line, 2 arc, |16 arc turns left.
+    // A polyline segment: TypeFlags is 1 line, 2 arc, |16 arc turns left.
     public struct CountBuffer
     {
-        public uint aex;
-        public int aey;
-        public string aez;
-        public double afa;
-        public double afb;
+        public uint LineId;
+        public int TypeFlags;
+        public string EndPointName;
+        public double RadiusPointY;
+        public double RadiusPointX;
 
         public CountBuffer(CountBuffer other)
         {
@@ -112,59 +112,59 @@ internal static partial class JobDataMarshaller
     [StructLayout(LayoutKind.Sequential)]
     public struct BlockAccessor
     {
-        public uint ady;
-        public double adz;
-        public IntPtr aea;
-        public IntPtr aeb;
-        public int aec;
-        public SYSTEMTIME aed;
+        public uint LineId;
+        public double StartStation;
+        public IntPtr FirstPointName;
+        public IntPtr Description;
+        public int DataGroup;
+        public SYSTEMTIME CreatedTime;
 
         public BlockAccessor(BlockBuffer source)
         {
-            ady = source.ady;
-            adz = source.adz;
-            aea = ToNative(source.aea);
-            aeb = ToNative(source.aeb);
-            aec = (int)source.aec;
-            aed = source.aed;
+            LineId = source.LineId;
+            StartStation = source.StartStation;
+            FirstPointName = ToNative(source.FirstPointName);
+            Description = ToNative(source.Description);
+            DataGroup = (int)source.DataGroup;
+            CreatedTime = source.CreatedTime;
         }
 
         public void CopyTo(ref BlockBuffer target)
         {
-            target.ady = ady;
-            target.adz = adz;
-            target.aea = FromNative(aea);
-            target.aeb = FromNative(aeb);
-            target.aec = (jobDataGroup)aec;
-            target.aed = aed;
+            target.LineId = LineId;
+            target.StartStation = StartStation;
+            target.FirstPointName = FromNative(FirstPointName);
+            target.Description = FromNative(Description);
+            target.DataGroup = (jobDataGroup)DataGroup;
+            target.CreatedTime = CreatedTime;
         }
     }
 
     [StructLayout(LayoutKind.Sequential)]
     public struct CountAccessor
     {
-        public uint aex;
-        public int aey;
-        public IntPtr aez;
-        public double afa;
-        public double afb;
+        public uint LineId;
+        public int TypeFlags;
+        public IntPtr EndPointName;
+        public double RadiusPointY;
+        public double RadiusPointX;
 
         public CountAccessor(CountBuffer source)
         {
-            aex = source.aex;
-            aey = source.aey;
-            aez = ToNative(source.aez);
-            afa = source.afa;
-            afb = source.afb;
+            LineId = source.LineId;
+            TypeFlags = source.TypeFlags;
+            EndPointName = ToNative(source.EndPointName);
+            RadiusPointY = source.RadiusPointY;
+            RadiusPointX = source.RadiusPointX;
         }
 
         public void CopyTo(ref CountBuffer target)
         {
-            target.aex = aex;
-            target.aey = aey;
-            target.aez = FromNative(aez);
-            target.afa = afa;
-            target.afb = afb;
+            target.LineId = LineId;
+            target.TypeFlags = TypeFlags;
+            target.EndPointName = FromNative(EndPointName);
+            target.RadiusPointY = RadiusPointY;
+            target.RadiusPointX = RadiusPointX;
         }
     }
 

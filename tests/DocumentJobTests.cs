@@ -36,10 +36,10 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
         static IGCSegment Arc(GCJobPoint from, GCJobPoint to, double radiusX, double radiusY, bool left = false)
         {
             JobDataMarshaller.CountBuffer rec = new JobDataMarshaller.CountBuffer();
-            rec.aey = left ? 2 | 16 : 2;
-            rec.aez = to.Name;
-            rec.afb = radiusX;
-            rec.afa = radiusY;
+            rec.TypeFlags = left ? 2 | 16 : 2;
+            rec.EndPointName = to.Name;
+            rec.RadiusPointX = radiusX;
+            rec.RadiusPointY = radiusY;
             return new ArcJobSegment(from, to, rec);
         }
 

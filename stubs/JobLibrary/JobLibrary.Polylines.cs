@@ -38,11 +38,11 @@ internal static partial class JobDataMarshaller
             return 0;
         }
         BlockBuffer record = Unwrap<BlockBuffer>(header.CopyTo);
-        PolylineOf(job, record.ady).Header = record;
-        return record.ady;
+        PolylineOf(job, record.LineId).Header = record;
+        return record.LineId;
     }
 
-    // Appends the segment to the polyline its aex names and returns its position there.
+    // Appends the segment to the polyline its LineId names and returns its position there.
     public static uint JobAddPolylineSegment(DataSession session, ref CountAccessor segment)
     {
         StubJob job = JobOf(session);
@@ -51,7 +51,7 @@ internal static partial class JobDataMarshaller
             return 0;
         }
         CountBuffer record = Unwrap<CountBuffer>(segment.CopyTo);
-        List<CountBuffer> segments = PolylineOf(job, record.aex).Segments;
+        List<CountBuffer> segments = PolylineOf(job, record.LineId).Segments;
         segments.Add(record);
         return (uint)segments.Count;
     }

@@ -429,24 +429,24 @@ namespace Brimeto.TELMELIX.Data.JobData
             {
                 ItemContainer polyEntry = jobRecords.Objects[i];
 
-                GCJobPolyline pLine = new GCJobPolyline(this, polyEntry.Header.ady, polyEntry.Revision);
+                GCJobPolyline pLine = new GCJobPolyline(this, polyEntry.Header.LineId, polyEntry.Revision);
                 pLine.SetRecord(polyEntry.Header);
 
                 if (pLine.LineId > m_uObjIDCount)
                     m_uObjIDCount = pLine.LineId;
 
                 // Polylines without a description are skipped.
-                if (polyEntry.Header.aeb.Length == 0)
+                if (polyEntry.Header.Description.Length == 0)
                     continue;
 
-                GCJobPoint pGCFirstPoint = (GCJobPoint)pointsByName[polyEntry.Header.aea];
+                GCJobPoint pGCFirstPoint = (GCJobPoint)pointsByName[polyEntry.Header.FirstPointName];
                 foreach (JobDataMarshaller.CountBuffer segmentRecord in polyEntry.Items)
                 {
                     JobPointSegment segment = null;
                     // We still need to keep track of the last line to be added to the polyline so the next line can connect to it.
-                    GCJobPoint pGCSecondPoint = (GCJobPoint)pointsByName[segmentRecord.aez];
+                    GCJobPoint pGCSecondPoint = (GCJobPoint)pointsByName[segmentRecord.EndPointName];
 
-                    var segmentType = segmentRecord.aey & 0x0f;
+                    var segmentType = segmentRecord.TypeFlags & 0x0f;
                     switch (segmentType)
                     {
                         case 0x01: // line
@@ -556,12 +556,12 @@ namespace Brimeto.TELMELIX.Data.JobData
             rec = new JobDataMarshaller.BlockBuffer();
 
             // construct the polyline record
-            rec.aea = spoly.GetPoint(0).Name;
-            rec.ady = spoly.LineId;
-            rec.adz = spoly.StationOrigin;
-            rec.aec = (jobDataGroup)spoly[PolylineAttributes.DataGroup];
-            rec.aed = (SYSTEMTIME)spoly[PolylineAttributes.CreatedTime];
-            rec.aeb = spoly[PolylineAttributes.Description].ToString();
+            rec.FirstPointName = spoly.GetPoint(0).Name;
+            rec.LineId = spoly.LineId;
+            rec.StartStation = spoly.StationOrigin;
+            rec.DataGroup = (jobDataGroup)spoly[PolylineAttributes.DataGroup];
+            rec.CreatedTime = (SYSTEMTIME)spoly[PolylineAttributes.CreatedTime];
+            rec.Description = spoly[PolylineAttributes.Description].ToString();
 
             if (JobDataMarshaller.JobSetPolylineHeaderData(hPLIndex, ref rec) == false)
             {
@@ -597,9 +597,9 @@ namespace Brimeto.TELMELIX.Data.JobData
                 if (segment.Type == SegmentType.Line)
                 {
                     rec = new JobDataMarshaller.CountBuffer();
-                    rec.aez = segment.Point2.Name;
-                    rec.aey = 1;
-                    rec.aex = sline.LineId;
+                    rec.EndPointName = segment.Point2.Name;
+                    rec.TypeFlags = 1;
+                    rec.LineId = sline.LineId;
 
                     // insert record now
                     JobDataMarshaller.AddPolylineSegment(m_pJobObject, ref rec);
@@ -608,15 +608,15 @@ namespace Brimeto.TELMELIX.Data.JobData
                 {
                     IGCArcSegment asegment = segment as IGCArcSegment;
                     rec = new JobDataMarshaller.CountBuffer();
-                    rec.aez = segment.Point2.Name;
-                    rec.aey = 2;
+                    rec.EndPointName = segment.Point2.Name;
+                    rec.TypeFlags = 2;
 
-                    rec.afb = asegment.RadiusPoint.x;
-                    rec.afa = asegment.RadiusPoint.y;
+                    rec.RadiusPointX = asegment.RadiusPoint.x;
+                    rec.RadiusPointY = asegment.RadiusPoint.y;
 
-                    rec.aex = sline.LineId;
+                    rec.LineId = sline.LineId;
                     if (asegment.Left == true)
-                        rec.aey |= 16;
+                        rec.TypeFlags |= 16;
 
                     // insert record now
                     JobDataMarshaller.AddPolylineSegment(m_pJobObject, ref rec);
@@ -693,12 +693,12 @@ namespace Brimeto.TELMELIX.Data.JobData
             GCJobPolyline sline = polyline as GCJobPolyline;
 
             // construct and insert polyline record
-            rec.aea = sline[PolylineAttributes.FirstPointName].ToString();
-            rec.ady = sline.LineId;
-            rec.adz = (double)sline[PolylineAttributes.StartStation];
-            rec.aec = (jobDataGroup)sline[PolylineAttributes.DataGroup];
-            rec.aed = (SYSTEMTIME)sline[PolylineAttributes.CreatedTime];
-            rec.aeb = sline[PolylineAttributes.Description].ToString();
+            rec.FirstPointName = sline[PolylineAttributes.FirstPointName].ToString();
+            rec.LineId = sline.LineId;
+            rec.StartStation = (double)sline[PolylineAttributes.StartStation];
+            rec.DataGroup = (jobDataGroup)sline[PolylineAttributes.DataGroup];
+            rec.CreatedTime = (SYSTEMTIME)sline[PolylineAttributes.CreatedTime];
+            rec.Description = sline[PolylineAttributes.Description].ToString();
 
             // insert record now.  This returns the new polyline id, rather than zero on success
             sline.RecordId = JobDataMarshaller.AddPolylineHeader(m_pJobObject, ref rec);
@@ -736,11 +736,11 @@ namespace Brimeto.TELMELIX.Data.JobData
             JobDataMarshaller.CountBuffer segmentRecord = new JobDataMarshaller.CountBuffer();
 
             if (polyline as GCJobPolyline != null)
-                segmentRecord.aex = ((GCJobPolyline)polyline).LineId;
+                segmentRecord.LineId = ((GCJobPolyline)polyline).LineId;
 
             // Construct a line segment record.
-            segmentRecord.aey = 1;
-            segmentRecord.aez = pt2[PointAttributes.Name].ToString();
+            segmentRecord.TypeFlags = 1;
+            segmentRecord.EndPointName = pt2[PointAttributes.Name].ToString();
 
             if (bSaveToFile)
             {

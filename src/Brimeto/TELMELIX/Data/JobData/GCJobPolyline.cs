@@ -56,7 +56,7 @@ namespace Brimeto.TELMELIX.Data.JobData
 		{
 			get
 			{
-				return this.record.adz;
+				return this.record.StartStation;
 			}
 		}
 
@@ -178,23 +178,23 @@ namespace Brimeto.TELMELIX.Data.JobData
 		{
             if (attribute == PolylineAttributes.Description)
             {
-                this.record.aeb = value.ToString();
+                this.record.Description = value.ToString();
             }
             else if (attribute == PolylineAttributes.StartStation)
             {
-                this.record.adz = (double)value;
+                this.record.StartStation = (double)value;
             }
             else if (attribute == PolylineAttributes.DataGroup)
             {
-                this.record.aec = (jobDataGroup)value;
+                this.record.DataGroup = (jobDataGroup)value;
             }
             else if (attribute == PolylineAttributes.CreatedTime)
             {
-                this.record.aed = new SYSTEMTIME((DateTime)value);
+                this.record.CreatedTime = new SYSTEMTIME((DateTime)value);
             }
             else if (attribute == PolylineAttributes.FirstPointName)
             {
-                this.record.aea = value.ToString();
+                this.record.FirstPointName = value.ToString();
             }
             return true;
 		}
@@ -218,23 +218,23 @@ namespace Brimeto.TELMELIX.Data.JobData
 			{
                 if (attribute == PolylineAttributes.Description)
                 {
-                    return this.record.aeb;
+                    return this.record.Description;
                 }
                 if (attribute == PolylineAttributes.StartStation)
                 {
-                    return this.record.adz;
+                    return this.record.StartStation;
                 }
                 if (attribute == PolylineAttributes.DataGroup)
                 {
-                    return this.record.aec;
+                    return this.record.DataGroup;
                 }
                 if (attribute == PolylineAttributes.CreatedTime)
                 {
-                    return this.record.aed;
+                    return this.record.CreatedTime;
                 }
                 if (attribute == PolylineAttributes.FirstPointName)
                 {
-                    return this.record.aea;
+                    return this.record.FirstPointName;
                 }
                 return null;
 			}
@@ -242,52 +242,52 @@ namespace Brimeto.TELMELIX.Data.JobData
 
 		public bool IsJobUnknownGroupData()
 		{
-			return this.record.aec == jobDataGroup.Unknown;
+			return this.record.DataGroup == jobDataGroup.Unknown;
 		}
 
 		public bool IsJobSurfaceData()
 		{
-			return this.record.aec == jobDataGroup.Surface;
+			return this.record.DataGroup == jobDataGroup.Surface;
 		}
 
 		public bool IsJobSurveyData()
 		{
-			return this.record.aec == jobDataGroup.Survey;
+			return this.record.DataGroup == jobDataGroup.Survey;
 		}
 
 		public bool IsJobBreaklinesData()
 		{
-			return this.record.aec == jobDataGroup.Breaklines;
+			return this.record.DataGroup == jobDataGroup.Breaklines;
 		}
 
 		public bool IsJobBoundaryOuterData()
 		{
-			return this.record.aec == jobDataGroup.BoundaryOuter;
+			return this.record.DataGroup == jobDataGroup.BoundaryOuter;
 		}
 
 		public bool IsJobBoundaryInnerData()
 		{
-			return this.record.aec == jobDataGroup.BoundaryInner;
+			return this.record.DataGroup == jobDataGroup.BoundaryInner;
 		}
 
 		public bool IsJobStakedData()
 		{
-			return this.record.aec == jobDataGroup.StakedData;
+			return this.record.DataGroup == jobDataGroup.StakedData;
 		}
 
 		public bool IsJobStakedDesignData()
 		{
-			return this.record.aec == jobDataGroup.StakedDesignData;
+			return this.record.DataGroup == jobDataGroup.StakedDesignData;
 		}
 
 		public bool IsJobCatchPointDesignData()
 		{
-			return this.record.aec == jobDataGroup.CatchPointDesignData;
+			return this.record.DataGroup == jobDataGroup.CatchPointDesignData;
 		}
 
 		public override NLSmartString ToSmartString()
 		{
-			return NLSmartString.FromFixedText(this.record.aeb);
+			return NLSmartString.FromFixedText(this.record.Description);
 		}
 
 		public override bool IsVisible()
@@ -307,7 +307,7 @@ namespace Brimeto.TELMELIX.Data.JobData
 
 		public override string ToString()
 		{
-			return this.record.aeb;
+			return this.record.Description;
 		}
 
 		public override NLBoundary Boundary
@@ -393,7 +393,7 @@ namespace Brimeto.TELMELIX.Data.JobData
 			SCS900Polyline polyline = new SCS900Polyline();
 			// Stationing starts at the stored start station and grows by each horizontal length,
 			// so with 100.0 and segments of 10 and 5 the vertical ranges are 100-110 and 110-115.
-			double station = this.record.adz;
+			double station = this.record.StartStation;
 
 			foreach (JobPointSegment segment in this.segments)
 			{
@@ -421,8 +421,8 @@ namespace Brimeto.TELMELIX.Data.JobData
 					station += nlarcSegment.Length;
 				}
 			}
-			polyline.SetStationOrigin(this.record.adz);
-			polyline.SetName(this.record.aeb);
+			polyline.SetStationOrigin(this.record.StartStation);
+			polyline.SetName(this.record.Description);
 			polyline.OriginalPolyline = this;
 			// A polyline with no horizontal segments is returned as null rather than empty, so
 			// callers must check for null.
