@@ -157,7 +157,7 @@ internal static partial class JobDataMarshaller
     }
 
     /// <summary>
-    /// Reads only the extended header's path. On failure, Path is set to empty.
+    /// Reads only the extended header's line code. On failure, LineCode is set to empty.
     /// </summary>
     public static bool GetPolylineExtendedHeaderData(IntRecordD polyline, ref NameBuffer header)
     {
@@ -167,11 +167,11 @@ internal static partial class JobDataMarshaller
 
         if (status)
         {
-            header.Path = Marshal.PtrToStringUni(native.Handle);
+            header.LineCode = Marshal.PtrToStringUni(native.Handle);
             return true;
         }
 
-        header.Path = string.Empty;
+        header.LineCode = string.Empty;
         return false;
     }
 

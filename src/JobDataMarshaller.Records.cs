@@ -199,34 +199,34 @@ internal static partial class JobDataMarshaller
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct DataSetPointProperties
     {
-        public int ValidFlag;
-        public uint Size;
-        public IntPtr PathPtr;
-        public IntPtr DescriptionPtr;
+        public int IncludeInSurfaceFlag;
+        public uint Color;
+        public IntPtr CategoryPtr;
+        public IntPtr LayerPtr;
         public IntPtr NamePtr;
 
         public DataSetPointProperties(LocatorFileEntry source)
         {
-            ValidFlag = source.IsValid ? 1 : 0;
-            Size = source.Size;
-            PathPtr = ToNative(source.Path);
-            DescriptionPtr = ToNative(source.Description);
+            IncludeInSurfaceFlag = source.IncludeInSurface ? 1 : 0;
+            Color = source.Color;
+            CategoryPtr = ToNative(source.Category);
+            LayerPtr = ToNative(source.Layer);
             NamePtr = ToNative(source.Name);
         }
 
         public void CopyTo(ref LocatorFileEntry target)
         {
-            target.IsValid = ValidFlag != 0;
-            target.Size = Size;
-            target.Path = FromNative(PathPtr);
-            target.Description = FromNative(DescriptionPtr);
+            target.IncludeInSurface = IncludeInSurfaceFlag != 0;
+            target.Color = Color;
+            target.Category = FromNative(CategoryPtr);
+            target.Layer = FromNative(LayerPtr);
             target.Name = FromNative(NamePtr);
         }
 
         public void Free()
         {
-            FreeNative(ref PathPtr);
-            FreeNative(ref DescriptionPtr);
+            FreeNative(ref CategoryPtr);
+            FreeNative(ref LayerPtr);
             FreeNative(ref NamePtr);
         }
     }
@@ -234,52 +234,52 @@ internal static partial class JobDataMarshaller
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct DataSetLineProperties
     {
-        public IntPtr Title;
-        public IntPtr Location;
-        public bool Enabled;
-        public uint Length;
-        public IntPtr Comment;
-        public bool Flagged;
-        public bool Hidden;
-        public IntPtr Label;
-        public IntPtr Tag;
-        public double Weight;
+        public IntPtr Name;
+        public IntPtr Category;
+        public bool IncludeInSurface;
+        public uint Color;
+        public IntPtr Layer;
+        public bool ReverseDirection;
+        public bool IsBreakline;
+        public IntPtr FieldLineStyle;
+        public IntPtr LineStyleName;
+        public double LineStyleScale;
 
         public DataSetLineProperties(ExtendedFileEntry source)
         {
-            Title = ToNative(source.Title);
-            Location = ToNative(source.Location);
-            Enabled = source.Enabled;
-            Length = source.Length;
-            Comment = ToNative(source.Comment);
-            Flagged = source.Flagged;
-            Hidden = source.Hidden;
-            Label = ToNative(source.Label);
-            Tag = ToNative(source.Tag);
-            Weight = source.Weight;
+            Name = ToNative(source.Name);
+            Category = ToNative(source.Category);
+            IncludeInSurface = source.IncludeInSurface;
+            Color = source.Color;
+            Layer = ToNative(source.Layer);
+            ReverseDirection = source.ReverseDirection;
+            IsBreakline = source.IsBreakline;
+            FieldLineStyle = ToNative(source.FieldLineStyle);
+            LineStyleName = ToNative(source.LineStyleName);
+            LineStyleScale = source.LineStyleScale;
         }
 
         public void CopyTo(ref ExtendedFileEntry target)
         {
-            target.Title = FromNative(Title);
-            target.Location = FromNative(Location);
-            target.Enabled = Enabled;
-            target.Length = Length;
-            target.Comment = FromNative(Comment);
-            target.Flagged = Flagged;
-            target.Hidden = Hidden;
-            target.Label = FromNative(Label);
-            target.Tag = FromNative(Tag);
-            target.Weight = Weight;
+            target.Name = FromNative(Name);
+            target.Category = FromNative(Category);
+            target.IncludeInSurface = IncludeInSurface;
+            target.Color = Color;
+            target.Layer = FromNative(Layer);
+            target.ReverseDirection = ReverseDirection;
+            target.IsBreakline = IsBreakline;
+            target.FieldLineStyle = FromNative(FieldLineStyle);
+            target.LineStyleName = FromNative(LineStyleName);
+            target.LineStyleScale = LineStyleScale;
         }
 
         public void Free()
         {
-            FreeNative(ref Title);
-            FreeNative(ref Location);
-            FreeNative(ref Comment);
-            FreeNative(ref Label);
-            FreeNative(ref Tag);
+            FreeNative(ref Name);
+            FreeNative(ref Category);
+            FreeNative(ref Layer);
+            FreeNative(ref FieldLineStyle);
+            FreeNative(ref LineStyleName);
         }
     }
 
@@ -373,72 +373,72 @@ internal static partial class JobDataMarshaller
     public struct LayerDefinition
     {
         public IntPtr Name;
-        public IntPtr Version;
-        public uint Revision;
+        public IntPtr LineStyleName;
+        public uint Color;
 
         public LayerDefinition(RecordBuffer source)
         {
             Name = ToNative(source.Name);
-            Version = ToNative(source.Version);
-            Revision = source.Revision;
+            LineStyleName = ToNative(source.LineStyleName);
+            Color = source.Color;
         }
 
         public void CopyTo(ref RecordBuffer target)
         {
             target.Name = FromNative(Name);
-            target.Version = FromNative(Version);
-            target.Revision = Revision;
+            target.LineStyleName = FromNative(LineStyleName);
+            target.Color = Color;
         }
 
         public void Free()
         {
             FreeNative(ref Name);
-            FreeNative(ref Version);
+            FreeNative(ref LineStyleName);
         }
     }
 
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct LineStyleDefinition
     {
-        public IntPtr Line1;
-        public IntPtr Line2;
-        public IntPtr Line3;
-        public IntPtr Line4;
-        public IntPtr Line5;
-        public IntPtr Line6;
-        public IntPtr Line7;
+        public IntPtr Name;
+        public IntPtr Description;
+        public IntPtr UnitReference;
+        public IntPtr UnitLength;
+        public IntPtr PatternType;
+        public IntPtr ColorXml;
+        public IntPtr PatternXml;
 
         public LineStyleDefinition(TableBuffer source)
         {
-            Line1 = ToNative(source.Line1);
-            Line2 = ToNative(source.Line2);
-            Line3 = ToNative(source.Line3);
-            Line4 = ToNative(source.Line4);
-            Line5 = ToNative(source.Line5);
-            Line6 = ToNative(source.Line6);
-            Line7 = ToNative(source.Line7);
+            Name = ToNative(source.Name);
+            Description = ToNative(source.Description);
+            UnitReference = ToNative(source.UnitReference);
+            UnitLength = ToNative(source.UnitLength);
+            PatternType = ToNative(source.PatternType);
+            ColorXml = ToNative(source.ColorXml);
+            PatternXml = ToNative(source.PatternXml);
         }
 
         public void CopyTo(ref TableBuffer target)
         {
-            target.Line1 = FromNative(Line1);
-            target.Line2 = FromNative(Line2);
-            target.Line3 = FromNative(Line3);
-            target.Line4 = FromNative(Line4);
-            target.Line5 = FromNative(Line5);
-            target.Line6 = FromNative(Line6);
-            target.Line7 = FromNative(Line7);
+            target.Name = FromNative(Name);
+            target.Description = FromNative(Description);
+            target.UnitReference = FromNative(UnitReference);
+            target.UnitLength = FromNative(UnitLength);
+            target.PatternType = FromNative(PatternType);
+            target.ColorXml = FromNative(ColorXml);
+            target.PatternXml = FromNative(PatternXml);
         }
 
         public void Free()
         {
-            FreeNative(ref Line1);
-            FreeNative(ref Line2);
-            FreeNative(ref Line3);
-            FreeNative(ref Line4);
-            FreeNative(ref Line5);
-            FreeNative(ref Line6);
-            FreeNative(ref Line7);
+            FreeNative(ref Name);
+            FreeNative(ref Description);
+            FreeNative(ref UnitReference);
+            FreeNative(ref UnitLength);
+            FreeNative(ref PatternType);
+            FreeNative(ref ColorXml);
+            FreeNative(ref PatternXml);
         }
     }
 

@@ -138,44 +138,44 @@ internal static partial class JobDataMarshaller
         [MarshalAs(UnmanagedType.LPWStr)]
         public string Name;
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Path;
-        public bool IsValid;
-        public uint Size;
+        public string Category;
+        public bool IncludeInSurface;
+        public uint Color;
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Description;
+        public string Layer;
     }
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct ExtendedFileEntry
     {
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Title;
+        public string Name;
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Location;
-        public bool Enabled;
-        public uint Length;
+        public string Category;
+        public bool IncludeInSurface;
+        public uint Color;
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Comment;
-        public bool Flagged;
-        public bool Hidden;
+        public string Layer;
+        public bool ReverseDirection;
+        public bool IsBreakline;
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Label;
+        public string FieldLineStyle;
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Tag;
-        public double Weight;
+        public string LineStyleName;
+        public double LineStyleScale;
     }
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct JobFileInfo
     {
         public SYSTEMTIME Timestamp;
         public int Index;
-        public int Sequence;
+        public int AzimuthFormat;
         public int Phase;
-        public int Channel;
+        public int CoordinateOrder;
         public double Strength;
-        public ModeKind Mode;
-        public ToggleState State;
-        public PriorityLevel Priority;
-        public SourceKind Source;
+        public ModeKind DistanceUnits;
+        public ToggleState AngleUnits;
+        public PriorityLevel StationFormat;
+        public SourceKind GridCoordinate;
     }
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct HandleHolder
@@ -186,7 +186,7 @@ internal static partial class JobDataMarshaller
     public struct NameBuffer
     {
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Path;
+        public string LineCode;
     }
     public struct LabeledOption
     {
@@ -206,26 +206,26 @@ internal static partial class JobDataMarshaller
         [MarshalAs(UnmanagedType.LPWStr)]
         public string Name;
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Version;
-        public uint Revision;
+        public string LineStyleName;
+        public uint Color;
     }
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct TableBuffer
     {
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Line1;
+        public string Name;
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Line2;
+        public string Description;
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Line3;
+        public string UnitReference;
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Line4;
+        public string UnitLength;
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Line5;
+        public string PatternType;
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Line6;
+        public string ColorXml;
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Line7;
+        public string PatternXml;
     }
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct ObjectReference

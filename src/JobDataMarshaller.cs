@@ -51,20 +51,20 @@ internal static partial class JobDataMarshaller
 		DataSetPointProperties properties = default(DataSetPointProperties);
 		if (!JobGetDataSetPointProperties(session, index, ref properties))
 		{
-			// Even when the call fails, validity and size are still taken from whatever the native
+			// Even when the call fails, the surface flag and colour are still taken from whatever the native
 			// call left in the struct, while the three text fields become empty rather than being
 			// read from pointers that were never filled.
-			entry.IsValid = Convert.ToBoolean(properties.ValidFlag);
-			entry.Size = properties.Size;
-			entry.Path = string.Empty;
-			entry.Description = string.Empty;
+			entry.IncludeInSurface = Convert.ToBoolean(properties.IncludeInSurfaceFlag);
+			entry.Color = properties.Color;
+			entry.Category = string.Empty;
+			entry.Layer = string.Empty;
 			entry.Name = string.Empty;
 			return false;
 		}
-		entry.IsValid = Convert.ToBoolean(properties.ValidFlag);
-		entry.Size = properties.Size;
-		entry.Path = Marshal.PtrToStringUni(properties.PathPtr);
-		entry.Description = Marshal.PtrToStringUni(properties.DescriptionPtr);
+		entry.IncludeInSurface = Convert.ToBoolean(properties.IncludeInSurfaceFlag);
+		entry.Color = properties.Color;
+		entry.Category = Marshal.PtrToStringUni(properties.CategoryPtr);
+		entry.Layer = Marshal.PtrToStringUni(properties.LayerPtr);
 		entry.Name = Marshal.PtrToStringUni(properties.NamePtr);
 		return true;
 	}

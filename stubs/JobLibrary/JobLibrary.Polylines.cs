@@ -122,7 +122,7 @@ internal static partial class JobDataMarshaller
         {
             return false;
         }
-        copy.ExtendedHeader = text.Path;
+        copy.ExtendedHeader = text.LineCode;
         return true;
     }
 }

@@ -291,8 +291,8 @@ namespace Brimeto.TELMELIX.Data.JobData
                 int nTableIndex = m_DataSetLayerHandler.LayerMappings[nIndex].DataSetId;
                 JobDataMarshaller.RecordBuffer tableConfig = default(JobDataMarshaller.RecordBuffer);
                 tableConfig.Name = layerDef.sName;
-                tableConfig.Version = layerDef.sLineStyleName;
-                tableConfig.Revision = layerDef.dwColor;
+                tableConfig.LineStyleName = layerDef.sLineStyleName;
+                tableConfig.Color = layerDef.dwColor;
                 if (nTableIndex == -1)
                 {
                     JobDataMarshaller.AddLayerDefinition(m_DataSetLayerHandler.LayerRecord, ref tableConfig);
@@ -342,13 +342,13 @@ namespace Brimeto.TELMELIX.Data.JobData
                     m_DataSetLineStyleHandler.LineStyleMappings[nIndex].LineStyleDefinition;
                 int nTableIndex = m_DataSetLineStyleHandler.LineStyleMappings[nIndex].DataSetId;
                 JobDataMarshaller.TableBuffer tableConfig = default(JobDataMarshaller.TableBuffer);
-                tableConfig.Line1 = lineStyleDef.sName;
-                tableConfig.Line2 = lineStyleDef.sDescription;
-                tableConfig.Line3 = lineStyleDef.sUnitReference;
-                tableConfig.Line4 = lineStyleDef.sUnitLength;
-                tableConfig.Line5 = lineStyleDef.sPatternType;
-                tableConfig.Line6 = lineStyleDef.sColorXML;
-                tableConfig.Line7 = lineStyleDef.sPatternXML;
+                tableConfig.Name = lineStyleDef.sName;
+                tableConfig.Description = lineStyleDef.sDescription;
+                tableConfig.UnitReference = lineStyleDef.sUnitReference;
+                tableConfig.UnitLength = lineStyleDef.sUnitLength;
+                tableConfig.PatternType = lineStyleDef.sPatternType;
+                tableConfig.ColorXml = lineStyleDef.sColorXML;
+                tableConfig.PatternXml = lineStyleDef.sPatternXML;
                 if (nTableIndex == -1)
                 {
                     JobDataMarshaller.AddLineStyleDefinition(m_DataSetLineStyleHandler.LineStyleRecord, ref tableConfig);
@@ -399,7 +399,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             if (JobDataMarshaller.JobLoadPolylineHeaderRecord(stPoint, record.RecordId, ref stPoly))
             {
                 JobDataMarshaller.NameBuffer polylineHeader = default(JobDataMarshaller.NameBuffer);
-                polylineHeader.Path = sLineCode;
+                polylineHeader.LineCode = sLineCode;
                 if (JobDataMarshaller.JobSetPolylineExtendedHeaderData(stPoly, ref polylineHeader))
                 {
                     JobDataMarshaller.JobSavePolylineHeaderRecord(stPoint, stPoly);
@@ -797,9 +797,9 @@ namespace Brimeto.TELMELIX.Data.JobData
                     JobDataMarshaller.NameBuffer polylineHeader = default(JobDataMarshaller.NameBuffer);
                     if (JobDataMarshaller.GetPolylineExtendedHeaderData(stPoly, ref polylineHeader))
                     {
-                        if (!string.IsNullOrEmpty(polylineHeader.Path))
+                        if (!string.IsNullOrEmpty(polylineHeader.LineCode))
                         {
-                            sCodeName = polylineHeader.Path;
+                            sCodeName = polylineHeader.LineCode;
                         }
                     }
                     JobDataMarshaller.JobUnloadPolylineHeaderRecord(stPoint, ref stPoly);
@@ -1084,12 +1084,12 @@ namespace Brimeto.TELMELIX.Data.JobData
         // Compare the job point code properties with the FXL code properties.
         private bool IsJobDataSame(JobDataMarshaller.LocatorFileEntry jbProperties, FxlCodeProperty fxlProperty)
         {
-            if (jbProperties.IsValid == fxlProperty.bIncludeInSurface)
+            if (jbProperties.IncludeInSurface == fxlProperty.bIncludeInSurface)
             {
                 if ((StringCompare(jbProperties.Name, fxlProperty.sName, true) == 0)
-                    && (jbProperties.Size == fxlProperty.dwColor)
-                    && (StringCompare(jbProperties.Description, fxlProperty.sLayer, true) == 0)
-                    && (StringCompare(jbProperties.Path, fxlProperty.sCategory, true) == 0))
+                    && (jbProperties.Color == fxlProperty.dwColor)
+                    && (StringCompare(jbProperties.Layer, fxlProperty.sLayer, true) == 0)
+                    && (StringCompare(jbProperties.Category, fxlProperty.sCategory, true) == 0))
                 {
                     return true;
                 }
@@ -1100,17 +1100,17 @@ namespace Brimeto.TELMELIX.Data.JobData
         // Compare the job line code properties with the FXL code properties.
         private bool IsJobDataSame(JobDataMarshaller.ExtendedFileEntry jbLineProperties, FxlCodeProperty fxlProperty)
         {
-            if (jbLineProperties.Enabled == fxlProperty.bIncludeInSurface)
+            if (jbLineProperties.IncludeInSurface == fxlProperty.bIncludeInSurface)
             {
-                if ((StringCompare(jbLineProperties.Title, fxlProperty.sName, true) == 0)
-                    && (jbLineProperties.Length == fxlProperty.dwColor)
-                    && (StringCompare(jbLineProperties.Location, fxlProperty.sCategory, true) == 0)
-                    && (StringCompare(jbLineProperties.Comment, fxlProperty.sLayer, true) == 0)
-                    && (StringCompare(jbLineProperties.Label, fxlProperty.sFieldLineStyle, true) == 0)
-                    && (StringCompare(jbLineProperties.Tag, fxlProperty.sLineStyleName, true) == 0)
-                    && (jbLineProperties.Hidden == fxlProperty.bIsBreakline)
-                    && (jbLineProperties.Weight == fxlProperty.dLineStyleScale)
-                    && (jbLineProperties.Flagged == fxlProperty.bReverseDirection))
+                if ((StringCompare(jbLineProperties.Name, fxlProperty.sName, true) == 0)
+                    && (jbLineProperties.Color == fxlProperty.dwColor)
+                    && (StringCompare(jbLineProperties.Category, fxlProperty.sCategory, true) == 0)
+                    && (StringCompare(jbLineProperties.Layer, fxlProperty.sLayer, true) == 0)
+                    && (StringCompare(jbLineProperties.FieldLineStyle, fxlProperty.sFieldLineStyle, true) == 0)
+                    && (StringCompare(jbLineProperties.LineStyleName, fxlProperty.sLineStyleName, true) == 0)
+                    && (jbLineProperties.IsBreakline == fxlProperty.bIsBreakline)
+                    && (jbLineProperties.LineStyleScale == fxlProperty.dLineStyleScale)
+                    && (jbLineProperties.ReverseDirection == fxlProperty.bReverseDirection))
                 {
                     return true;
                 }
@@ -1240,8 +1240,8 @@ namespace Brimeto.TELMELIX.Data.JobData
             FxlCodeLayerDefinition fxlLayerDef)
         {
             if (StringCompare(jobLayer.Name, fxlLayerDef.sName, true) == 0 &&
-                StringCompare(jobLayer.Version, fxlLayerDef.sLineStyleName, true) == 0 &&
-                jobLayer.Revision == fxlLayerDef.dwColor)
+                StringCompare(jobLayer.LineStyleName, fxlLayerDef.sLineStyleName, true) == 0 &&
+                jobLayer.Color == fxlLayerDef.dwColor)
             {
                 return true;
             }
@@ -1254,13 +1254,13 @@ namespace Brimeto.TELMELIX.Data.JobData
         private bool IsJobDataSame(JobDataMarshaller.TableBuffer jobLineStyle, 
             FxlCodeLineStyleDefinition fxlLineStyleDef)
         {
-            if (StringCompare(jobLineStyle.Line1, fxlLineStyleDef.sName, true) == 0 &&
-                StringCompare(jobLineStyle.Line2, fxlLineStyleDef.sDescription, true) == 0 &&
-                StringCompare(jobLineStyle.Line3, fxlLineStyleDef.sUnitReference, true) == 0 &&
-                StringCompare(jobLineStyle.Line4, fxlLineStyleDef.sUnitLength, true) == 0 &&
-                StringCompare(jobLineStyle.Line5, fxlLineStyleDef.sPatternType, true) == 0 &&
-                StringCompare(jobLineStyle.Line7, fxlLineStyleDef.sPatternXML, true) == 0 &&
-                StringCompare(jobLineStyle.Line6, fxlLineStyleDef.sColorXML, true) == 0)
+            if (StringCompare(jobLineStyle.Name, fxlLineStyleDef.sName, true) == 0 &&
+                StringCompare(jobLineStyle.Description, fxlLineStyleDef.sDescription, true) == 0 &&
+                StringCompare(jobLineStyle.UnitReference, fxlLineStyleDef.sUnitReference, true) == 0 &&
+                StringCompare(jobLineStyle.UnitLength, fxlLineStyleDef.sUnitLength, true) == 0 &&
+                StringCompare(jobLineStyle.PatternType, fxlLineStyleDef.sPatternType, true) == 0 &&
+                StringCompare(jobLineStyle.PatternXml, fxlLineStyleDef.sPatternXML, true) == 0 &&
+                StringCompare(jobLineStyle.ColorXml, fxlLineStyleDef.sColorXML, true) == 0)
             {
                 return true;
             }
@@ -1617,24 +1617,24 @@ namespace Brimeto.TELMELIX.Data.JobData
             if (fxlCode.IsPointFeatureCode())
             {
                 JobDataMarshaller.LocatorFileEntry properties = default(JobDataMarshaller.LocatorFileEntry);
-                properties.IsValid = fxlProperty.bIncludeInSurface;
-                properties.Size = fxlProperty.dwColor;
+                properties.IncludeInSurface = fxlProperty.bIncludeInSurface;
+                properties.Color = fxlProperty.dwColor;
                 properties.Name = fxlProperty.sName;
-                properties.Path = fxlProperty.sCategory;
-                properties.Description = fxlProperty.sLayer;
+                properties.Category = fxlProperty.sCategory;
+                properties.Layer = fxlProperty.sLayer;
                 return JobDataMarshaller.SetDataSetPointProperties(stPoint, nDataSetId, ref properties);
             }
             JobDataMarshaller.ExtendedFileEntry lineProperties = default(JobDataMarshaller.ExtendedFileEntry);
-            lineProperties.Enabled = fxlProperty.bIncludeInSurface;
-            lineProperties.Hidden = fxlProperty.bIsBreakline;
-            lineProperties.Flagged = fxlProperty.bReverseDirection;
-            lineProperties.Weight = fxlProperty.dLineStyleScale;
-            lineProperties.Length = fxlProperty.dwColor;
-            lineProperties.Title = fxlProperty.sName;
-            lineProperties.Location = fxlProperty.sCategory;
-            lineProperties.Comment = fxlProperty.sLayer;
-            lineProperties.Label = fxlProperty.sFieldLineStyle;
-            lineProperties.Tag = fxlProperty.sLineStyleName;
+            lineProperties.IncludeInSurface = fxlProperty.bIncludeInSurface;
+            lineProperties.IsBreakline = fxlProperty.bIsBreakline;
+            lineProperties.ReverseDirection = fxlProperty.bReverseDirection;
+            lineProperties.LineStyleScale = fxlProperty.dLineStyleScale;
+            lineProperties.Color = fxlProperty.dwColor;
+            lineProperties.Name = fxlProperty.sName;
+            lineProperties.Category = fxlProperty.sCategory;
+            lineProperties.Layer = fxlProperty.sLayer;
+            lineProperties.FieldLineStyle = fxlProperty.sFieldLineStyle;
+            lineProperties.LineStyleName = fxlProperty.sLineStyleName;
             return JobDataMarshaller.SetDataSetLineProperties(stPoint, nDataSetId, ref lineProperties);
         }
 
@@ -1757,7 +1757,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             {
                 JobDataMarshaller.TableBuffer testFxlLineStyleConfig = 
                     m_DataSetLineStyleHandler.LineStyleEntries[nEntry].LineStyleRecord;
-                if (StringCompare(testFxlLineStyleConfig.Line1, newFxlLineStyleDef.sName, true) != 0)
+                if (StringCompare(testFxlLineStyleConfig.Name, newFxlLineStyleDef.sName, true) != 0)
                 {
                     continue;
                 }

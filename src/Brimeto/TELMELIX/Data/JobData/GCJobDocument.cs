@@ -225,36 +225,36 @@ namespace Brimeto.TELMELIX.Data.JobData
                 JobDataMarshaller.JobFileInfo uSurveySettings = new JobDataMarshaller.JobFileInfo();
                 if (JobDataMarshaller.JobGetFileInfo(m_pJobObject, ref uSurveySettings))
                 {
-                    if (uSurveySettings.Mode == 0)
+                    if (uSurveySettings.DistanceUnits == 0)
                         m_eSurveyUnits = Notelib.Units.SurveyUnits.USSurveyFeet;
-                    else if (uSurveySettings.Mode == JobDataMarshaller.ModeKind.INTL_FOOT)
+                    else if (uSurveySettings.DistanceUnits == JobDataMarshaller.ModeKind.INTL_FOOT)
                         m_eSurveyUnits = Notelib.Units.SurveyUnits.IntlFeet;
-                    else if (uSurveySettings.Mode == JobDataMarshaller.ModeKind.METER)
+                    else if (uSurveySettings.DistanceUnits == JobDataMarshaller.ModeKind.METER)
                         m_eSurveyUnits = Notelib.Units.SurveyUnits.Meter;
 
-                    if (uSurveySettings.State == 0)
+                    if (uSurveySettings.AngleUnits == 0)
                         m_eAngleUnits = Notelib.Units.AngleUnits.AngleDms;
-                    else if (uSurveySettings.State == JobDataMarshaller.ToggleState.GONS)
+                    else if (uSurveySettings.AngleUnits == JobDataMarshaller.ToggleState.GONS)
                         m_eAngleUnits = Notelib.Units.AngleUnits.Gons;
 
-                    if (uSurveySettings.Priority == JobDataMarshaller.PriorityLevel.STATION_DECIMAL)
+                    if (uSurveySettings.StationFormat == JobDataMarshaller.PriorityLevel.STATION_DECIMAL)
                         m_eStationFormats = Notelib.Units.StationFormats.StationPlus2d;
-                    else if (uSurveySettings.Priority == 0)
+                    else if (uSurveySettings.StationFormat == 0)
                         m_eStationFormats = Notelib.Units.StationFormats.StationPlus3d;
-                    else if (uSurveySettings.Priority == JobDataMarshaller.PriorityLevel.STATION_FEET_1000)
+                    else if (uSurveySettings.StationFormat == JobDataMarshaller.PriorityLevel.STATION_FEET_1000)
                         m_eStationFormats = Notelib.Units.StationFormats.StationPlus2dFt;
 
-                    m_eCoordinateOrders = Convert.ToBoolean(uSurveySettings.Channel) ? Notelib.Units.CoordinateOrders.NE : Notelib.Units.CoordinateOrders.EN;
+                    m_eCoordinateOrders = Convert.ToBoolean(uSurveySettings.CoordinateOrder) ? Notelib.Units.CoordinateOrders.NE : Notelib.Units.CoordinateOrders.EN;
 
-                    m_eAzimuthFormats = Convert.ToBoolean(uSurveySettings.Sequence) ? Notelib.Units.AzimuthFormats.Bearing : Notelib.Units.AzimuthFormats.Azimuth;
+                    m_eAzimuthFormats = Convert.ToBoolean(uSurveySettings.AzimuthFormat) ? Notelib.Units.AzimuthFormats.Bearing : Notelib.Units.AzimuthFormats.Azimuth;
                     
-                    if (uSurveySettings.Source == JobDataMarshaller.SourceKind.US_OH_NORTH)
+                    if (uSurveySettings.GridCoordinate == JobDataMarshaller.SourceKind.US_OH_NORTH)
                         m_eGridCoordSystem = Notelib.Units.GridCoordinate.USOHN83Ft;
-                    else if (uSurveySettings.Source == JobDataMarshaller.SourceKind.US_OH_SOUTH)
+                    else if (uSurveySettings.GridCoordinate == JobDataMarshaller.SourceKind.US_OH_SOUTH)
                         m_eGridCoordSystem = Notelib.Units.GridCoordinate.USOHS83Ft;
-                    else if (uSurveySettings.Source == JobDataMarshaller.SourceKind.US_LL)
+                    else if (uSurveySettings.GridCoordinate == JobDataMarshaller.SourceKind.US_LL)
                         m_eGridCoordSystem = Notelib.Units.GridCoordinate.USLL83Ft;
-                    else if (uSurveySettings.Source == JobDataMarshaller.SourceKind.INTL)
+                    else if (uSurveySettings.GridCoordinate == JobDataMarshaller.SourceKind.INTL)
                         m_eGridCoordSystem = Notelib.Units.GridCoordinate.WLL84Ft;
                 }
             }
@@ -326,35 +326,35 @@ namespace Brimeto.TELMELIX.Data.JobData
             JobDataMarshaller.JobFileInfo fileInfo = new JobDataMarshaller.JobFileInfo();
 
             if (m_eSurveyUnits == Notelib.Units.SurveyUnits.USSurveyFeet)
-                fileInfo.Mode = 0;
+                fileInfo.DistanceUnits = 0;
             else if (m_eSurveyUnits == Notelib.Units.SurveyUnits.IntlFeet)
-                fileInfo.Mode = JobDataMarshaller.ModeKind.INTL_FOOT;
+                fileInfo.DistanceUnits = JobDataMarshaller.ModeKind.INTL_FOOT;
             else if (m_eSurveyUnits == Notelib.Units.SurveyUnits.Meter)
-                fileInfo.Mode = JobDataMarshaller.ModeKind.METER;
+                fileInfo.DistanceUnits = JobDataMarshaller.ModeKind.METER;
 
             if (m_eAngleUnits == Notelib.Units.AngleUnits.AngleDms)
-                fileInfo.State = 0;
+                fileInfo.AngleUnits = 0;
             else if (m_eAngleUnits == Notelib.Units.AngleUnits.Gons)
-                fileInfo.State = JobDataMarshaller.ToggleState.GONS;
+                fileInfo.AngleUnits = JobDataMarshaller.ToggleState.GONS;
 
             if (m_eStationFormats == Notelib.Units.StationFormats.StationPlus2d)
-                fileInfo.Priority = JobDataMarshaller.PriorityLevel.STATION_DECIMAL;
+                fileInfo.StationFormat = JobDataMarshaller.PriorityLevel.STATION_DECIMAL;
             else if (m_eStationFormats == Notelib.Units.StationFormats.StationPlus3d)
-                fileInfo.Priority = 0;
+                fileInfo.StationFormat = 0;
             else if (m_eStationFormats == Notelib.Units.StationFormats.StationPlus2dFt)
-                fileInfo.Priority = JobDataMarshaller.PriorityLevel.STATION_FEET_1000;
+                fileInfo.StationFormat = JobDataMarshaller.PriorityLevel.STATION_FEET_1000;
 
-            fileInfo.Channel = m_eCoordinateOrders == Notelib.Units.CoordinateOrders.NE ? 1 : 0;
-            fileInfo.Sequence = m_eAzimuthFormats == Notelib.Units.AzimuthFormats.Bearing ? 1 : 0;
+            fileInfo.CoordinateOrder = m_eCoordinateOrders == Notelib.Units.CoordinateOrders.NE ? 1 : 0;
+            fileInfo.AzimuthFormat = m_eAzimuthFormats == Notelib.Units.AzimuthFormats.Bearing ? 1 : 0;
 
             if (m_eGridCoordSystem == Notelib.Units.GridCoordinate.USOHN83Ft)
-                fileInfo.Source = JobDataMarshaller.SourceKind.US_OH_NORTH;
+                fileInfo.GridCoordinate = JobDataMarshaller.SourceKind.US_OH_NORTH;
             else if (m_eGridCoordSystem == Notelib.Units.GridCoordinate.USLL83Ft)
-                fileInfo.Source = JobDataMarshaller.SourceKind.US_LL;
+                fileInfo.GridCoordinate = JobDataMarshaller.SourceKind.US_LL;
             else if (m_eGridCoordSystem == Notelib.Units.GridCoordinate.USOHS83Ft)
-                fileInfo.Source = JobDataMarshaller.SourceKind.US_OH_SOUTH;
+                fileInfo.GridCoordinate = JobDataMarshaller.SourceKind.US_OH_SOUTH;
             else if (m_eGridCoordSystem == Notelib.Units.GridCoordinate.WLL84Ft)
-                fileInfo.Source = JobDataMarshaller.SourceKind.INTL;
+                fileInfo.GridCoordinate = JobDataMarshaller.SourceKind.INTL;
 
             fileInfo.Timestamp = new SYSTEMTIME(DateTime.Now);
             fileInfo.Strength = 1.0;
@@ -632,7 +632,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 if (JobDataMarshaller.JobLoadPolylineHeaderRecord(m_pJobObject, sline.RecordId, ref hPLIndex) == true)
                 {
                     JobDataMarshaller.NameBuffer ftrec = new JobDataMarshaller.NameBuffer();
-                    ftrec.Path = sFeatureCodeName;
+                    ftrec.LineCode = sFeatureCodeName;
 
                     if (JobDataMarshaller.JobSetPolylineExtendedHeaderData(hPLIndex, ref ftrec) == true)
                     {
@@ -667,8 +667,8 @@ namespace Brimeto.TELMELIX.Data.JobData
                     rec = new JobDataMarshaller.NameBuffer();
                     if (JobDataMarshaller.GetPolylineExtendedHeaderData(hPLIndex, ref rec) == true)
                     {
-                        if (string.IsNullOrEmpty(rec.Path) == false)
-                            sFeatureCodeName = rec.Path;
+                        if (string.IsNullOrEmpty(rec.LineCode) == false)
+                            sFeatureCodeName = rec.LineCode;
                     }
 
                     // release memory allocated within the call above
