@@ -750,30 +750,30 @@ internal static partial class JobDataMarshaller
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct BlockEntryAccessor
     {
-        public uint Flags;
-        public Guid Identifier;
-        public IntPtr Title;
+        public uint CollectionId;
+        public Guid CriterionGuid;
+        public IntPtr Text;
         public IntPtr Path;
 
         public BlockEntryAccessor(BlockEntryBuffer source)
         {
-            Flags = source.Flags;
-            Identifier = source.Identifier;
-            Title = ToNative(source.Title);
+            CollectionId = source.CollectionId;
+            CriterionGuid = source.CriterionGuid;
+            Text = ToNative(source.Text);
             Path = ToNative(source.Path);
         }
 
         public void CopyTo(ref BlockEntryBuffer target)
         {
-            target.Flags = Flags;
-            target.Identifier = Identifier;
-            target.Title = FromNative(Title);
+            target.CollectionId = CollectionId;
+            target.CriterionGuid = CriterionGuid;
+            target.Text = FromNative(Text);
             target.Path = FromNative(Path);
         }
 
         public void Free()
         {
-            FreeNative(ref Title);
+            FreeNative(ref Text);
             FreeNative(ref Path);
         }
     }

@@ -239,10 +239,10 @@ internal static partial class JobDataMarshaller
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct BlockEntryBuffer
     {
-        public uint Flags;
-        public Guid Identifier;
+        public uint CollectionId;
+        public Guid CriterionGuid;
         [MarshalAs(UnmanagedType.LPWStr)]
-        public string Title;
+        public string Text;
         [MarshalAs(UnmanagedType.LPWStr)]
         public string Path;
     }

@@ -188,7 +188,7 @@ internal static partial class JobDataMarshaller
         }
         // A criterion's text keeps at most 128 characters.
         BlockEntryBuffer entry = Unwrap<BlockEntryBuffer>(criterion.CopyTo);
-        entry.Title = (entry.Title.Length > 128) ? entry.Title.Substring(0, 128) : entry.Title;
+        entry.Text = (entry.Text.Length > 128) ? entry.Text.Substring(0, 128) : entry.Text;
         AddItem(criteria.Value, new KeyValuePair<uint, BlockEntryBuffer>(collectionId, entry));
         return found.Count;
     }

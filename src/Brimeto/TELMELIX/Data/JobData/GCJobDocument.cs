@@ -963,9 +963,9 @@ namespace Brimeto.TELMELIX.Data.JobData
 
             JobDataMarshaller.BlockEntryBuffer tsCriterion = new JobDataMarshaller.BlockEntryBuffer();
 
-            tsCriterion.Flags = (uint)collectionID;
-            tsCriterion.Identifier = RefCriteriaGuid;
-            tsCriterion.Title = criteria;
+            tsCriterion.CollectionId = (uint)collectionID;
+            tsCriterion.CriterionGuid = RefCriteriaGuid;
+            tsCriterion.Text = criteria;
             tsCriterion.Path = "";
 
             int retCriterionId = JobDataMarshaller.AddInspectionCriterion(tsCriterionCollection, (uint)collectionID, ref tsCriterion);
@@ -1062,8 +1062,8 @@ namespace Brimeto.TELMELIX.Data.JobData
                     out tsCriterion);
 
                 criteria = new JobInspectionCriteria(
-                        tsCriterion.Identifier,
-                        Notelib.NLSmartString.FromFixedText(tsCriterion.Title));
+                        tsCriterion.CriterionGuid,
+                        Notelib.NLSmartString.FromFixedText(tsCriterion.Text));
 
                 collectionlist.Add(criteria);
             }
