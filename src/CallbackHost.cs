@@ -84,12 +84,12 @@ internal class CallbackHost {
 	}
 
 	private void AddSegment(uint recordId, ref JobDataMarshaller.CountBuffer segment) {
-		ItemContainer item = null;
+		ItemContainer polyline = null;
 		if (ObjectsByKey.ContainsKey(segment.LineId)) {
-			item = ObjectsByKey[segment.LineId];
+			polyline = ObjectsByKey[segment.LineId];
 		}
-		if (item != null) {
-			item.AddItem(segment);
+		if (polyline != null) {
+			polyline.AddSegment(segment);
 		}
 		SegmentCount++;
 	}

@@ -3,21 +3,21 @@ using static JobDataMarshaller;
 
 internal class ItemContainer
 {
-    public uint Revision;
+    public uint RecordId;
     public BlockBuffer Header;
-    public List<CountBuffer> Items;
+    public List<CountBuffer> Segments;
 
-    public ItemContainer(uint revision, BlockBuffer header)
+    public ItemContainer(uint recordId, BlockBuffer header)
     {
-        Revision = revision;
+        RecordId = recordId;
         Header = header;
-        Items = new List<CountBuffer>();
+        Segments = new List<CountBuffer>();
     }
 
-    public void AddItem(CountBuffer item)
+    public void AddSegment(CountBuffer segment)
     {
-        // Stores a copy, so later edits to the caller's item don't change this list.
-        Items.Add(new CountBuffer(item));
+        // Stores a copy, so later edits to the caller's segment don't change this list.
+        Segments.Add(new CountBuffer(segment));
     }
 
 }

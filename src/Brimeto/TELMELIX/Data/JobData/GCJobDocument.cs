@@ -429,7 +429,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             {
                 ItemContainer polyEntry = jobRecords.Objects[i];
 
-                GCJobPolyline pLine = new GCJobPolyline(this, polyEntry.Header.LineId, polyEntry.Revision);
+                GCJobPolyline pLine = new GCJobPolyline(this, polyEntry.Header.LineId, polyEntry.RecordId);
                 pLine.SetRecord(polyEntry.Header);
 
                 if (pLine.LineId > m_uObjIDCount)
@@ -440,7 +440,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                     continue;
 
                 GCJobPoint pGCFirstPoint = (GCJobPoint)pointsByName[polyEntry.Header.FirstPointName];
-                foreach (JobDataMarshaller.CountBuffer segmentRecord in polyEntry.Items)
+                foreach (JobDataMarshaller.CountBuffer segmentRecord in polyEntry.Segments)
                 {
                     JobPointSegment segment = null;
                     // We still need to keep track of the last line to be added to the polyline so the next line can connect to it.
