@@ -75,9 +75,9 @@ namespace Brimeto.TELMELIX.Data.JobData
             if (pointRecord != null)
             {
                 JobDataMarshaller.FeatureSession stRecord = default(JobDataMarshaller.FeatureSession);
-                JobDataMarshaller.DataSession stPoint = 
+                JobDataMarshaller.DataSession jobSession = 
                     (JobDataMarshaller.DataSession)((GCJobDocument)pointRecord.OwnerDocument).GetInternalObject();
-                if (JobDataMarshaller.JobLoadPointRecord(stPoint, pointRecord.RecordID, ref stRecord))
+                if (JobDataMarshaller.JobLoadPointRecord(jobSession, pointRecord.RecordID, ref stRecord))
                 {
                     int nDataSetId = -1;
                     string sDescription = (string)pointRecord[PointAttributes.Description];
@@ -85,26 +85,26 @@ namespace Brimeto.TELMELIX.Data.JobData
                         StringXorHelper.XorChars("", 62607), sDescription, ref nDataSetId))
                     {
                         int nDataCnt = -1;
-                        if (JobDataMarshaller.JobGetDataSetParamCount(stPoint, nDataSetId, ref nDataCnt) 
+                        if (JobDataMarshaller.JobGetDataSetParamCount(jobSession, nDataSetId, ref nDataCnt) 
                             && (nDataCnt > 0))
                         {
                             bHasDataSet = true;
                         }
                     }
-                    JobDataMarshaller.JobUnloadPointRecord(stPoint, ref stRecord);
+                    JobDataMarshaller.JobUnloadPointRecord(jobSession, ref stRecord);
                 }
             }
             return bHasDataSet;
         }
 
-        internal bool LoadLayerDefinitions(JobDataMarshaller.DataSession pStPoint)
+        internal bool LoadLayerDefinitions(JobDataMarshaller.DataSession jobSession)
         {
             if (m_DataSetLayerHandler.IsLayerLoaded)
             {
                 return false;
             }
             JobDataMarshaller.IntRecordI curDefinition = default(JobDataMarshaller.IntRecordI);
-            if (JobDataMarshaller.JobLoadLayerDefinition(pStPoint, ref curDefinition) == 0)
+            if (JobDataMarshaller.JobLoadLayerDefinition(jobSession, ref curDefinition) == 0)
             {
                 return false;
             }
@@ -121,20 +121,20 @@ namespace Brimeto.TELMELIX.Data.JobData
                     }
                 }
             }
-            m_DataSetLayerHandler.DocumentHandle = pStPoint;
+            m_DataSetLayerHandler.DocumentHandle = jobSession;
             m_DataSetLayerHandler.LayerRecord = curDefinition;
             m_DataSetLayerHandler.IsLayerLoaded = true;
             return true;
         }
 
-        internal bool LoadLineStyleDefinitions(JobDataMarshaller.DataSession pStPoint)
+        internal bool LoadLineStyleDefinitions(JobDataMarshaller.DataSession jobSession)
         {
             if (m_DataSetLineStyleHandler.IsLineStyleLoaded)
             {
                 return false;
             }
             JobDataMarshaller.IntRecordL curDataSetDef = default(JobDataMarshaller.IntRecordL);
-            if (JobDataMarshaller.JobLoadLineStyleDefinition(pStPoint, ref curDataSetDef) == 0)
+            if (JobDataMarshaller.JobLoadLineStyleDefinition(jobSession, ref curDataSetDef) == 0)
             {
                 return false;
             }
@@ -151,7 +151,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                     }
                 }
             }
-            m_DataSetLineStyleHandler.DocumentHandle = pStPoint;
+            m_DataSetLineStyleHandler.DocumentHandle = jobSession;
             m_DataSetLineStyleHandler.LineStyleRecord = curDataSetDef;
             m_DataSetLineStyleHandler.IsLineStyleLoaded = true;
             return true;
@@ -233,12 +233,12 @@ namespace Brimeto.TELMELIX.Data.JobData
         /// Called by TransferFxlDefinitions to read each layer and line style from the FXL 
         /// stream file and add/update each definition to the job file.
         /// </summary>
-        /// <param name="stPoint">The job file internal document.</param>
+        /// <param name="jobSession">The job file internal document.</param>
         /// <param name="fxlFile">The FXL file.</param>
         /// <returns>true if the definitions were successfully transferred.</returns>
-        internal bool TransferDefinitionsInternal(JobDataMarshaller.DataSession stPoint, FxlFile fxlFile)
+        internal bool TransferDefinitionsInternal(JobDataMarshaller.DataSession jobSession, FxlFile fxlFile)
         {
-            if (!LoadLayerDefinitions(stPoint))
+            if (!LoadLayerDefinitions(jobSession))
             {
                 return false;
             }
@@ -252,7 +252,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 AddFxlLayerDefinition(newLayerDefinition);
             }
             EndAddingFxlLayerDefinition();
-            if (!LoadLineStyleDefinitions(stPoint))
+            if (!LoadLineStyleDefinitions(jobSession))
             {
                 return false;
             }
@@ -394,18 +394,18 @@ namespace Brimeto.TELMELIX.Data.JobData
             }
             bool bIsCodeCurrent = false;
             JobDataMarshaller.IntRecordD stPoly = default(JobDataMarshaller.IntRecordD);
-            JobDataMarshaller.DataSession stPoint = 
+            JobDataMarshaller.DataSession jobSession = 
                 (JobDataMarshaller.DataSession)((GCJobDocument)record.OwnerDocument).GetInternalObject();
-            if (JobDataMarshaller.JobLoadPolylineHeaderRecord(stPoint, record.RecordId, ref stPoly))
+            if (JobDataMarshaller.JobLoadPolylineHeaderRecord(jobSession, record.RecordId, ref stPoly))
             {
                 JobDataMarshaller.NameBuffer polylineHeader = default(JobDataMarshaller.NameBuffer);
                 polylineHeader.LineCode = sLineCode;
                 if (JobDataMarshaller.JobSetPolylineExtendedHeaderData(stPoly, ref polylineHeader))
                 {
-                    JobDataMarshaller.JobSavePolylineHeaderRecord(stPoint, stPoly);
+                    JobDataMarshaller.JobSavePolylineHeaderRecord(jobSession, stPoly);
                     bIsCodeCurrent = true;
                 }
-                JobDataMarshaller.JobUnloadPolylineHeaderRecord(stPoint, ref stPoly);
+                JobDataMarshaller.JobUnloadPolylineHeaderRecord(jobSession, ref stPoly);
             }
             return bIsCodeCurrent;
         }
@@ -428,18 +428,18 @@ namespace Brimeto.TELMELIX.Data.JobData
             }
             bool bIsCodeCurrent = false;
             JobDataMarshaller.FeatureSession stRecord = default(JobDataMarshaller.FeatureSession);
-            JobDataMarshaller.DataSession stPoint = 
+            JobDataMarshaller.DataSession jobSession = 
                 (JobDataMarshaller.DataSession)((GCJobDocument)pointRecord.OwnerDocument).GetInternalObject();
-            if (JobDataMarshaller.JobLoadPointRecord(stPoint, pointRecord.RecordID, ref stRecord))
+            if (JobDataMarshaller.JobLoadPointRecord(jobSession, pointRecord.RecordID, ref stRecord))
             {
-                bIsCodeCurrent = FindFxlCodeAndWrite(stRecord, stPoint, codeAttribute);
-                JobDataMarshaller.JobUnloadPointRecord(stPoint, ref stRecord);
+                bIsCodeCurrent = FindFxlCodeAndWrite(stRecord, jobSession, codeAttribute);
+                JobDataMarshaller.JobUnloadPointRecord(jobSession, ref stRecord);
             }
             return bIsCodeCurrent;
         }
 
         private bool FindFxlCodeAndWrite(JobDataMarshaller.FeatureSession stRecord, 
-            JobDataMarshaller.DataSession stPoint, FxlCodeAttribute codeAttribute)
+            JobDataMarshaller.DataSession jobSession, FxlCodeAttribute codeAttribute)
         {
             if (codeAttribute == null)
             {
@@ -453,17 +453,17 @@ namespace Brimeto.TELMELIX.Data.JobData
 
             FxlCode fxlCode = codeAttribute.GetFxlCode();
 
-            int nDataSetId = FindOrAddCodeDataSetId(stRecord, stPoint, fxlCode);
+            int nDataSetId = FindOrAddCodeDataSetId(stRecord, jobSession, fxlCode);
             if (nDataSetId == -1)
             {
                 return false;
             }
-            WriteFxlAttributesToJobFile(stRecord, stPoint, nDataSetId, codeAttribute, false);
+            WriteFxlAttributesToJobFile(stRecord, jobSession, nDataSetId, codeAttribute, false);
             return true;
         }
 
         private bool WriteFxlAttributesToJobFile(JobDataMarshaller.FeatureSession stRecord, 
-            JobDataMarshaller.DataSession stPoint, int nDataSetId,
+            JobDataMarshaller.DataSession jobSession, int nDataSetId,
             FxlCodeAttribute codeAttribute, bool bClearDataSetFirst)
         {
             if (bClearDataSetFirst)
@@ -584,7 +584,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 }
             }
             JobDataMarshaller.JobSetPointDataSetObject(stRecord, dataSetObject);
-            JobDataMarshaller.JobSavePointRecord(stPoint, stRecord);
+            JobDataMarshaller.JobSavePointRecord(jobSession, stRecord);
             return true;
         }
 
@@ -631,14 +631,14 @@ namespace Brimeto.TELMELIX.Data.JobData
             bool bStatus = false;
             bool bWriteRecord = false;
             JobDataMarshaller.FeatureSession stRecord = default(JobDataMarshaller.FeatureSession);
-            JobDataMarshaller.DataSession stPoint = 
+            JobDataMarshaller.DataSession jobSession = 
                 (JobDataMarshaller.DataSession)((GCJobDocument)pointRecord.OwnerDocument).GetInternalObject();
             FxlCode newFxlCode = codeAttribute.GetFxlCode();
             if (newFxlCode == null)
             {
                 return false;
             }
-            if (JobDataMarshaller.JobLoadPointRecord(stPoint, pointRecord.RecordID, ref stRecord))
+            if (JobDataMarshaller.JobLoadPointRecord(jobSession, pointRecord.RecordID, ref stRecord))
             {
                 if (bIsSurveyGroup)
                 {
@@ -664,14 +664,14 @@ namespace Brimeto.TELMELIX.Data.JobData
                 bool bCodeNotFound = true;
                 int nDataSetCount = 0;
                 int nDataSetId = -1;
-                if (JobDataMarshaller.JobGetDataSetCount(stPoint, StringXorHelper.XorChars("", 62607),
+                if (JobDataMarshaller.JobGetDataSetCount(jobSession, StringXorHelper.XorChars("", 62607),
                     newFxlCode.GetCodeName(), ref nDataSetCount) && (nDataSetCount > 0))
                 {
                     for (int nIndex = 0; nIndex < nDataSetCount; nIndex++)
                     {
                         SYSTEMTIME stCreated = default(SYSTEMTIME);
                         jobDataSetType eDataSetType = default(jobDataSetType);
-                        if (!JobDataMarshaller.JobGetDataSet(stPoint, StringXorHelper.XorChars("", 62607), 
+                        if (!JobDataMarshaller.JobGetDataSet(jobSession, StringXorHelper.XorChars("", 62607), 
                             newFxlCode.GetCodeName(), nIndex, ref nDataSetId, ref stCreated, ref eDataSetType))
                         {
                             continue;
@@ -680,7 +680,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                         {
                             continue;
                         }
-                        if (!IsCodeDataSetSame(nDataSetId, stPoint, newFxlCode))
+                        if (!IsCodeDataSetSame(nDataSetId, jobSession, newFxlCode))
                         {
                             continue;
                         }
@@ -690,22 +690,22 @@ namespace Brimeto.TELMELIX.Data.JobData
                 }
                 if (bCodeNotFound)
                 {
-                    if (FindFxlCodeAndWrite(stRecord, stPoint, codeAttribute))
+                    if (FindFxlCodeAndWrite(stRecord, jobSession, codeAttribute))
                     {
                         bStatus = true;
                         bWriteRecord = false;
                     }
                 }
-                else if (FindFxlCodeAndEditAttribute(stRecord, stPoint, codeAttribute, false))
+                else if (FindFxlCodeAndEditAttribute(stRecord, jobSession, codeAttribute, false))
                 {
                     bStatus = true;
                     bWriteRecord = false;
                 }
                 if (bWriteRecord)
                 {
-                    JobDataMarshaller.JobSavePointRecord(stPoint, stRecord);
+                    JobDataMarshaller.JobSavePointRecord(jobSession, stRecord);
                 }
-                JobDataMarshaller.JobUnloadPointRecord(stPoint, ref stRecord);
+                JobDataMarshaller.JobUnloadPointRecord(jobSession, ref stRecord);
             }
             if (!bStatus)
             {
@@ -740,19 +740,19 @@ namespace Brimeto.TELMELIX.Data.JobData
             }
             bool bStatus = false;
             JobDataMarshaller.FeatureSession stRecord = default(JobDataMarshaller.FeatureSession);
-            JobDataMarshaller.DataSession stPoint = 
+            JobDataMarshaller.DataSession jobSession = 
                 (JobDataMarshaller.DataSession)((GCJobDocument)pointRecord.OwnerDocument).GetInternalObject();
-            if (JobDataMarshaller.JobLoadPointRecord(stPoint, pointRecord.RecordID, ref stRecord))
+            if (JobDataMarshaller.JobLoadPointRecord(jobSession, pointRecord.RecordID, ref stRecord))
             {
-                bStatus = FindFxlCodeAndEditAttribute(stRecord, stPoint, codeAttribute, 
+                bStatus = FindFxlCodeAndEditAttribute(stRecord, jobSession, codeAttribute, 
                     bClearDataSetFirst);
-                JobDataMarshaller.JobUnloadPointRecord(stPoint, ref stRecord);
+                JobDataMarshaller.JobUnloadPointRecord(jobSession, ref stRecord);
             }
             return bStatus;
         }
 
         private bool FindFxlCodeAndEditAttribute(JobDataMarshaller.FeatureSession stRecord, 
-            JobDataMarshaller.DataSession stPoint, 
+            JobDataMarshaller.DataSession jobSession, 
             FxlCodeAttribute codeAttribute, bool bClearDataSetFirst)
         {
             if (codeAttribute == null)
@@ -764,12 +764,12 @@ namespace Brimeto.TELMELIX.Data.JobData
                 return false;
             }
             FxlCode fxlCode = codeAttribute.GetFxlCode();
-            int nDataSetId = FindOrAddCodeDataSetId(stRecord, stPoint, fxlCode);
+            int nDataSetId = FindOrAddCodeDataSetId(stRecord, jobSession, fxlCode);
             if (nDataSetId == -1)
             {
                 return false;
             }
-            return WriteFxlAttributesToJobFile(stRecord, stPoint, nDataSetId, codeAttribute, 
+            return WriteFxlAttributesToJobFile(stRecord, jobSession, nDataSetId, codeAttribute, 
                 bClearDataSetFirst);
         }
         #endregion
@@ -790,9 +790,9 @@ namespace Brimeto.TELMELIX.Data.JobData
             if (record != null)
             {
                 JobDataMarshaller.IntRecordD stPoly = default(JobDataMarshaller.IntRecordD);
-                JobDataMarshaller.DataSession stPoint = 
+                JobDataMarshaller.DataSession jobSession = 
                     (JobDataMarshaller.DataSession)((GCJobDocument)record.OwnerDocument).GetInternalObject();
-                if (JobDataMarshaller.JobLoadPolylineHeaderRecord(stPoint, record.RecordId, ref stPoly))
+                if (JobDataMarshaller.JobLoadPolylineHeaderRecord(jobSession, record.RecordId, ref stPoly))
                 {
                     JobDataMarshaller.NameBuffer polylineHeader = default(JobDataMarshaller.NameBuffer);
                     if (JobDataMarshaller.GetPolylineExtendedHeaderData(stPoly, ref polylineHeader))
@@ -802,7 +802,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                             sCodeName = polylineHeader.LineCode;
                         }
                     }
-                    JobDataMarshaller.JobUnloadPolylineHeaderRecord(stPoint, ref stPoly);
+                    JobDataMarshaller.JobUnloadPolylineHeaderRecord(jobSession, ref stPoly);
                 }
             }
             return sCodeName;
@@ -832,20 +832,20 @@ namespace Brimeto.TELMELIX.Data.JobData
             }
             FxlCodeAttribute fxlCodeAttribute = null;
             JobDataMarshaller.FeatureSession stRecord = default(JobDataMarshaller.FeatureSession);
-            JobDataMarshaller.DataSession stPoint = 
+            JobDataMarshaller.DataSession jobSession = 
                 (JobDataMarshaller.DataSession)((GCJobDocument)pointRecord.OwnerDocument).GetInternalObject();
-            if (JobDataMarshaller.JobLoadPointRecord(stPoint, pointRecord.RecordID, ref stRecord))
+            if (JobDataMarshaller.JobLoadPointRecord(jobSession, pointRecord.RecordID, ref stRecord))
             {
-                fxlCodeAttribute = FindFxlCodeAndReadAttributes(stRecord, stPoint, 
+                fxlCodeAttribute = FindFxlCodeAndReadAttributes(stRecord, jobSession, 
                     (string)pointRecord[PointAttributes.Description], 
                     ref bIsCodeCurrent, fxlFile);
-                JobDataMarshaller.JobUnloadPointRecord(stPoint, ref stRecord);
+                JobDataMarshaller.JobUnloadPointRecord(jobSession, ref stRecord);
             }
             return fxlCodeAttribute;
         }
 
         private FxlCodeAttribute FindFxlCodeAndReadAttributes(JobDataMarshaller.FeatureSession stRecord, 
-            JobDataMarshaller.DataSession stPoint,
+            JobDataMarshaller.DataSession jobSession,
             string sDescription, ref bool bIsCodeCurrent, FxlFile fxlFile)
         {
             bIsCodeCurrent = false;
@@ -858,11 +858,11 @@ namespace Brimeto.TELMELIX.Data.JobData
             FxlCode fxlFileCode = null;
             if ((fxlFile == null) || !fxlFile.FindCode(sDescription, out fxlFileCode) || (fxlFileCode == null))
             {
-                return ReadFxlAttributesFromJobFile(nDataSetId, stRecord, stPoint, sDescription);
+                return ReadFxlAttributesFromJobFile(nDataSetId, stRecord, jobSession, sDescription);
             }
-            if (!IsCodeDataSetSame(nDataSetId, stPoint, fxlFileCode))
+            if (!IsCodeDataSetSame(nDataSetId, jobSession, fxlFileCode))
             {
-                return ReadFxlAttributesFromJobFile(nDataSetId, stRecord, stPoint, sDescription);
+                return ReadFxlAttributesFromJobFile(nDataSetId, stRecord, jobSession, sDescription);
             }
             JobDataMarshaller.DataSetObject dataSetObject = default(JobDataMarshaller.DataSetObject);
             if (!JobDataMarshaller.JobGetPointDataSetObject(stRecord, nDataSetId, ref dataSetObject))
@@ -870,7 +870,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 return null;
             }
             int nCount = 0;
-            if (!JobDataMarshaller.JobGetDataSetParamCount(stPoint, nDataSetId, ref nCount))
+            if (!JobDataMarshaller.JobGetDataSetParamCount(jobSession, nDataSetId, ref nCount))
             {
                 return null;
             }
@@ -884,7 +884,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             {
                 int nParamId = 0;
                 JobDataMarshaller.LabeledOption curParameter = default(JobDataMarshaller.LabeledOption);
-                if (!JobDataMarshaller.GetDataSetParam(stPoint, nDataSetId, nIndex, ref nParamId, 
+                if (!JobDataMarshaller.GetDataSetParam(jobSession, nDataSetId, nIndex, ref nParamId, 
                     ref curParameter))
                 {
                     continue;
@@ -995,19 +995,19 @@ namespace Brimeto.TELMELIX.Data.JobData
             }
             FxlCodeAttribute foundCodeAttribute = null;
             JobDataMarshaller.FeatureSession stRecord = default(JobDataMarshaller.FeatureSession);
-            JobDataMarshaller.DataSession stPoint = 
+            JobDataMarshaller.DataSession jobSession = 
                 (JobDataMarshaller.DataSession)((GCJobDocument)pointRecord.OwnerDocument).GetInternalObject();
-            if (JobDataMarshaller.JobLoadPointRecord(stPoint, pointRecord.RecordID, ref stRecord))
+            if (JobDataMarshaller.JobLoadPointRecord(jobSession, pointRecord.RecordID, ref stRecord))
             {
-                foundCodeAttribute = FindFxlCodeAndReadAttributes(stRecord, stPoint, 
+                foundCodeAttribute = FindFxlCodeAndReadAttributes(stRecord, jobSession, 
                     (string)pointRecord[PointAttributes.Description]);
-                JobDataMarshaller.JobUnloadPointRecord(stPoint, ref stRecord);
+                JobDataMarshaller.JobUnloadPointRecord(jobSession, ref stRecord);
             }
             return foundCodeAttribute;
         }
 
         private FxlCodeAttribute FindFxlCodeAndReadAttributes(JobDataMarshaller.FeatureSession stRecord, 
-            JobDataMarshaller.DataSession stPoint, string sDescription)
+            JobDataMarshaller.DataSession jobSession, string sDescription)
         {
             int nDataSetId = -1;
             if (!JobDataMarshaller.JobHasPointDataSetObjectByName(stRecord, StringXorHelper.XorChars("", 62607), 
@@ -1015,7 +1015,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             {
                 return null;
             }
-            return ReadFxlAttributesFromJobFile(nDataSetId, stRecord, stPoint, sDescription);
+            return ReadFxlAttributesFromJobFile(nDataSetId, stRecord, jobSession, sDescription);
         }
 
         /// <summary>
@@ -1033,19 +1033,19 @@ namespace Brimeto.TELMELIX.Data.JobData
             }
             bool bStatus = false;
             JobDataMarshaller.FeatureSession stRecord = default(JobDataMarshaller.FeatureSession);
-            JobDataMarshaller.DataSession stPoint = 
+            JobDataMarshaller.DataSession jobSession = 
                 (JobDataMarshaller.DataSession)((GCJobDocument)pointRecord.OwnerDocument).GetInternalObject();
-            if (JobDataMarshaller.JobLoadPointRecord(stPoint, pointRecord.RecordID, ref stRecord))
+            if (JobDataMarshaller.JobLoadPointRecord(jobSession, pointRecord.RecordID, ref stRecord))
             {
-                bStatus = FindFxlCodeAndRemoveAttribute(stRecord, stPoint, 
+                bStatus = FindFxlCodeAndRemoveAttribute(stRecord, jobSession, 
                     (string)pointRecord[PointAttributes.Description]);
-                JobDataMarshaller.JobUnloadPointRecord(stPoint, ref stRecord);
+                JobDataMarshaller.JobUnloadPointRecord(jobSession, ref stRecord);
             }
             return bStatus;
         }
         
         private bool FindFxlCodeAndRemoveAttribute(JobDataMarshaller.FeatureSession stRecord, 
-            JobDataMarshaller.DataSession stPoint, string sDescription)
+            JobDataMarshaller.DataSession jobSession, string sDescription)
         {
             int nDataSetId = -1;
             if (!JobDataMarshaller.JobHasPointDataSetObjectByName(stRecord, StringXorHelper.XorChars("", 62607),
@@ -1057,7 +1057,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             {
                 return false;
             }
-            JobDataMarshaller.JobSavePointRecord(stPoint, stRecord);
+            JobDataMarshaller.JobSavePointRecord(jobSession, stRecord);
             return true;
         }
 
@@ -1270,7 +1270,7 @@ namespace Brimeto.TELMELIX.Data.JobData
         // This method reads the FXL attribute values from a point record and populates an   
         // FXLCodeAttribute with those values.
         private FxlCodeAttribute ReadFxlAttributesFromJobFile(int nDataSetId, 
-            JobDataMarshaller.FeatureSession stRecord, JobDataMarshaller.DataSession stPoint, 
+            JobDataMarshaller.FeatureSession stRecord, JobDataMarshaller.DataSession jobSession, 
             string sDescription)
         {
             JobDataMarshaller.DataSetObject dataSetObject = default(JobDataMarshaller.DataSetObject);
@@ -1279,7 +1279,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 return null;
             }
             int nCount = 0;
-            if (!JobDataMarshaller.JobGetDataSetParamCount(stPoint, nDataSetId, ref nCount))
+            if (!JobDataMarshaller.JobGetDataSetParamCount(jobSession, nDataSetId, ref nCount))
             {
                 return null;
             }
@@ -1288,7 +1288,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             {
                 int nParamId = 0;
                 JobDataMarshaller.LabeledOption curValue = default(JobDataMarshaller.LabeledOption);
-                if (!JobDataMarshaller.GetDataSetParam(stPoint, nDataSetId, nIndex, ref nParamId, 
+                if (!JobDataMarshaller.GetDataSetParam(jobSession, nDataSetId, nIndex, ref nParamId, 
                     ref curValue))
                 {
                     continue;
@@ -1411,7 +1411,7 @@ namespace Brimeto.TELMELIX.Data.JobData
         // Returns the job file dataset ID matching the FXL code, adding a new dataset to the
         // job file when no matching one exists.
         private int FindOrAddCodeDataSetId(JobDataMarshaller.FeatureSession stRecord, 
-            JobDataMarshaller.DataSession stPoint, FxlCode fxlCode)
+            JobDataMarshaller.DataSession jobSession, FxlCode fxlCode)
         {
             int nDataSetId = -1;
             if (GetIdFromList(fxlCode.GetCodeName(), ref nDataSetId) && (nDataSetId > -1))
@@ -1419,20 +1419,20 @@ namespace Brimeto.TELMELIX.Data.JobData
                 return nDataSetId;
             }
             int nDataSetCount = 0;
-            if (JobDataMarshaller.JobGetDataSetCount(stPoint, StringXorHelper.XorChars("", 62607), 
+            if (JobDataMarshaller.JobGetDataSetCount(jobSession, StringXorHelper.XorChars("", 62607), 
                 fxlCode.GetCodeName(), ref nDataSetCount) && (nDataSetCount > 0))
             {
                 for (int nIndex = 0; nIndex < nDataSetCount; nIndex++)
                 {
                     SYSTEMTIME stCreated = default(SYSTEMTIME);
                     jobDataSetType eDataSetType = default(jobDataSetType);
-                    if (!JobDataMarshaller.JobGetDataSet(stPoint, StringXorHelper.XorChars("", 62607), 
+                    if (!JobDataMarshaller.JobGetDataSet(jobSession, StringXorHelper.XorChars("", 62607), 
                         fxlCode.GetCodeName(), nIndex, ref nDataSetId, ref stCreated, ref eDataSetType)
                         || (nDataSetId <= -1))
                     {
                         continue;
                     }
-                    if (!IsCodeDataSetSame(nDataSetId, stPoint, fxlCode))
+                    if (!IsCodeDataSetSame(nDataSetId, jobSession, fxlCode))
                     {
                         continue;
                     }
@@ -1440,24 +1440,24 @@ namespace Brimeto.TELMELIX.Data.JobData
                     return nDataSetId;
                 }
             }
-            nDataSetId = StuffNewAssociatedCodeToJobFile(fxlCode, stPoint);
+            nDataSetId = StuffNewAssociatedCodeToJobFile(fxlCode, jobSession);
             m_SynchedCodeJobFileIdList[fxlCode.GetCodeName()] = nDataSetId;
             return nDataSetId;
         }
 
-        private int StuffNewAssociatedCodeToJobFile(FxlCode fxlCode, JobDataMarshaller.DataSession stPoint)
+        private int StuffNewAssociatedCodeToJobFile(FxlCode fxlCode, JobDataMarshaller.DataSession jobSession)
         {
             SYSTEMTIME updTime = new SYSTEMTIME(DateTime.Now.ToLocalTime());
             jobDataSetType eDataSetType = fxlCode.IsPointFeatureCode() ?
                 jobDataSetType.Associated : jobDataSetType.Surface;
-            int nDataSetId = JobDataMarshaller.JobAddDataSet(stPoint, StringXorHelper.XorChars("", 62607),
+            int nDataSetId = JobDataMarshaller.JobAddDataSet(jobSession, StringXorHelper.XorChars("", 62607),
                 fxlCode.GetCodeName(), ref updTime, eDataSetType);
             if (nDataSetId < 0)
             {
                 return -1;
             }
-            WriteCodeProperties(stPoint, nDataSetId, fxlCode);
-            StuffAssociateCodeSymbolsToJobFile(stPoint, nDataSetId, fxlCode);
+            WriteCodeProperties(jobSession, nDataSetId, fxlCode);
+            StuffAssociateCodeSymbolsToJobFile(jobSession, nDataSetId, fxlCode);
             if (fxlCode.GetAttributeCount() <= 0)
             {
                 return nDataSetId;
@@ -1503,19 +1503,19 @@ namespace Brimeto.TELMELIX.Data.JobData
                 }
                 updDataSetValue.Label = curAttribute.m_sName;
                 updDataSetValue.Description = "";
-                JobDataMarshaller.AddDataSetParam(stPoint, nDataSetId, ref updDataSetValue);
+                JobDataMarshaller.AddDataSetParam(jobSession, nDataSetId, ref updDataSetValue);
             }
             return nDataSetId;
         }
 
         // Determines whether the job file dataset matches the FXL code's properties, symbols
         // and attributes.
-        private bool IsCodeDataSetSame(int nDataSetId, JobDataMarshaller.DataSession stPoint, FxlCode fxlCode)
+        private bool IsCodeDataSetSame(int nDataSetId, JobDataMarshaller.DataSession jobSession, FxlCode fxlCode)
         {
             if (fxlCode.IsPointFeatureCode())
             {
                 JobDataMarshaller.LocatorFileEntry properties = default(JobDataMarshaller.LocatorFileEntry);
-                if (!JobDataMarshaller.GetDataSetPointProperties(stPoint, nDataSetId, ref properties))
+                if (!JobDataMarshaller.GetDataSetPointProperties(jobSession, nDataSetId, ref properties))
                 {
                     return false;
                 }
@@ -1527,7 +1527,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             else
             {
                 JobDataMarshaller.ExtendedFileEntry lineProperties = default(JobDataMarshaller.ExtendedFileEntry);
-                if (!JobDataMarshaller.GetDataSetLineProperties(stPoint, nDataSetId, ref lineProperties))
+                if (!JobDataMarshaller.GetDataSetLineProperties(jobSession, nDataSetId, ref lineProperties))
                 {
                     return false;
                 }
@@ -1537,7 +1537,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 }
             }
             int nNumSymbols = -1;
-            if (!JobDataMarshaller.JobGetDataSetSymbolCount(stPoint, nDataSetId, ref nNumSymbols))
+            if (!JobDataMarshaller.JobGetDataSetSymbolCount(jobSession, nDataSetId, ref nNumSymbols))
             {
                 return false;
             }
@@ -1549,7 +1549,7 @@ namespace Brimeto.TELMELIX.Data.JobData
             {
                 JOB_DATA_SYMBOL symbol = default(JOB_DATA_SYMBOL);
                 FxlCodeSymbol tempFxlSymbol = new FxlCodeSymbol();
-                if (!JobDataMarshaller.GetDataSetSymbol(stPoint, nDataSetId, nIndex, ref symbol))
+                if (!JobDataMarshaller.GetDataSetSymbol(jobSession, nDataSetId, nIndex, ref symbol))
                 {
                     return false;
                 }
@@ -1562,15 +1562,15 @@ namespace Brimeto.TELMELIX.Data.JobData
                     return false;
                 }
             }
-            return AreCodeAttributesSame(stPoint, nDataSetId, fxlCode);
+            return AreCodeAttributesSame(jobSession, nDataSetId, fxlCode);
         }
 
         // Determines whether the job file dataset parameters match the FXL code's attributes
         // by name and type.
-        private bool AreCodeAttributesSame(JobDataMarshaller.DataSession stPoint, int nDataSetId, FxlCode fxlCode)
+        private bool AreCodeAttributesSame(JobDataMarshaller.DataSession jobSession, int nDataSetId, FxlCode fxlCode)
         {
             int nCount = -1;
-            if (!JobDataMarshaller.JobGetDataSetParamCount(stPoint, nDataSetId, ref nCount))
+            if (!JobDataMarshaller.JobGetDataSetParamCount(jobSession, nDataSetId, ref nCount))
             {
                 return false;
             }
@@ -1583,7 +1583,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 int nParamId = -1;
                 JobDataMarshaller.LabeledOption curParameter = default(JobDataMarshaller.LabeledOption);
                 FXLAttribute ourAttribute = null;
-                if (!JobDataMarshaller.GetDataSetParam(stPoint, nDataSetId, nIndex, ref nParamId, 
+                if (!JobDataMarshaller.GetDataSetParam(jobSession, nDataSetId, nIndex, ref nParamId, 
                     ref curParameter))
                 {
                     return false;
@@ -1611,7 +1611,7 @@ namespace Brimeto.TELMELIX.Data.JobData
         }
 
         // Writes the FXL code properties into the job file dataset definition.
-        private bool WriteCodeProperties(JobDataMarshaller.DataSession stPoint, int nDataSetId, FxlCode fxlCode)
+        private bool WriteCodeProperties(JobDataMarshaller.DataSession jobSession, int nDataSetId, FxlCode fxlCode)
         {
             FxlCodeProperty fxlProperty = fxlCode.GetProperty();
             if (fxlCode.IsPointFeatureCode())
@@ -1622,7 +1622,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 properties.Name = fxlProperty.sName;
                 properties.Category = fxlProperty.sCategory;
                 properties.Layer = fxlProperty.sLayer;
-                return JobDataMarshaller.SetDataSetPointProperties(stPoint, nDataSetId, ref properties);
+                return JobDataMarshaller.SetDataSetPointProperties(jobSession, nDataSetId, ref properties);
             }
             JobDataMarshaller.ExtendedFileEntry lineProperties = default(JobDataMarshaller.ExtendedFileEntry);
             lineProperties.IncludeInSurface = fxlProperty.bIncludeInSurface;
@@ -1635,12 +1635,12 @@ namespace Brimeto.TELMELIX.Data.JobData
             lineProperties.Layer = fxlProperty.sLayer;
             lineProperties.FieldLineStyle = fxlProperty.sFieldLineStyle;
             lineProperties.LineStyleName = fxlProperty.sLineStyleName;
-            return JobDataMarshaller.SetDataSetLineProperties(stPoint, nDataSetId, ref lineProperties);
+            return JobDataMarshaller.SetDataSetLineProperties(jobSession, nDataSetId, ref lineProperties);
         }
 
         // This method takes the FXL code symbols and writes them to the dataset definition
         // in the current open job file.
-        private bool StuffAssociateCodeSymbolsToJobFile(JobDataMarshaller.DataSession stPoint, int nDataSetId, 
+        private bool StuffAssociateCodeSymbolsToJobFile(JobDataMarshaller.DataSession jobSession, int nDataSetId, 
             FxlCode fxlCode)
         {
             for (int nIndex = 0; nIndex < fxlCode.GetSymbolCount(); ++nIndex)
@@ -1671,7 +1671,7 @@ namespace Brimeto.TELMELIX.Data.JobData
                 curSymbol.bDimensionThreeValueFixed = fxlSymbol.bDimensionThreeValueFixed;
                 curSymbol.dDimensionThreeValue = fxlSymbol.dDimensionThreeValue;
                 curSymbol.wzDimensionThreeValueParamName = fxlSymbol.sDimensionThreeValueParamName;
-                if (!JobDataMarshaller.AddDataSetSymbol(stPoint, nDataSetId, ref curSymbol))
+                if (!JobDataMarshaller.AddDataSetSymbol(jobSession, nDataSetId, ref curSymbol))
                 {
                     return false;
                 }
