@@ -79,7 +79,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             }
         }
 
-        // a pipe of two whole sections, measured at its end station.
+        // A pipe of two whole sections, measured at its end station.
         [Fact]
         public void PointAtTheEndOfAPipeOfWholeSectionsLandsInTheLastSection()
         {
@@ -158,7 +158,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             }
         }
 
-        // a point measured for a design point on the pipe, and one at the node.
+        // A point measured for a design point on the pipe, and one at the node.
         [Fact]
         public void ResultsOfDesignPointsAreReadBack()
         {

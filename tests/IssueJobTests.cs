@@ -27,7 +27,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
                 new JOB_INSPECTION_RESULT_ISSUE { gIssueId = issueId, bSentToServer = true, issueDateTime = new SYSTEMTIME(Caller.Start) }));
         }
 
-        // a failed inspection and an issue markup point.
+        // A failed inspection and an issue markup point.
         [Fact]
         public void IssueItemsAreBuiltFromFailedInspectionsAndMarkupPoints()
         {
@@ -92,7 +92,7 @@ namespace Brimeto.TELMELIX.Data.JobData.Tests
             }
         }
 
-        // uploading twice stores the issue and its photo once and marks the item as sent.
+        // Uploading twice stores the issue and its photo once and marks the item as sent.
         [Fact]
         public void IssuesAndPhotosAreUploadedOnce()
         {
